@@ -53,7 +53,9 @@ namespace WeltaZo.Setup.Database
             else
             {
                 // Encrypt property must be set to true when using an ActiveDirectory authentication method.
-                this.builder.Authentication = GetSqlAuthMethod(authMethod);
+                // SQL Server Authentication is the builder's default, so only the other methods set it.
+                if (authMethod != DbAuthMethod.SqlAuthentication)
+                    this.builder.Authentication = GetSqlAuthMethod(authMethod);
                 // Only SQL and Active Directory password authentication send the user name and
                 // password. Active Directory integrated uses the current Windows identity and
                 // ignores both.

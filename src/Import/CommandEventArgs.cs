@@ -10,5 +10,7 @@ namespace WeltaZo.Setup.Database.Import
 	{		
 		public Exception Error;
 		public bool Success;
+		public string LastAction;
+		public string CmdSrc;
 	}
 }

@@ -1,6 +1,5 @@
 using System;
 using System.Windows.Forms;
-using Helper;
 using System.Collections.Generic;
 using System.IO;
 
@@ -162,15 +161,15 @@ namespace WeltaZo.Setup.Database.Import
             // known lists that LoadLists rebuilds.
             GetFiles(Path);
 
-            Helper.Helper.SSList(ConnectionString);
+            Helper.SSList(ConnectionString);
 
             //build the file paths
             var pathToList = Path + "\\";
             // Reused by the route, rate and zone loops. Each loop assigns it before use.
             var service = String.Empty;
 
-            int siteAccountID = Helper.Helper.GetSiteAccountIdEAC(AccountNumber, ConnectionString);
-            string originZip = Helper.Helper.GetOriginZip(AccountNumber, ConnectionString);
+            int siteAccountID = Helper.GetSiteAccountIdEAC(AccountNumber, ConnectionString);
+            string originZip = Helper.GetOriginZip(AccountNumber, ConnectionString);
 
 
             using (DataLoader l = new DataLoader(ConnectionString))
@@ -818,7 +817,7 @@ end
             SpecialServices.Add("FUEL", "Fuel Surcharge");
 
             // Load carrier service IDs
-            Helper.Helper.FillCarrierServiceMap(CarrierID, ConnectionString);
+            Helper.FillCarrierServiceMap(CarrierID, ConnectionString);
         }
 
         /// <summary>
@@ -868,7 +867,7 @@ end
         {
             // Filled when the form loads. AccountList is a drop-down list, so only accounts from
             // this source can be chosen.
-            this.AccountList.DataSource = Helper.Helper.GetAccountsEAC(ConnectionString);
+            this.AccountList.DataSource = Helper.GetAccountsEAC(ConnectionString);
         }
 
         private void CloseForm_Click(object sender, EventArgs e)

@@ -11,7 +11,9 @@ namespace WeltaZo.Setup.Database.Import
     public enum CorpRateUsage
     {
         Exclusive,
-        Mixed
+        Mixed,
+        Shipment,
+        Import
     }
 
     public enum NegotiatedRateType

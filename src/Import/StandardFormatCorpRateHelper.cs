@@ -21,6 +21,8 @@ namespace WeltaZo.Setup.Database.Import {
             this.effectiveDate = effectiveDate;
 
             MapServices();
+            MapRateGroups();
+            MapFdxiRateGroups();
         }
 
         /// <summary>
@@ -75,7 +77,7 @@ namespace WeltaZo.Setup.Database.Import {
 
             foreach( string path in paths ) {
                 using( StreamReader sr = new StreamReader( File.OpenRead( path ) ) ) {
-                    CsvReader csv = new CsvReader( sr );
+                    CsvReader csv = new CsvReader( sr, 0 );
                     
                     string[] carrierNames = csv.GetNextRow();
                     string[] serviceNames = csv.GetNextRow();

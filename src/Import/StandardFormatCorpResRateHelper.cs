@@ -25,6 +25,8 @@ namespace WeltaZo.Setup.Database.Import
             this.connectionString = connectionString;
             this.effectiveDate = effectiveDate;
             MapServices();
+            MapRateGroups();
+            MapFdxiRateGroups();
         }
 
         public virtual void LoadRates(string path, CorpRateUsage usage)

@@ -33,6 +33,9 @@ namespace WeltaZo.Setup.Database.Import
 			this.AccountList.DataSource = nrh.GetCarrierAccounts(this.CarrierList.Text); 
 			this.AccountList.DisplayMember = "Display";
 		}
+		protected virtual StandardFormatRateHelper CreateHelper(DateTime effectiveDate) {
+			return new StandardFormatRateHelper(effectiveDate, this.connectionString);
+		}
         #endregion
         #region Public Methods
         public override void RateFileSelected(string path) {
@@ -76,13 +79,14 @@ namespace WeltaZo.Setup.Database.Import
 			EnableButtons(toggleItems, false);
 			try {
 				// Only the date part of the picker is used.
-				var srh = new StandardFormatRateHelper(this.EffectiveDate.Value.Date, this.connectionString);
+				var srh = this.CreateHelper(this.EffectiveDate.Value.Date);
 				srh.LoadRates(this.RateFile.Text, this.AccountList.SelectedItem as SiteAccount);
 				MessageBoxLauncher.Show(this, "Import completed successfully", "Standard Format Rates Import");
 				this.Close();
 			} catch (Exception ex) {
 				// Any failure during parsing or loading ends here after the helper's rollback, and
 				// the form stays open.
+				EnableButtons(toggleItems, true);
 				MessageBoxLauncher.Show(this, ex.Message, "Standard Format Rates Import Error");
 			}
 		}

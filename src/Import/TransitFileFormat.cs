@@ -11,7 +11,8 @@ namespace WeltaZo.Setup.Database.Import
     public enum TransitFileFormat
     {
         Simple,
-        Detailed
+        Detailed,
+        Short = Simple
     }   
 
 

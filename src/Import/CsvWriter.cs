@@ -1,0 +1,33 @@
+using System;
+using System.Data;
+using System.IO;
+using System.Linq;
+
+namespace WeltaZo.Setup.Database.Import
+{
+	/// <summary>
+	/// Writes a DataTable as comma separated lines, values as they are (callers quote text that
+	/// needs it) and DBNull as an empty field.
+	/// </summary>
+	public class CsvWriter
+	{
+		/// <summary>
+		/// With includeHeader the first line holds the column names; with overwrite false the lines
+		/// are appended to an existing file.
+		/// </summary>
+		public void WriteToFile(string path, DataTable table, bool includeHeader, bool overwrite)
+		{
+			using (StreamWriter writer = new StreamWriter(path, !overwrite))
+			{
+				if (includeHeader)
+				{
+					writer.WriteLine(string.Join(",", table.Columns.Cast<DataColumn>().Select(c => c.ColumnName)));
+				}
+				foreach (DataRow row in table.Rows)
+				{
+					writer.WriteLine(string.Join(",", row.ItemArray.Select(v => Convert.ToString(v))));
+				}
+			}
+		}
+	}
+}

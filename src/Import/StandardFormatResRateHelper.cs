@@ -1,0 +1,18 @@
+using System;
+
+namespace WeltaZo.Setup.Database.Import
+{
+	/// <summary>
+	/// Loads a standard format rate file as an account's residential negotiated rates: the same
+	/// staging as StandardFormatRateHelper, moved into rstNegResRates instead of rstNegRates.
+	/// </summary>
+	public class StandardFormatResRateHelper : StandardFormatRateHelper
+	{
+		public StandardFormatResRateHelper(DateTime effectiveDate, string connectionString) : base(effectiveDate, connectionString) {
+		}
+
+		protected override string TransformToNegRates(int siteAccountId, DateTime effectiveDate) {
+			return base.TransformToNegRates(siteAccountId, effectiveDate).Replace("rstNegRates", "rstNegResRates");
+		}
+	}
+}
