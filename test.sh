@@ -15,7 +15,7 @@ trap 'kill $server 2>/dev/null' EXIT
 for i in $(seq 50); do (echo > /dev/tcp/127.0.0.1/$port) 2>/dev/null && break; sleep 0.2; done
 export WELTAZO_TEST_SERVER="127.0.0.1,$port"
 
-runner=~/.nuget/packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe
+runner=tests/SetupDatabase.Tests/bin/Debug/net48/xunit.console.exe
 xvfb=""; [ -z "${DISPLAY:-}" ] && xvfb="xvfb-run -a"
 $xvfb mono "$runner" tests/SetupDatabase.Tests/bin/Debug/net48/SetupDatabase.Tests.dll -noshadow -parallel none 2>&1 | tee "$data/tests.log"
 summary=$(grep -E 'Total: [0-9]+' "$data/tests.log" | tail -1)

@@ -24,7 +24,7 @@ CREATE TEMP VIEW information_schema_tables AS SELECT name COLLATE NOCASE AS TABL
 CREATE TEMP VIEW information_schema_columns AS SELECT m.name COLLATE NOCASE AS TABLE_NAME, 'dbo' AS TABLE_SCHEMA, p.name COLLATE NOCASE AS COLUMN_NAME, p.cid + 1 AS ORDINAL_POSITION,
     CASE WHEN p.""notnull"" = 1 OR (p.pk = 1 AND upper(p.type) = 'INTEGER') THEN 'NO' ELSE 'YES' END AS IS_NULLABLE,
     CASE WHEN upper(p.type) = 'INTEGER' THEN 'int' ELSE lower(trim(substr(p.type, 1, instr(p.type || '(', '(') - 1))) END AS DATA_TYPE,
-    CASE WHEN instr(p.type, '(') > 0 AND upper(p.type) NOT LIKE '%MAX%' AND upper(p.type) LIKE '%CHAR%' THEN CAST(substr(p.type, instr(p.type, '(') + 1) AS INTEGER)
+    CASE WHEN instr(p.type, '(') > 0 AND upper(p.type) LIKE '%CHAR%' THEN CAST(substr(p.type, instr(p.type, '(') + 1) AS INTEGER)
          WHEN upper(p.type) LIKE '%CHAR%' THEN -1 END AS CHARACTER_MAXIMUM_LENGTH,
     p.dflt_value AS COLUMN_DEFAULT
     FROM main.sqlite_master m JOIN pragma_table_info(m.name) p WHERE m.type = 'table' AND m.name NOT LIKE 'sqlite_%' AND m.name NOT LIKE '\_\_%' ESCAPE '\' ORDER BY m.name, p.cid;

@@ -13,7 +13,7 @@ public static class DdlTranslator
         if (t is SqlDataTypeReference s)
         {
             string name = s.Name.BaseIdentifier.Value.ToLowerInvariant();
-            return s.Parameters.Count == 0 ? name : name + "(" + string.Join(",", s.Parameters.Select(p => p is MaxLiteral ? "max" : p.Value)) + ")";
+            return s.Parameters.Count == 0 ? name : name + "(" + string.Join(",", s.Parameters.Select(p => p is MaxLiteral ? "-1" : p.Value)) + ")";
         }
         string u = t.Name.BaseIdentifier.Value.ToLowerInvariant();
         return u == "sysname" ? "nvarchar(128)" : u;

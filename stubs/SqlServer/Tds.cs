@@ -41,7 +41,7 @@ public sealed class SqlType
             case "varbinary": case "binary": case "image": case "blob": t.Kind = K.VarBinary; t.Max = true; break;
             default:
                 t.Kind = K.NVarChar;
-                t.Max = args.Length > 0 && args[0] == "max" || baseName == "text" || baseName == "ntext" || baseName == "" || args.Length == 0 && baseName != "char" && baseName != "nchar" && baseName != "varchar" && baseName != "nvarchar";
+                t.Max = args.Length > 0 && (args[0] == "max" || args[0] == "-1") || baseName == "text" || baseName == "ntext" || baseName == "" || args.Length == 0 && baseName != "char" && baseName != "nchar" && baseName != "varchar" && baseName != "nvarchar";
                 break;
         }
         return t;
