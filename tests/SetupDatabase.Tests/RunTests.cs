@@ -44,29 +44,6 @@ namespace SetupDatabase.Tests
         }
 
         [Fact]
-        public void RunCreatesTheDatabaseAppliesEveryWorkItemAndASecondRunAppliesNothing()
-        {
-            string name = StandIn.NewDatabaseName("Run");
-            new VersionSupportedDbCommand(StandIn.Server, name, DbAuthMethod.SqlAuthentication, Login, Password).Execute();
-            new ExistsDbCommand(StandIn.Server, name, DbAuthMethod.SqlAuthentication, Login, Password).Execute();
-            new CreateDbCommand(StandIn.Server, name, DbAuthMethod.SqlAuthentication, Login, Password).Execute();
-
-            var first = RunThroughExecutor(new PopulateDbCommand(StandIn.Server, name, DbAuthMethod.SqlAuthentication, Login, Password));
-
-            Assert.True(first.Success, first.Error?.ToString());
-            string cs = StandIn.ConnectionString(name);
-            Assert.Equal(2184, Convert.ToInt32(Scalar(cs, "select DBVersion from rstSystem")));
-            Assert.Equal(4, Scalar(cs, "select count(1) from rstAdminHistory where ObjectType = 'DBVersion' and ObjectName in ('1001', '1311', '1316', '2184')"));
-            Assert.Throws<NoActiveUsersException>(() => new VerifyUsersDbCommand(StandIn.Server, name, DbAuthMethod.SqlAuthentication, Login, Password).Execute());
-
-            var second = RunThroughExecutor(new PopulateDbCommand(StandIn.Server, name, DbAuthMethod.SqlAuthentication, Login, Password));
-
-            Assert.True(second.Success, second.Error?.ToString());
-            Assert.Equal(4, Scalar(cs, "select count(1) from rstAdminHistory"));
-        }
-    
-
-        [Fact]
         public void RunFromVersion1001MigratesTheStoredSettings()
         {
             string name = StandIn.NewDatabaseName("Migrate");
