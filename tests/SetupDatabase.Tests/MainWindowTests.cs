@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Windows.Forms;
 using Xunit;
 
@@ -6,6 +7,23 @@ namespace SetupDatabase.Tests
 {
     public class MainWindowTests
     {
+        [Fact]
+        public void OpensWithTitleAuthenticationChoicesAndTheImportMenu()
+        {
+            using (var window = new WeltaZo.Setup.Database.SetupDatabase())
+            {
+                window.Show();
+                var import = (WeltaZo.Setup.Database.Controls.SplitButton)Ui.Field<Panel>(window, "panel1").Controls[0];
+
+                Assert.Equal("WeltaZo Database - 5.5", window.Text);
+                Assert.Equal(4, Ui.Field<ComboBox>(window, "AuthMethodList").Items.Count);
+                Assert.Equal(new[] { "DHLeC Sort Code Data...", "EAC Data...", "FIM AWB...", "PIT Data...", "-",
+                    "Standard Format LTL Freight Rates...", "Package Rated Generic Carrier Import...", "Generic Special Service Fees...", "Generic Special Service Fee Editor...", "-",
+                    "Index Maintenance", "-", "Bill Of Lading Items...", "Hazmat Items...", "Package Commodities...", "-", "Transit Days...", "-", "WeltaZo Custom..." },
+                    import.ContextMenuStrip.Items.Cast<ToolStripItem>().Select(i => i is ToolStripSeparator ? "-" : i.Text));
+            }
+        }
+
         [Fact]
         public void RunWithoutLoginNameOrPasswordStopsWithItsMessage()
         {
