@@ -4,6 +4,7 @@ using Microsoft.Web.Administration;
 using System;
 using System.Collections.Generic;
 using System.Configuration;
+using System.Data.Common;
 using System.Data.OleDb;
 using System.Data.SqlClient;
 using System.IO;
@@ -348,10 +349,10 @@ namespace WeltaZo.Setup.Database {
                     AuthMethodList.SelectedItem = "Active Directory Password";
                     break;
                 case DbAuthMethod.ActiveDirectoryIntegrated:
-                    AuthMethodList.SelectedItem = "SQL Server Authentication";
+                    AuthMethodList.SelectedItem = "Active Directory Integrated";
                     break;
                 default:
-                    AuthMethodList.SelectedItem = "Active Directory Integrated";
+                    AuthMethodList.SelectedItem = "SQL Server Authentication";
                     break;
             }
         }
@@ -467,7 +468,7 @@ namespace WeltaZo.Setup.Database {
                     if (termconn0101 != null) {
                         // Keys are looked up under two spellings: server or Data Source, and
                         // database or Initial Catalog.
-                        OleDbConnectionStringBuilder builder = new OleDbConnectionStringBuilder(termconn0101.Attribute("connectionString").Value);
+                        DbConnectionStringBuilder builder = new DbConnectionStringBuilder() { ConnectionString = termconn0101.Attribute("connectionString").Value };
 
                         this.ServerList.Text = GetValue(builder, "server");
                         if (string.IsNullOrEmpty(this.ServerList.Text)) {
@@ -481,13 +482,13 @@ namespace WeltaZo.Setup.Database {
                             // Windows authentication
                             this.SetSelectAuthMethod(DbAuthMethod.WindowsAuthentication);
                         }
-                        else if ("Authentication".Equals(GetValue(builder, "ActiveDirectoryPassword"), StringComparison.InvariantCultureIgnoreCase)) {
+                        else if ("ActiveDirectoryPassword".Equals(GetValue(builder, "Authentication"), StringComparison.InvariantCultureIgnoreCase)) {
                             this.SetSelectAuthMethod(DbAuthMethod.ActiveDirectoryPassword);
                         }
-                        else if ("Authentication".Equals(GetValue(builder, "ActiveDirectoryIntegrated"), StringComparison.InvariantCultureIgnoreCase)) {
-                            this.SetSelectAuthMethod(DbAuthMethod.ActiveDirectoryPassword);
+                        else if ("ActiveDirectoryIntegrated".Equals(GetValue(builder, "Authentication"), StringComparison.InvariantCultureIgnoreCase)) {
+                            this.SetSelectAuthMethod(DbAuthMethod.ActiveDirectoryIntegrated);
                         }
-                        else if ("Authentication".Equals(GetValue(builder, "SqlPassword"), StringComparison.InvariantCultureIgnoreCase)) {
+                        else if ("SqlPassword".Equals(GetValue(builder, "Authentication"), StringComparison.InvariantCultureIgnoreCase)) {
                             this.SetSelectAuthMethod(DbAuthMethod.SqlAuthentication);
                         }
                         else {
@@ -515,7 +516,7 @@ namespace WeltaZo.Setup.Database {
         /// <summary>
         /// A missing key yields an empty string.
         /// </summary>
-        private static string GetValue(OleDbConnectionStringBuilder b, string property) {
+        private static string GetValue(DbConnectionStringBuilder b, string property) {
             if (b.TryGetValue(property, out Object value)) {
                 return value.ToString();
             }
