@@ -21,7 +21,7 @@ public sealed class Database
 
     const string Views = @"
 CREATE TEMP VIEW information_schema_tables AS SELECT name COLLATE NOCASE AS TABLE_NAME, 'dbo' AS TABLE_SCHEMA, 'BASE TABLE' AS TABLE_TYPE FROM main.sqlite_master WHERE type = 'table' AND name NOT LIKE 'sqlite_%' AND name NOT LIKE '\_\_%' ESCAPE '\';
-CREATE TEMP VIEW information_schema_columns AS SELECT m.name COLLATE NOCASE AS TABLE_NAME, 'dbo' AS TABLE_SCHEMA, p.name COLLATE NOCASE AS COLUMN_NAME, p.cid + 1 AS ORDINAL_POSITION,
+CREATE TEMP VIEW information_schema_columns AS SELECT m.name COLLATE NOCASE AS TABLE_NAME, 'dbo' AS TABLE_SCHEMA, CAST(p.name AS TEXT) COLLATE NOCASE AS COLUMN_NAME, p.cid + 1 AS ORDINAL_POSITION,
     CASE WHEN p.""notnull"" = 1 OR (p.pk = 1 AND upper(p.type) = 'INTEGER') THEN 'NO' ELSE 'YES' END AS IS_NULLABLE,
     CASE WHEN upper(p.type) = 'INTEGER' THEN 'int' ELSE lower(trim(substr(p.type, 1, instr(p.type || '(', '(') - 1))) END AS DATA_TYPE,
     CASE WHEN instr(p.type, '(') > 0 AND upper(p.type) LIKE '%CHAR%' THEN CAST(substr(p.type, instr(p.type, '(') + 1) AS INTEGER)
@@ -84,7 +84,8 @@ CREATE TEMP VIEW sysconstraints AS SELECT i.rowid AS constid, (SELECT t.rowid FR
             while (r.Read())
             {
                 bool identity = autoincrement && r.GetInt64(3) == 1;
-                list.Add(new ColumnInfo { Name = r.GetString(0), Decl = identity ? "int" : r.GetString(1), NotNull = r.GetInt64(2) == 1 || identity, Identity = identity });
+                string decl = identity ? "int" : r.GetString(1);
+                list.Add(new ColumnInfo { Name = r.GetString(0), Decl = decl.Length == 0 ? null : decl, NotNull = r.GetInt64(2) == 1 || identity, Identity = identity });
             }
         }
         if (list.Count == 0) return null;

@@ -381,7 +381,7 @@ public sealed class Engine
         for (int i = 0; i < reader.FieldCount; i++)
         {
             SqlType t;
-            if (tableCols != null && i < tableCols.Count)
+            if (tableCols != null && i < tableCols.Count && tableCols[i].Decl != null)
             {
                 t = tableCols[i].Type;
                 t.Nullable = !tableCols[i].NotNull;

@@ -43,6 +43,7 @@ public sealed class Session : IDisposable
             }
             catch (Exception ex)
             {
+                Console.Error.WriteLine($"session {Spid}: {ex}");
                 w = new TdsWriter();
                 w.Message(true, 50000, 16, ex.Message, "standin");
                 w.Done(0xFD, TdsWriter.DoneError, 0);

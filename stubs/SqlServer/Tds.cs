@@ -242,7 +242,8 @@ public sealed class TdsWriter
         }
     }
 
-    public static int DecimalLength(int precision) => precision <= 9 ? 5 : precision <= 19 ? 9 : precision <= 28 ? 13 : 17;
+    /// <summary>Always the widest form: SqlBulkCopy writes 17 bytes whatever length it was told.</summary>
+    public static int DecimalLength(int precision) => 17;
 
     public void TypeInfo(SqlType c)
     {

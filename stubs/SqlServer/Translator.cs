@@ -466,7 +466,7 @@ public sealed class Translator
                 return "CASE" + string.Concat(sc.WhenClauses.Select(w => " WHEN " + Bool(w.WhenExpression, s) + " THEN " + Expr(w.ThenExpression, s)))
                     + (sc.ElseExpression != null ? " ELSE " + Expr(sc.ElseExpression, s) : "") + " END";
             case SimpleCaseExpression sc:
-                return "CASE " + Expr(sc.InputExpression, s) + string.Concat(sc.WhenClauses.Select(w => " WHEN " + Expr(w.WhenExpression, s) + " THEN " + Expr(w.ThenExpression, s)))
+                return "CASE " + Expr(sc.InputExpression, s) + " COLLATE NOCASE" + string.Concat(sc.WhenClauses.Select(w => " WHEN " + Expr(w.WhenExpression, s) + " THEN " + Expr(w.ThenExpression, s)))
                     + (sc.ElseExpression != null ? " ELSE " + Expr(sc.ElseExpression, s) : "") + " END";
             case ScalarSubquery sq: return "(" + Query(sq.QueryExpression, s, null, null) + ")";
             case FunctionCall f: return Function(f, s);
@@ -549,7 +549,7 @@ public sealed class Translator
                         BooleanComparisonType.NotGreaterThan => " <= ",
                         _ => throw new NotSupportedException(c.ComparisonType.ToString())
                     };
-                    return l + op + r;
+                    return l + op + r + " COLLATE NOCASE";
                 }
             case BooleanBinaryExpression bb:
                 return Bool(bb.FirstExpression, s) + (bb.BinaryExpressionType == BooleanBinaryExpressionType.And ? " AND " : " OR ") + Bool(bb.SecondExpression, s);
@@ -557,7 +557,7 @@ public sealed class Translator
             case BooleanParenthesisExpression p: return "(" + Bool(p.Expression, s) + ")";
             case BooleanIsNullExpression isn: return Expr(isn.Expression, s) + (isn.IsNot ? " IS NOT NULL" : " IS NULL");
             case InPredicate inp:
-                return Expr(inp.Expression, s) + (inp.NotDefined ? " NOT IN (" : " IN (")
+                return Expr(inp.Expression, s) + " COLLATE NOCASE" + (inp.NotDefined ? " NOT IN (" : " IN (")
                     + (inp.Subquery != null ? Query(inp.Subquery.QueryExpression, s, null, null) : string.Join(", ", inp.Values.Select(v => Expr(v, s)))) + ")";
             case LikePredicate like:
                 return (like.NotDefined ? "NOT " : "") + "like(" + Expr(like.SecondExpression, s) + ", " + Expr(like.FirstExpression, s) + ")";
