@@ -403,7 +403,7 @@ public sealed class Engine
     static SqlType Infer(List<object[]> rows, int i)
     {
         var values = rows.Select(r => r[i]).Where(v => v != null && !(v is DBNull)).ToList();
-        if (values.Count == 0) return SqlType.Of(SqlType.K.Int);
+        if (values.Count == 0) return SqlType.Of(SqlType.K.NVarChar);
         if (values.All(v => v is long)) return SqlType.Of(values.All(v => (long)v >= int.MinValue && (long)v <= int.MaxValue) ? SqlType.K.Int : SqlType.K.BigInt);
         if (values.All(v => v is long || v is double)) return SqlType.Of(SqlType.K.Float);
         if (values.All(v => v is string s && CanonicalDate.IsMatch(s))) return SqlType.Of(SqlType.K.DateTime);

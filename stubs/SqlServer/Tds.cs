@@ -189,7 +189,7 @@ public sealed class TdsReader
     }
 
     decimal ReadMoney8() { long hi = I32(); long lo = U32(); return ((hi << 32) | lo) / 10000m; }
-    DateTime ReadDateTime8() { int days = I32(); uint ticks = U32(); return new DateTime(1900, 1, 1).AddDays(days).AddMilliseconds(ticks * 10.0 / 3.0); }
+    DateTime ReadDateTime8() { int days = I32(); uint ticks = U32(); return new DateTime(1900, 1, 1).AddDays(days).AddMilliseconds(Math.Round(ticks * 10.0 / 3.0)); }
 }
 
 /// <summary>Builds a server message as a byte buffer; Session splits it into packets.</summary>

@@ -370,9 +370,19 @@ public sealed class Translator
                     case "getdate": case "dateadd": return "datetime";
                     case "datediff": case "len": case "isnumeric": return "int";
                     case "max": case "min": case "isnull": case "sum": return f.Parameters.Count > 0 ? TypeOf(f.Parameters[0], scope) : null;
+                    case "char": case "space": case "replicate": case "ltrim": case "rtrim": case "upper": case "lower": case "substring": case "quotename": return "varchar";
                 }
                 return null;
             case CoalesceExpression co: return TypeOf(co.Expressions[0], scope);
+            case NullIfExpression ni: return TypeOf(ni.FirstExpression, scope);
+            case SearchedCaseExpression sc: return sc.WhenClauses.Select(w => TypeOf(w.ThenExpression, scope)).FirstOrDefault(t => t != null) ?? (sc.ElseExpression == null ? null : TypeOf(sc.ElseExpression, scope));
+            case SimpleCaseExpression sc: return sc.WhenClauses.Select(w => TypeOf(w.ThenExpression, scope)).FirstOrDefault(t => t != null) ?? (sc.ElseExpression == null ? null : TypeOf(sc.ElseExpression, scope));
+            case BinaryExpression b when b.BinaryExpressionType == BinaryExpressionType.Add:
+                {
+                    string l = TypeOf(b.FirstExpression, scope), r = TypeOf(b.SecondExpression, scope);
+                    return l != null && SqlType.Parse(l).IsText || r != null && SqlType.Parse(r).IsText ? "varchar" : l ?? r;
+                }
+            case LeftFunctionCall: case RightFunctionCall: return "varchar";
             case StringLiteral: return "varchar";
             case IntegerLiteral: return "int";
             case VariableReference v: return variables.TryGetValue(v.Name, out var val) && val is DateTime ? "datetime" : val is string ? "varchar" : null;

@@ -1,0 +1,83 @@
+using System;
+using System.Linq;
+using System.Windows.Forms;
+using WeltaZo.Setup.Database.Import;
+using Xunit;
+
+namespace SetupDatabase.Tests
+{
+    public class FeeTests
+    {
+        /// <summary>Generic carrier GEN (9001), service GND and three special services, each with a current fee.</summary>
+        static string Seed(string prefix)
+        {
+            string cs = DialogTests.NewWeltaZoDatabase(prefix);
+            RunTests.Scalar(cs, @"insert into rstCarriers (CarrierID, CarrierAbbreviation, CarrierName) values (9001, 'GEN', 'Generic');
+                insert into rstCarrierServices (Carrier_ID, ServiceCode, ServiceName) values (9001, 'GND', 'Ground');
+                insert into rstSpecialServices (SpecialServiceName, Carrier_ID, ShipmentPackageFlag) values ('Residential', 9001, 'S');
+                insert into rstSpecialServices (SpecialServiceName, Carrier_ID, ShipmentPackageFlag) values ('Saturday', 9001, 'P');
+                insert into rstSpecialServices (SpecialServiceName, Carrier_ID, ShipmentPackageFlag) values ('Signature', 9001, 'P');
+                insert into rstCarrierServicesSpecialServices (CarrierService_ID, SpecialService_ID) values (1, 1);
+                insert into rstCarrierServicesSpecialServices (CarrierService_ID, SpecialService_ID) values (1, 2);
+                insert into rstCarrierServicesSpecialServices (CarrierService_ID, SpecialService_ID) values (1, 3);
+                insert into rstSpecialServicesPubRates (CarrierServiceSpecialService_ID, MinimumAmount, MaximumAmount, ChargeType, ChargeFee, ChargeUnit, MinimumCharge, MaximumCharge, CalculationField, EffectiveDate)
+                    select CarrierServiceSpecialServiceID, -1, -1, 'P', 2, 1, 1, 10, 'Freight', '1/1/2020' from rstCarrierServicesSpecialServices");
+            return cs;
+        }
+
+        [Fact]
+        public void ImportExpiresAndReplacesOnlyTheFeesInTheFile()
+        {
+            string cs = Seed("Fees");
+            using (var dialog = new GenericSpecialServiceFees(cs))
+            {
+                dialog.Show();
+                const string header = "CarrierAbbreviation,ServiceCode,SpecialServiceName,ShipmentPackageFlag,ChargeFee,MinimumCharge,MaximumCharge,ChargeType";
+                string file = System.IO.Path.GetTempFileName();
+
+                System.IO.File.WriteAllLines(file, new[] { header, "GEN,GND,Residential,S,4.25,NA,NA,Percentage", "GEN,GND,Saturday,X,3,1,2,Percentage" });
+                dialog.RateFileSelected(file);
+                Ui.Field<RadioButton>(dialog, "FileImport").Checked = true;
+                var refused = Ui.Drive(() => Ui.Call(dialog, "Run_Click", null, EventArgs.Empty));
+                System.IO.File.WriteAllLines(file, new[] { header, "\"GEN\",\"GND\",\"Residential\",\"S\",4.25,NA,NA,Percentage", "GEN,GND,Saturday,P,3.50,1,7,Percentage" });
+                var imported = Ui.Drive(() => Ui.Call(dialog, "Run_Click", null, EventArgs.Empty));
+
+                Assert.Equal("Generic Special Service Fees: Shipment Package Flag is not a valid value. Must be S or P", refused.Single());
+                Assert.Equal("Import: Import complete. 2 successfully imported.", imported.Single());
+                Func<int, string, object> current = (id, column) => RunTests.Scalar(cs, "select " + column + " from rstSpecialServicesPubRates where ExpirationDate is null and CarrierServiceSpecialService_ID = " + id);
+                Assert.Equal(new object[] { 4.25m, -1m, -1m, 3.5m, 1m, 7m, 2m, 1m, 10m },
+                    new[] { 1, 2, 3 }.SelectMany(id => new[] { "ChargeFee", "MinimumCharge", "MaximumCharge" }.Select(c => current(id, c))));
+                Assert.Equal(2, RunTests.Scalar(cs, "select count(1) from rstSpecialServicesPubRates where ExpirationDate is not null"));
+            }
+        }
+    
+        static string[] Shown(string cs)
+        {
+            using (var editor = new GenericSpecialServiceFeeEditor(cs))
+            {
+                editor.Show();
+                return Ui.Field<ListView>(editor, "CurrentAndFutureDataListView").Items.Cast<ListViewItem>().Select(i => i.SubItems[2].Text + "/" + i.SubItems[3].Text + "/" + i.SubItems[4].Text).ToArray();
+            }
+        }
+
+        [Fact]
+        public void EditorSavesAnEditThatShowsOnReopening()
+        {
+            string cs = Seed("Editor");
+            string[] before = Shown(cs);
+            using (var editor = new GenericSpecialServiceFeeEditor(cs))
+            {
+                editor.Show();
+                Ui.Field<ListView>(editor, "CurrentAndFutureDataListView").Items[0].Selected = true;
+                var seen = Ui.Drive(() => Ui.Call(editor, "CurrentAndFutureDataListView_DoubleClick", null, EventArgs.Empty),
+                    child => { Ui.Field<TextBox>(child, "ChargeFee").Text = "7.5"; Ui.Click(child, "Save"); },
+                    box => Ui.Click(box, "Yes"));
+                Assert.Equal("Apply Changes: Apply changes and update special service values?", seen[1]);
+            }
+
+            Assert.Equal(new[] { "2.00/1.00/10.00" }, before);
+            Assert.Equal(new[] { "7.50/1.00/10.00" }, Shown(cs));
+            Assert.Equal(1, RunTests.Scalar(cs, "select count(1) from rstSpecialServicesPubRates where CarrierServiceSpecialService_ID = 1 and ExpirationDate is not null"));
+        }
+    }
+}
