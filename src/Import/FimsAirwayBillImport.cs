@@ -34,7 +34,8 @@ namespace WeltaZo.Setup.Database.Import
 		}
 
 		/// <summary>
-		/// Blank lines are skipped.
+		/// Blank lines are skipped; a line with more than one field stops the import before the
+		/// transaction starts.
 		/// </summary>
 		public void LoadAirwayBills(string path)
 		{
@@ -45,7 +46,11 @@ namespace WeltaZo.Setup.Database.Import
 				while (!parser.EndOfStream)
 				{
 					var row = parser.GetNextRow();
-					if (row.Length > 0 && row[0].Trim().Length > 0)
+					if (row.Length > 1)
+					{
+						throw new Exception("Invalid data row: " + string.Join(",", row));
+					}
+					if (row.Length == 1 && row[0].Trim().Length > 0)
 					{
 						data.Rows.Add(row[0].Trim());
 					}

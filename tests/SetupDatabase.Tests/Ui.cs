@@ -39,7 +39,8 @@ namespace SetupDatabase.Tests
             var timer = new Timer { Interval = 50 };
             timer.Tick += (s, e) =>
             {
-                var dialog = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Visible && f.Modal && !handled.Contains(f));
+                // Progress windows close by themselves; nobody answers them.
+                var dialog = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Visible && f.Modal && !handled.Contains(f) && !f.Text.StartsWith("Progress"));
                 if (dialog == null) return;
                 handled.Add(dialog);
                 seen.Add(dialog.Text + ": " + Text(dialog));
