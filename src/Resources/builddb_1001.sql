@@ -54,6 +54,10 @@ CREATE TABLE rstCarriers (
 )
 GO
 INSERT INTO rstCarriers (CarrierID, CarrierAbbreviation, CarrierName) VALUES (10, 'EAC', 'EAC')
+INSERT INTO rstCarriers (CarrierID, CarrierAbbreviation, CarrierName) VALUES (1, 'UPS', 'UPS')
+INSERT INTO rstCarriers (CarrierID, CarrierAbbreviation, CarrierName, ServiceIndicator) VALUES (2, 'FDX', 'FedEx', 'I')
+INSERT INTO rstCarriers (CarrierID, CarrierAbbreviation, CarrierName) VALUES (11, 'PIT', 'PIT')
+INSERT INTO rstCarriers (CarrierID, CarrierAbbreviation, CarrierName) VALUES (12, 'CAL', 'OnTrac')
 GO
 CREATE TABLE rstCarrierServices (
     CarrierServiceID int IDENTITY(1,1) NOT NULL,
@@ -62,6 +66,8 @@ CREATE TABLE rstCarrierServices (
     ServiceName varchar(50) NOT NULL,
     ExpirationDate datetime NULL
 )
+GO
+INSERT INTO rstCarrierServices (Carrier_ID, ServiceCode, ServiceName) VALUES (1, 'UPSG', 'UPS Ground')
 GO
 CREATE TABLE rstSpecialServices (
     SpecialServiceID int IDENTITY(1,1) NOT NULL,

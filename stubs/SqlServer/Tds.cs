@@ -245,8 +245,16 @@ public sealed class TdsWriter
     /// <summary>Always the widest form: SqlBulkCopy writes 17 bytes whatever length it was told.</summary>
     public static int DecimalLength(int precision) => 17;
 
+    /// <summary>SQL Server's fixed-length type for a NOT NULL column, which has no length byte.</summary>
+    static int Fixed(SqlType c) => c.Nullable ? 0 : c.Kind switch
+    {
+        SqlType.K.Int => 0x38, SqlType.K.BigInt => 0x7F, SqlType.K.SmallInt => 0x34, SqlType.K.TinyInt => 0x30, SqlType.K.Bit => 0x32,
+        SqlType.K.Float => 0x3E, SqlType.K.Real => 0x3B, SqlType.K.Money => 0x3C, SqlType.K.DateTime => 0x3D, _ => 0
+    };
+
     public void TypeInfo(SqlType c)
     {
+        if (Fixed(c) != 0) { U8(Fixed(c)); return; }
         switch (c.Kind)
         {
             case SqlType.K.Int: U8(0x26); U8(4); break;
@@ -268,6 +276,14 @@ public sealed class TdsWriter
     public void Value(SqlType c, object v)
     {
         bool isNull = v == null || v is DBNull;
+        if (Fixed(c) != 0)
+        {
+            // The same bytes as the nullable form without its length byte.
+            var w = new TdsWriter();
+            w.Value(new SqlType { Kind = c.Kind, Nullable = true }, v);
+            Ms.Write(w.Ms.ToArray(), 1, (int)w.Ms.Length - 1);
+            return;
+        }
         switch (c.Kind)
         {
             case SqlType.K.Int: case SqlType.K.BigInt: case SqlType.K.SmallInt: case SqlType.K.TinyInt:
