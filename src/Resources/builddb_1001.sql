@@ -220,6 +220,26 @@ CREATE TABLE rstSpecialServicesCorpRates (
     ExpirationDate datetime NULL
 )
 GO
+CREATE TABLE rstFreightPubRates (
+    FreightCompany varchar(50) NOT NULL,
+    OriginCountry_ID int NOT NULL,
+    OriginZipStart varchar(10) NOT NULL,
+    OriginZipEnd varchar(10) NOT NULL,
+    ShipToCountry_ID int NOT NULL,
+    ShipToZipStart varchar(10) NOT NULL,
+    ShipToZipEnd varchar(10) NOT NULL,
+    FreightClass varchar(5) NOT NULL,
+    ShipWeightFrom int NOT NULL,
+    ShipWeightTo int NOT NULL,
+    FreightPubRate money NULL,
+    MinimumCharge money NULL,
+    EffectiveDate datetime NOT NULL,
+    ExpirationDate datetime NULL,
+    CONSTRAINT PK_rstFreightPubRates PRIMARY KEY CLUSTERED (OriginCountry_ID, OriginZipStart, ShipToCountry_ID, ShipToZipStart, FreightClass, ShipWeightFrom, EffectiveDate, FreightCompany)
+)
+GO
+CREATE INDEX IX_rstFreightPubRates ON rstFreightPubRates (FreightCompany, OriginZipStart, ShipToZipStart)
+GO
 CREATE TABLE rstZones (
     ZoneID int NOT NULL,
     CarrierService_ID int NOT NULL,

@@ -99,8 +99,8 @@ public sealed class TdsReader
             case 0xE7: case 0xEF: case 0xA7: case 0xAF:
                 len = U16(); Bytes(5); t.Kind = SqlType.K.NVarChar; t.Max = len == 0xFFFF; break;
             case 0xA5: case 0xAD: len = U16(); t.Kind = SqlType.K.VarBinary; t.Max = len == 0xFFFF; break;
-            case 0x63: case 0x23: case 0x22: // ntext, text, image
-                I32(); if (ty != 0x22) Bytes(5); int parts = U8(); for (int i = 0; i < parts; i++) UsVarChar();
+            case 0x63: case 0x23: case 0x22: // ntext, text, image: as SqlClient sends a long RPC parameter
+                I32(); if (ty != 0x22) Bytes(5);
                 t.Kind = ty == 0x22 ? SqlType.K.VarBinary : SqlType.K.NVarChar; len = -1; break;
             default: throw new NotSupportedException($"TDS type 0x{ty:X2}");
         }
@@ -125,7 +125,8 @@ public sealed class TdsReader
             case 0x3A: { int days = U16(); int mins = U16(); return new DateTime(1900, 1, 1).AddDays(days).AddMinutes(mins); }
             case 0x63: case 0x23: case 0x22:
                 {
-                    int tp = U8(); if (tp == 0) return null; Bytes(tp); Bytes(8); int n = I32();
+                    int n = I32();
+                    if (n == -1) return null;
                     var raw = Bytes(n); return ty == 0x22 ? raw : ty == 0x63 ? Encoding.Unicode.GetString(raw) : Encoding.Latin1.GetString(raw);
                 }
         }
