@@ -324,6 +324,28 @@ CREATE TABLE rstAreaSurcharge (
     SurchargeDescription varchar(50) NULL
 )
 GO
+CREATE TABLE rstUpsBasicDDU (
+    ShipToZIP varchar(5) NOT NULL,
+    Address varchar(60) NULL,
+    City varchar(30) NULL,
+    [State] varchar(2) NULL,
+    DDUZIP varchar(5) NULL,
+    DDUZIP4 varchar(4) NULL,
+    EffectiveDate datetime NOT NULL,
+    ExpirationDate datetime NULL
+)
+GO
+CREATE TABLE rstUpsBasicPoBoxDDU (
+    ShipToZIP varchar(5) NOT NULL,
+    Address varchar(60) NULL,
+    City varchar(30) NULL,
+    [State] varchar(2) NULL,
+    DDUZIP varchar(5) NULL,
+    DDUZIP4 varchar(4) NULL,
+    EffectiveDate datetime NOT NULL,
+    ExpirationDate datetime NULL
+)
+GO
 CREATE TABLE rstFimsAirwayBill (
     AirwayBillNumber varchar(50) NOT NULL
 )
