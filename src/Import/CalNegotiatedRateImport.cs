@@ -45,7 +45,7 @@ namespace WeltaZo.Setup.Database.Import
 			EnableButtons(toggleItems, false);
 			try
 			{
-				string standardFile = Path.Combine(Path.GetTempPath(), Path.GetFileNameWithoutExtension(RateFile.Text) + ".standard.csv");
+				string standardFile = Path.GetTempFileName();
 				new CalNegotiatedRateHelper().ConvertToStandardFormat(RateFile.Text, standardFile);
 				using (var import = new StandardFormatRateImport(this.connectionString, "CAL", standardFile))
 				{

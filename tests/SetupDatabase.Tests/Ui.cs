@@ -12,11 +12,19 @@ namespace SetupDatabase.Tests
     /// </summary>
     public static class Ui
     {
-        public static T Field<T>(object form, string name) =>
-            (T)form.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(form);
+        public static T Field<T>(object form, string name)
+        {
+            var type = form.GetType();
+            while (type.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly) == null) type = type.BaseType;
+            return (T)type.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly).GetValue(form);
+        }
 
-        public static void Call(object form, string method, params object[] args) =>
-            form.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).Invoke(form, args);
+        public static void Call(object form, string method, params object[] args)
+        {
+            var type = form.GetType();
+            while (type.GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly) == null) type = type.BaseType;
+            type.GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly).Invoke(form, args);
+        }
 
         /// <summary>The text of a message box.</summary>
         public static string Text(Form box)
