@@ -197,7 +197,7 @@ namespace WeltaZo.Setup.Database.Import
 		{
 			if (this.Status.InvokeRequired)
 			{
-				this.Invoke(new UpdateStatusCallback(UpdateStatus), new object[] { message });
+				this.Status.Invoke(new UpdateStatusCallback(UpdateStatus), new object[] { message });
 				return;
 			}
 			this.Status.Text = message;

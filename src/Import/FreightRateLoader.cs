@@ -208,7 +208,7 @@ namespace WeltaZo.Setup.Database.Import
             // updated on the UI thread.
             if (Status.InvokeRequired)
             {
-                Invoke(new UpdateStatusCallback(UpdateStatus), message);
+                Status.Invoke(new UpdateStatusCallback(UpdateStatus), message);
                 return;
             }
 
