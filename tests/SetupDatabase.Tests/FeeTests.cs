@@ -60,24 +60,36 @@ namespace SetupDatabase.Tests
             }
         }
 
-        [Fact]
-        public void EditorSavesAnEditThatShowsOnReopening()
+        static string[] Edit(string cs, int row, string fee)
         {
-            string cs = Seed("Editor");
-            string[] before = Shown(cs);
             using (var editor = new GenericSpecialServiceFeeEditor(cs))
             {
                 editor.Show();
-                Ui.Field<ListView>(editor, "CurrentAndFutureDataListView").Items[0].Selected = true;
-                var seen = Ui.Drive(() => Ui.Call(editor, "CurrentAndFutureDataListView_DoubleClick", null, EventArgs.Empty),
-                    child => { Ui.Field<TextBox>(child, "ChargeFee").Text = "7.5"; Ui.Click(child, "Save"); },
-                    box => Ui.Click(box, "Yes"));
-                Assert.Equal("Apply Changes: Apply changes and update special service values?", seen[1]);
+                Ui.Field<ListView>(editor, "CurrentAndFutureDataListView").Items[row].Selected = true;
+                return Ui.Drive(() => Ui.Call(editor, "CurrentAndFutureDataListView_DoubleClick", null, EventArgs.Empty),
+                    child => { Ui.Field<TextBox>(child, "ChargeFee").Text = fee; Ui.Click(child, "Save"); },
+                    box => Ui.Click(box, "Yes")).ToArray();
             }
+        }
 
-            Assert.Equal(new[] { "2.00/1.00/10.00" }, before);
-            Assert.Equal(new[] { "7.50/1.00/10.00" }, Shown(cs));
+        [Fact]
+        public void EditorExpiresACurrentFeeAndUpdatesAFutureFeeInPlace()
+        {
+            string cs = Seed("Editor");
+            RunTests.Scalar(cs, @"insert into rstSpecialServicesPubRates (CarrierServiceSpecialService_ID, MinimumAmount, MaximumAmount, ChargeType, ChargeFee, ChargeUnit, MinimumCharge, MaximumCharge, CalculationField, EffectiveDate, ExpirationDate)
+                values (1, -1, -1, 'P', 3, 1, 1, 10, 'Freight', '1/1/2099', null)");
+            string[] before = Shown(cs);
+
+            var current = Edit(cs, 0, "7.5");
+            string[] afterCurrent = Shown(cs);
+            Edit(cs, 0, "8.25");
+
+            Assert.Equal(new[] { "2.00/1.00/10.00", "3.00/1.00/10.00" }, before);
+            Assert.Equal("Apply Changes: Apply changes and update special service values?", current[1]);
+            Assert.Equal(new[] { "3.00/1.00/10.00", "7.50/1.00/10.00" }, afterCurrent.OrderBy(x => x));
+            Assert.Contains("8.25/1.00/10.00", Shown(cs));
             Assert.Equal(1, RunTests.Scalar(cs, "select count(1) from rstSpecialServicesPubRates where CarrierServiceSpecialService_ID = 1 and ExpirationDate is not null"));
+            Assert.Equal(3, RunTests.Scalar(cs, "select count(1) from rstSpecialServicesPubRates where CarrierServiceSpecialService_ID = 1"));
         }
     }
 }

@@ -25,6 +25,23 @@ namespace SetupDatabase.Tests
         }
 
         [Fact]
+        public void ClosingBeforeAnythingRanAsksFirst()
+        {
+            using (var window = new WeltaZo.Setup.Database.SetupDatabase())
+            {
+                window.Show();
+                var kept = Ui.Drive(window.Close, box => Ui.Click(box, "No"));
+                bool visibleAfterNo = window.Visible;
+                var closed = Ui.Drive(window.Close, box => Ui.Click(box, "Yes"));
+
+                Assert.StartsWith("Close WeltaZo Database Setup: Close without applying changes?", kept.Single());
+                Assert.True(visibleAfterNo);
+                Assert.Single(closed);
+                Assert.True(window.IsDisposed || !window.Visible);
+            }
+        }
+
+        [Fact]
         public void RunWithoutLoginNameOrPasswordStopsWithItsMessage()
         {
             using (var window = new WeltaZo.Setup.Database.SetupDatabase())
