@@ -8,20 +8,9 @@ namespace SqlServerStandIn;
 
 public static class DdlTranslator
 {
-    static string Decl(DataTypeReference t)
-    {
-        if (t is SqlDataTypeReference s)
-        {
-            string name = s.Name.BaseIdentifier.Value.ToLowerInvariant();
-            return s.Parameters.Count == 0 ? name : name + "(" + string.Join(",", s.Parameters.Select(p => p is MaxLiteral ? "-1" : p.Value)) + ")";
-        }
-        string u = t.Name.BaseIdentifier.Value.ToLowerInvariant();
-        return u == "sysname" ? "nvarchar(128)" : u;
-    }
-
     static string Column(ColumnDefinition c, Translator tr, List<string> indexes, string table)
     {
-        string decl = Decl(c.DataType);
+        string decl = Translator.DataType(c.DataType);
         var sb = new StringBuilder(Translator.Q(c.ColumnIdentifier.Value)).Append(' ');
         if (c.IdentityOptions != null) return sb.Append("INTEGER PRIMARY KEY AUTOINCREMENT").ToString();
         sb.Append(decl);

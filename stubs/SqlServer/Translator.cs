@@ -327,26 +327,11 @@ public sealed class Translator
 
     string Column(ColumnReferenceExpression c, Scope scope)
     {
-        var ids = c.MultiPartIdentifier.Identifiers;
-        string name = ids.Last().Value;
         if (c.ColumnType != ColumnType.Regular) throw new NotSupportedException(c.ColumnType.ToString());
-        if (ids.Count == 1)
-        {
-            for (var s = scope; s != null; s = s.Parent)
-            {
-                var src = s.Sources.FirstOrDefault(x => x.Columns.Any(n => n.Equals(name, StringComparison.OrdinalIgnoreCase)));
-                if (src != null) return Q(src.Exposed) + "." + Q(name);
-            }
-            return Q(name);
-        }
-        string qualifier = ids[ids.Count - 2].Value;
-        for (var s = scope; s != null; s = s.Parent)
-        {
-            var src = s.Sources.FirstOrDefault(x => x.Exposed.Equals(qualifier, StringComparison.OrdinalIgnoreCase))
-                ?? s.Sources.FirstOrDefault(x => qualifier.Equals(x.Table, StringComparison.OrdinalIgnoreCase));
-            if (src != null) return Q(src.Exposed) + "." + Q(name);
-        }
-        return Q(qualifier) + "." + Q(name);
+        var ids = c.MultiPartIdentifier.Identifiers;
+        var src = Find(c, scope);
+        if (src != null) return Q(src.Exposed) + "." + Q(ids.Last().Value);
+        return ids.Count == 1 ? Q(ids[0].Value) : Q(ids[ids.Count - 2].Value) + "." + Q(ids.Last().Value);
     }
 
     /// <summary>The declared type an expression yields, where it can be told; null otherwise.</summary>
@@ -407,13 +392,14 @@ public sealed class Translator
     string Hint(Source src, string column) =>
         src.Table == null ? null : db.Columns(src.Table)?.FirstOrDefault(x => x.Name.Equals(column, StringComparison.OrdinalIgnoreCase))?.Decl;
 
-    static string DataType(DataTypeReference t)
+    /// <summary>A declared type as text; (max) is written (-1), which SQLite accepts in a column type.</summary>
+    public static string DataType(DataTypeReference t)
     {
         if (t is SqlDataTypeReference s)
         {
             string name = s.Name.BaseIdentifier.Value.ToLowerInvariant();
             if (s.Parameters.Count == 0) return name;
-            return name + "(" + string.Join(",", s.Parameters.Select(p => p is MaxLiteral ? "max" : p.Value)) + ")";
+            return name + "(" + string.Join(",", s.Parameters.Select(p => p is MaxLiteral ? "-1" : p.Value)) + ")";
         }
         string u = t.Name.BaseIdentifier.Value.ToLowerInvariant();
         return u == "sysname" ? "nvarchar(128)" : u;

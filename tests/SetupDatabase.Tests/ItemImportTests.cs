@@ -19,13 +19,6 @@ namespace SetupDatabase.Tests
             return Ui.Drive(() => Ui.Call(dialog, "Run_Click", null, EventArgs.Empty));
         }
 
-        static string Csv(params string[] lines)
-        {
-            string path = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".csv");
-            File.WriteAllLines(path, lines);
-            return path;
-        }
-
         /// <summary>Runs the three exports and returns the new files' lines, in action order.</summary>
         static List<string[]> Exports(ItemImport dialog, string friendlyName, string tableName)
         {
@@ -60,9 +53,9 @@ namespace SetupDatabase.Tests
                 c == "SiteName" ? site : c == header.Split(',')[1] ? id : c == firstNumber ? number : values.ContainsKey(c) ? values[c]
                 : types[c] == "bit" ? "False" : types[c] == "varchar" || types[c] == "char" ? "v" : types[c] == "datetime" ? "" : "1"));
 
-            var appended = Run(dialog, "FileImport", Csv(header, row("Main", "A1", "2"), row("Main", "A2", "3"), row("West", "W1", "4")));
-            var replaced = Run(dialog, "FileImport", Csv(header, row("Main", "A3", "5")), replace: true);
-            var refused = types[firstNumber] == "varchar" ? null : Run(dialog, "FileImport", Csv(header, row("Main", "A4", "many")));
+            var appended = Run(dialog, "FileImport", LoaderTests.File(header, row("Main", "A1", "2"), row("Main", "A2", "3"), row("West", "W1", "4")));
+            var replaced = Run(dialog, "FileImport", LoaderTests.File(header, row("Main", "A3", "5")), replace: true);
+            var refused = types[firstNumber] == "varchar" ? null : Run(dialog, "FileImport", LoaderTests.File(header, row("Main", "A4", "many")));
             var exports = Exports(dialog, friendlyName, tableName);
 
             Assert.Equal(new[] { "ColumnName,DataType,MaxLength,Nullable", "SiteName,varchar,50,Not Null" }, empty[0].Take(2));
