@@ -46,11 +46,9 @@ public sealed class Translator
 
     public string Select(SelectStatement s, out List<string> hints)
     {
-        var sb = new StringBuilder();
         if (s.WithCtesAndXmlNamespaces != null) throw new NotSupportedException("WITH");
         hints = new List<string>();
-        sb.Append(Query(s.QueryExpression, new Scope(null), null, hints));
-        return sb.ToString();
+        return Query(s.QueryExpression, new Scope(null), null, hints);
     }
 
     public string Insert(InsertSpecification ins)
@@ -259,7 +257,6 @@ public sealed class Translator
                 }
             case QueryDerivedTable d:
                 {
-                    var inner = new List<string>();
                     string sql = Query(d.QueryExpression, scope.Parent, null, null);
                     var cols = d.Columns.Count > 0 ? d.Columns.Select(c => c.Value).ToList() : OutputNames(d.QueryExpression, scope.Parent);
                     scope.Sources.Add(new Source { Exposed = d.Alias.Value, Table = null, Columns = cols });
