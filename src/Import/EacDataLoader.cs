@@ -181,17 +181,9 @@ namespace WeltaZo.Setup.Database.Import
                 try
                 {
 
-                    // A route file is loaded only if its name has a third, service part. Otherwise
-                    // GetKnownServcieName returns "" and the file is skipped.
-                    foreach (string s in Routes.Keys)
-                    {
-                        service = GetKnownServcieName(s);
-
-                        if (service != "")
-                        {
-                            // The staging table is dropped and recreated for each route file, so
-                            // it holds only the rows of the file just loaded.
-                            const string routeTempTable = @"
+                    // The staging table is created once, empty, so it holds the rows of every
+                    // route file of this load.
+                    const string routeTempTable = @"
                                 if exists (SELECT 1 FROM INFORMATION_SCHEMA.TABLES WHERE TABLE_NAME = 'tmp_RouteEAC') begin
 	                                drop table [tmp_RouteEAC]
                                 end; 
@@ -207,8 +199,16 @@ namespace WeltaZo.Setup.Database.Import
 	                                [SiteAccountID] int  NOT NULL
                                 )
                             ";
-                            l.Execute(routeTempTable);
+                    l.Execute(routeTempTable);
 
+                    // A route file is loaded only if its name has a third, service part. Otherwise
+                    // GetKnownServcieName returns "" and the file is skipped.
+                    foreach (string s in Routes.Keys)
+                    {
+                        service = GetKnownServcieName(s);
+
+                        if (service != "")
+                        {
                             l.Load("tmp_RouteEAC", DBHelper.RouteTable(GetServiceID(service), pathToList + makeFileName(s), date, siteAccountID));
                         }
                     }

@@ -33,26 +33,30 @@ namespace SetupDatabase.Tests
         {
             string cs = DialogTests.NewWeltaZoDatabase("Eac");
             RunTests.Scalar(cs, @"insert into rstCarrierServices (Carrier_ID, ServiceCode, ServiceName) values (10, 'GND', 'Ground');
+                insert into rstCarrierServices (Carrier_ID, ServiceCode, ServiceName) values (10, 'PRI', 'Priority');
                 insert into rstSpecialServices (SpecialServiceName, Carrier_ID) values ('Collect On Delivery', 10);
                 insert into rstSpecialServices (SpecialServiceName, Carrier_ID) values ('Fuel Surcharge', 10);
                 insert into rstCarrierServicesSpecialServices (CarrierService_ID, SpecialService_ID) select 2, SpecialServiceID from rstSpecialServices;
                 insert into rstSites (SiteName, SiteZip, RatingOriginZip) values ('Main', '30301', '30302');
                 insert into rstSiteCarriers (Site_ID, Carrier_ID) values (1, 10);
                 insert into rstSiteAccounts (Site_ID, SiteCarrier_ID, AccountNumber, AccountName) values (1, 1, 'E1', 'EAC account')");
-            Func<string, string, string> files = (rate, cod) => Folder(
-                "ServGuide_E1_Ground.csv", "35801,HUNTSVILLE,AL,A1,x,Y,3\n35899,MADISON,AL,A2,x,N,4\n",
+            Func<string, string, bool, string> files = (rate, cod, routes) => Folder((routes ? new[] {
+                "ServGuide_E1_Ground.csv", "35801,HUNTSVILLE,AL,A1,x,N,3\n35899,MADISON,AL,A2,x,N,4\n",
+                "ServGuide_E1_Priority.csv", "35801,HUNTSVILLE,AL,A1,x,Y,2\n36101,MONTGOMERY,AL,B1,x,Y,5\n" } : new string[0]).Concat(new[] {
                 "WgtRate_E1_Ground.csv", rate + ",7.20,7.30\n8.10,8.20,8.30\n",
                 "CWTRate_E1_Ground.csv", "From,To,Zone2cwtRate,Zone3cwtRate\n100,499,50.00,55.00\n",
                 "Accessorial_E1_Ground.csv", "COD," + cod + "\nUNKNOWN,1\n",
                 "Fuel_E1_Ground.csv", "FUEL,15.5\n",
                 "Das_E1_Ground.csv", "35801\n",
                 "Eas_E1_Ground.csv", "35899\n",
-                "WgtRate_E2_Ground.csv", "1,2,3\n");
+                "WgtRate_E2_Ground.csv", "1,2,3\n" }).ToArray());
 
-            var first = Load(cs, files("7.10", "12.50"), "3/1/2026");
-            var second = Load(cs, files("7.15", "13.00"), "4/1/2026");
-            var malformed = Load(cs, files("seven", "14.00"), "5/1/2026");
+            var ratesOnly = Load(cs, files("7.05", "12.00", false), "2/1/2026");
+            var first = Load(cs, files("7.10", "12.50", true), "3/1/2026");
+            var second = Load(cs, files("7.15", "13.00", true), "4/1/2026");
+            var malformed = Load(cs, files("seven", "14.00", true), "5/1/2026");
 
+            Assert.EndsWith("Import Completed Successfully", ratesOnly);
             Assert.EndsWith("Import Completed Successfully", first);
             Assert.EndsWith("Import Completed Successfully", second);
             Assert.StartsWith(": Import aborted: ", malformed);
@@ -63,6 +67,7 @@ namespace SetupDatabase.Tests
             Assert.Equal(15.5m, RunTests.Scalar(cs, "select ChargeFee from rstSpecialServicesNegRates where ExpirationDate is null and ChargeType = 'P'"));
             Assert.Equal(2, RunTests.Scalar(cs, "select count(1) from rstCwtNegRates where EffectiveDate = '4/1/2026'"));
             Assert.Equal("HUNTSVILLE|A1|1", RunTests.Scalar(cs, "select City + '|' + SortCode + '|' + cast(SaturdayDelivery as varchar) from rstRouteEAC where BeginZip = '35801' and ExpirationDate is null"));
+            Assert.Equal(3, RunTests.Scalar(cs, "select count(1) from rstRouteEAC where ExpirationDate is null"));
             Assert.Equal(4, RunTests.Scalar(cs, "select ZoneID from rstZones where OriginZipStart = '30302' and ShipToZipStart = '35899'"));
             Assert.Equal("Delivery Area Surcharge|Extended Area Surcharge", RunTests.Scalar(cs, "select min(SurchargeDescription) + '|' + max(SurchargeDescription) from rstAreaSurcharge"));
         }
