@@ -6,8 +6,8 @@ using System.Linq;
 namespace WeltaZo.Setup.Database.Import
 {
 	/// <summary>
-	/// Writes a DataTable as comma separated lines, values as they are (callers quote text that
-	/// needs it) and DBNull as an empty field.
+	/// Writes a DataTable as comma separated lines and DBNull as an empty field. A value holding a
+	/// comma, a double quote or a line break is written in double quotes, its quotes doubled.
 	/// </summary>
 	public class CsvWriter
 	{
@@ -25,9 +25,14 @@ namespace WeltaZo.Setup.Database.Import
 				}
 				foreach (DataRow row in table.Rows)
 				{
-					writer.WriteLine(string.Join(",", row.ItemArray.Select(v => Convert.ToString(v))));
+					writer.WriteLine(string.Join(",", row.ItemArray.Select(v => Field(Convert.ToString(v)))));
 				}
 			}
+		}
+
+		private static string Field(string value)
+		{
+			return value.IndexOfAny(new[] { ',', '"', '\r', '\n' }) < 0 ? value : "\"" + value.Replace("\"", "\"\"") + "\"";
 		}
 	}
 }

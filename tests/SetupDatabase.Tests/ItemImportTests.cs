@@ -40,8 +40,9 @@ namespace SetupDatabase.Tests
         /// <summary>
         /// Exports the description, the format and the items; imports two rows for site Main and
         /// one for West, then replaces Main with one row, then tries a row with a word in its first
-        /// numeric column (the address book has none: its zip takes that place). Values follow each
-        /// column's described type, with overrides by name.
+        /// numeric column (the address book has none: its zip takes that place), then imports the
+        /// exported items, one text holding a comma and quotes. Values follow each column's described
+        /// type, with overrides by name.
         /// </summary>
         static void ExportAndImport(ItemImport dialog, string friendlyName, string tableName, Dictionary<string, string> values)
         {
@@ -56,7 +57,10 @@ namespace SetupDatabase.Tests
             var appended = Run(dialog, "FileImport", LoaderTests.File(header, row("Main", "A1", "2"), row("Main", "A2", "3"), row("West", "W1", "4")));
             var replaced = Run(dialog, "FileImport", LoaderTests.File(header, row("Main", "A3", "5")), replace: true);
             var refused = types[firstNumber] == "varchar" ? null : Run(dialog, "FileImport", LoaderTests.File(header, row("Main", "A4", "many")));
+            string text = empty[0].Skip(2).Select(l => l.Split(',')).First(c => c[1] == "varchar" && int.Parse(c[2]) >= 30 && c[0] != header.Split(',')[1] && !values.ContainsKey(c[0]))[0];
+            Scalar(dialog, "update " + tableName + " set " + text + " = 'Steel \"8\" widgets, boxed' where SiteName = 'Main'");
             var exports = Exports(dialog, friendlyName, tableName);
+            var reimported = Run(dialog, "FileImport", LoaderTests.File(exports[2]), replace: true);
 
             Assert.Equal(new[] { "ColumnName,DataType,MaxLength,Nullable", "SiteName,varchar,50,Not Null" }, empty[0].Take(2));
             Assert.Single(empty[2]);
@@ -66,6 +70,8 @@ namespace SetupDatabase.Tests
             Assert.Equal(3, exports[2].Length);
             Assert.StartsWith("Main,A3,", exports[2][1]);
             Assert.StartsWith("West,W1,", exports[2][2]);
+            Assert.Equal("Import: Import complete. 2 successfully imported.", reimported.Single());
+            Assert.Equal("Steel \"8\" widgets, boxed", Scalar(dialog, "select " + text + " from " + tableName + " where SiteName = 'Main'"));
             Assert.Equal(5, Convert.ToInt32(Scalar(dialog, "select " + firstNumber + " from " + tableName + " where SiteName = 'Main'")));
         }
 
