@@ -45,6 +45,7 @@ CREATE TABLE rstCountries (
 GO
 INSERT INTO rstCountries (CountryID, CountryName, IsoAlpha2, IsoAlpha3, IsoNumeric3) VALUES (223, 'UNITED STATES', 'US', 'USA', '840')
 INSERT INTO rstCountries (CountryID, CountryName, IsoAlpha2, IsoAlpha3, IsoNumeric3) VALUES (172, 'PUERTO RICO', 'PR', 'PRI', '630')
+INSERT INTO rstCountries (CountryID, CountryName, IsoAlpha2, IsoAlpha3, IsoNumeric3) VALUES (38, 'CANADA', 'CA', 'CAN', '124')
 GO
 CREATE TABLE rstCarriers (
     CarrierID int NOT NULL PRIMARY KEY,
@@ -68,6 +69,11 @@ CREATE TABLE rstCarrierServices (
 )
 GO
 INSERT INTO rstCarrierServices (Carrier_ID, ServiceCode, ServiceName) VALUES (1, 'UPSG', 'UPS Ground')
+INSERT INTO rstCarrierServices (Carrier_ID, ServiceCode, ServiceName) VALUES (12, 'CAL1', 'CAL1')
+INSERT INTO rstCarrierServices (Carrier_ID, ServiceCode, ServiceName) VALUES (12, 'CAL1L', 'CAL1L')
+INSERT INTO rstCarrierServices (Carrier_ID, ServiceCode, ServiceName) VALUES (12, 'CAL1A', 'CAL1A')
+INSERT INTO rstCarrierServices (Carrier_ID, ServiceCode, ServiceName) VALUES (12, 'CAL1AL', 'CAL1AL')
+INSERT INTO rstCarrierServices (Carrier_ID, ServiceCode, ServiceName) VALUES (12, 'CALG', 'CALG')
 GO
 CREATE TABLE rstSpecialServices (
     SpecialServiceID int IDENTITY(1,1) NOT NULL,

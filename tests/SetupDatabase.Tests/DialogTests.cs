@@ -27,7 +27,7 @@ namespace SetupDatabase.Tests
             RunTests.Scalar(cs, @"insert into rstCarriers (CarrierID, CarrierAbbreviation, CarrierName) values (9001, 'GEN', 'Generic');
                 insert into rstCarrierServices (Carrier_ID, ServiceCode, ServiceName) values (9001, 'GND', 'Ground');
                 insert into rstSpecialServices (SpecialServiceName, Carrier_ID, ShipmentPackageFlag) values ('Residential', 9001, 'P');
-                insert into rstCarrierServicesSpecialServices (CarrierService_ID, SpecialService_ID) values (2, 1);
+                insert into rstCarrierServicesSpecialServices (CarrierService_ID, SpecialService_ID) values (7, 1);
                 insert into rstSpecialServicesPubRates (CarrierServiceSpecialService_ID, ChargeType, ChargeFee, MinimumCharge, MaximumCharge, EffectiveDate) values (1, 'F', 5, 0, 0, '1/1/2020')");
             var types = new[]
             {

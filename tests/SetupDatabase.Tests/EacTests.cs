@@ -36,7 +36,7 @@ namespace SetupDatabase.Tests
                 insert into rstCarrierServices (Carrier_ID, ServiceCode, ServiceName) values (10, 'PRI', 'Priority');
                 insert into rstSpecialServices (SpecialServiceName, Carrier_ID) values ('Collect On Delivery', 10);
                 insert into rstSpecialServices (SpecialServiceName, Carrier_ID) values ('Fuel Surcharge', 10);
-                insert into rstCarrierServicesSpecialServices (CarrierService_ID, SpecialService_ID) select 2, SpecialServiceID from rstSpecialServices;
+                insert into rstCarrierServicesSpecialServices (CarrierService_ID, SpecialService_ID) select 7, SpecialServiceID from rstSpecialServices;
                 insert into rstSites (SiteName, SiteZip, RatingOriginZip) values ('Main', '30301', '30302');
                 insert into rstSiteCarriers (Site_ID, Carrier_ID) values (1, 10);
                 insert into rstSiteAccounts (Site_ID, SiteCarrier_ID, AccountNumber, AccountName) values (1, 1, 'E1', 'EAC account')");

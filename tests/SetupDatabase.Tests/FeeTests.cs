@@ -17,9 +17,9 @@ namespace SetupDatabase.Tests
                 insert into rstSpecialServices (SpecialServiceName, Carrier_ID, ShipmentPackageFlag) values ('Residential', 9001, 'S');
                 insert into rstSpecialServices (SpecialServiceName, Carrier_ID, ShipmentPackageFlag) values ('Saturday', 9001, 'P');
                 insert into rstSpecialServices (SpecialServiceName, Carrier_ID, ShipmentPackageFlag) values ('Signature', 9001, 'P');
-                insert into rstCarrierServicesSpecialServices (CarrierService_ID, SpecialService_ID) values (2, 1);
-                insert into rstCarrierServicesSpecialServices (CarrierService_ID, SpecialService_ID) values (2, 2);
-                insert into rstCarrierServicesSpecialServices (CarrierService_ID, SpecialService_ID) values (2, 3);
+                insert into rstCarrierServicesSpecialServices (CarrierService_ID, SpecialService_ID) values (7, 1);
+                insert into rstCarrierServicesSpecialServices (CarrierService_ID, SpecialService_ID) values (7, 2);
+                insert into rstCarrierServicesSpecialServices (CarrierService_ID, SpecialService_ID) values (7, 3);
                 insert into rstSpecialServicesPubRates (CarrierServiceSpecialService_ID, MinimumAmount, MaximumAmount, ChargeType, ChargeFee, ChargeUnit, MinimumCharge, MaximumCharge, CalculationField, EffectiveDate)
                     select CarrierServiceSpecialServiceID, -1, -1, 'P', 2, 1, 1, 10, 'Freight', '1/1/2020' from rstCarrierServicesSpecialServices");
             return cs;

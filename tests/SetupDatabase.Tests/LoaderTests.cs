@@ -57,7 +57,7 @@ namespace SetupDatabase.Tests
             string cs = DialogTests.NewWeltaZoDatabase("Transit");
             RunTests.Scalar(cs, @"insert into rstCarriers (CarrierID, CarrierAbbreviation) values (9001, 'GEN');
                 insert into rstCarrierServices (Carrier_ID, ServiceCode, ServiceName) values (9001, 'GND', 'Ground');
-                insert into rstTransitDays (CarrierService_ID, OriginCountry_ID, OriginZipStart, OriginZipEnd, ShipToCountry_ID, ShipToZipStart, ShipToZipEnd, TransitDays) values (2, 223, '30301', '30301', 223, '11111', '11111', 9)");
+                insert into rstTransitDays (CarrierService_ID, OriginCountry_ID, OriginZipStart, OriginZipEnd, ShipToCountry_ID, ShipToZipStart, ShipToZipEnd, TransitDays) values (7, 223, '30301', '30301', 223, '11111', '11111', 9)");
             var shortFile = TransitDays(cs, "GEN", "GND", TransitFileFormat.Short, File("Origin,Destination,Days", "30301,601,3", "30301,90001,5"));
             var detailed = TransitDays(cs, "GEN", "GND", TransitFileFormat.Detailed, File("Carrier,Service,OC,OS,OE,DC,DS,DE,Days", "GEN,GND,US,60601,60699,PR,00600,00799,4"));
             var missing = TransitDays(cs, "GEN", "GND", TransitFileFormat.Detailed, File("Carrier,Service,OC,OS,OE,DC,DS,DE,Days", "GEN,GND,US,60601,60699,PR,,00799,4"));

@@ -49,7 +49,7 @@ namespace SetupDatabase.Tests
             Assert.StartsWith("Standard Format Rates Import Error: Sequence contains no matching element", unknown);
             Assert.Equal(5, RunTests.Scalar(cs, "select count(1) from rstNegRates where SiteAccount_ID = 1 and ExpirationDate is null and EffectiveDate = '4/1/2026'"));
             Assert.Equal(5, RunTests.Scalar(cs, "select count(1) from rstNegRates where ExpirationDate = '3/31/2026 23:59:59'"));
-            Assert.Equal(14.35m, RunTests.Scalar(cs, "select NegRate from rstNegRates where CarrierService_ID = 3 and ShipWeight = 2 and ExpirationDate is null"));
+            Assert.Equal(14.35m, RunTests.Scalar(cs, "select NegRate from rstNegRates where CarrierService_ID = 8 and ShipWeight = 2 and ExpirationDate is null"));
             Assert.Equal(2, RunTests.Scalar(cs, "select count(1) from rstAdminHistory where ObjectType = 'Neg Rate' and UserName = 'G100' and SiteName = 'Main'"));
         }
 

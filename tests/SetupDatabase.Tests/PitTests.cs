@@ -28,11 +28,11 @@ namespace SetupDatabase.Tests
             RunTests.Scalar(cs, @"insert into rstCarrierServices (Carrier_ID, ServiceCode, ServiceName) values (11, 'PITG', 'PIT Ground');
                 insert into rstSpecialServices (SpecialServiceName, Carrier_ID) values ('Collect On Delivery', 11);
                 insert into rstSpecialServices (SpecialServiceName, Carrier_ID) values ('Declared Value', 11);
-                insert into rstCarrierServicesSpecialServices (CarrierService_ID, SpecialService_ID) select 2, SpecialServiceID from rstSpecialServices;
+                insert into rstCarrierServicesSpecialServices (CarrierService_ID, SpecialService_ID) select 7, SpecialServiceID from rstSpecialServices;
                 insert into rstSites (SiteName, SiteZip) values ('Main', '30301');
                 insert into rstSiteCarriers (Site_ID, Carrier_ID) values (1, 11);
                 insert into rstSiteAccounts (Site_ID, SiteCarrier_ID, AccountNumber, AccountName) values (1, 1, 'P100', 'PIT account');
-                insert into rstNegRates (SiteAccount_ID, CarrierService_ID, RateGroup_ID, Zone_ID, ShipWeight, NegRate, EffectiveDate) values (1, 2, 1, 2, 1, 9.99, '1/1/2026')");
+                insert into rstNegRates (SiteAccount_ID, CarrierService_ID, RateGroup_ID, Zone_ID, ShipWeight, NegRate, EffectiveDate) values (1, 7, 1, 2, 1, 9.99, '1/1/2026')");
             string folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName())).FullName;
             File.WriteAllLines(Path.Combine(folder, "Main - Accessorials.csv"), new[] { "Type,Name,Fee", "S,COD,5.50", "S,\"Declared Value\",0.75" });
             File.WriteAllLines(Path.Combine(folder, "Main - Pricing.csv"), new[] { "Zone,Weight,Rate", "2,1,7.25", "2,2,8.50", "3,1,9.00" });

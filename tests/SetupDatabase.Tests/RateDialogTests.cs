@@ -12,8 +12,7 @@ namespace SetupDatabase.Tests
         public void CalRateSheetIsConvertedAndLoadedAsStandardFormatRates()
         {
             string cs = DialogTests.NewWeltaZoDatabase("Cal");
-            RunTests.Scalar(cs, @"insert into rstCarrierServices (Carrier_ID, ServiceCode, ServiceName) select 12, ServiceCode, ServiceCode from (select 'CAL1' as ServiceCode union select 'CAL1L' union select 'CAL1A' union select 'CAL1AL' union select 'CALG') v;
-                insert into rstSites (SiteName, SiteZip) values ('Main', '90001');
+            RunTests.Scalar(cs, @"insert into rstSites (SiteName, SiteZip) values ('Main', '90001');
                 insert into rstSiteCarriers (Site_ID, Carrier_ID) values (1, 12);
                 insert into rstSiteAccounts (Site_ID, SiteCarrier_ID, AccountNumber, AccountName) values (1, 1, 'C100', 'OnTrac account')");
             string sheet = LoaderTests.File("lbs,s1,s2,g1,g2,c2,c3,c4,c5,c6", "Letter,7.00,7.50,8.00,8.50,9.00,9.25,9.50,9.75,10.00", "1,11.00,11.50,12.00,12.50,13.00,13.25,13.50,13.75,14.00");
@@ -65,8 +64,8 @@ namespace SetupDatabase.Tests
         public void CorpRatesAndCorpResidentialRatesLoadAndExpireNegotiatedRatesByUsage()
         {
             string cs = NegotiatedRateTests.Seed("Corp");
-            RunTests.Scalar(cs, @"insert into rstNegRates (SiteAccount_ID, CarrierService_ID, RateGroup_ID, Zone_ID, ShipWeight, NegRate, EffectiveDate) values (1, 2, 1, 2, 1, 4.00, '1/1/2026');
-                insert into rstNegResRates (SiteAccount_ID, CarrierService_ID, RateGroup_ID, Zone_ID, ShipWeight, NegRate, EffectiveDate) values (1, 2, 1, 2, 1, 4.50, '1/1/2026')");
+            RunTests.Scalar(cs, @"insert into rstNegRates (SiteAccount_ID, CarrierService_ID, RateGroup_ID, Zone_ID, ShipWeight, NegRate, EffectiveDate) values (1, 7, 1, 2, 1, 4.00, '1/1/2026');
+                insert into rstNegResRates (SiteAccount_ID, CarrierService_ID, RateGroup_ID, Zone_ID, ShipWeight, NegRate, EffectiveDate) values (1, 7, 1, 2, 1, 4.50, '1/1/2026')");
             string file = LoaderTests.File(NegotiatedRateTests.RateFile.Split('\n'));
 
             string corpImport, corpShipment, resShipment, resImport;
@@ -84,7 +83,7 @@ namespace SetupDatabase.Tests
             Assert.Equal(0, RunTests.Scalar(cs, "select count(1) from rstNegResRates where ExpirationDate is null"));
             Assert.Equal(5, RunTests.Scalar(cs, "select count(1) from rstCorpRates where ExpirationDate is null"));
             Assert.Equal(5, RunTests.Scalar(cs, "select count(1) from rstCorpResRates where ExpirationDate is null"));
-            Assert.Equal(12.10m, RunTests.Scalar(cs, "select CorpRate from rstCorpRates where CarrierService_ID = 3 and ShipWeight = 1 and ExpirationDate is null"));
+            Assert.Equal(12.10m, RunTests.Scalar(cs, "select CorpRate from rstCorpRates where CarrierService_ID = 8 and ShipWeight = 1 and ExpirationDate is null"));
         }
 
         [Fact]
@@ -92,10 +91,10 @@ namespace SetupDatabase.Tests
         {
             string cs = NegotiatedRateTests.Seed("CorpFee");
             RunTests.Scalar(cs, @"insert into rstSpecialServices (SpecialServiceName, Carrier_ID) values ('Residential', 9001);
-                insert into rstCarrierServicesSpecialServices (CarrierService_ID, SpecialService_ID) values (2, 1);
+                insert into rstCarrierServicesSpecialServices (CarrierService_ID, SpecialService_ID) values (7, 1);
                 insert into rstSpecialServicesCorpRates (CarrierServiceSpecialService_ID, ChargeType, ChargeFee, EffectiveDate) values (1, 'F', 3, '1/1/2026')");
             string file = LoaderTests.File("SpecialServiceName,SpecialServiceId,ServiceCode,ServiceName,CarrierServiceId,SPFlag,CSSSID,MinimumAmount,MaximumAmount,ChargeType,ChargeFee,ChargeUnit,MinimumCharge,MaximumCharge,CalculationField,EffectiveDate,ExpirationDate",
-                "Residential,1,GND,Ground,2,P,1,-1,-1,F,4.25,1,-1,-1,Null,,");
+                "Residential,1,GND,Ground,7,P,1,-1,-1,F,4.25,1,-1,-1,Null,,");
             using (var dialog = new StandardFormatCorpFeeImport(cs))
             {
                 Assert.EndsWith("Import completed successfully", Corp(dialog, null, file));

@@ -20,13 +20,14 @@ namespace SetupDatabase.Tests
             return File.ReadAllText(written);
         }
 
-        static string FreightRates(string cs, string mode, string date, string file)
+        static string FreightRates(string cs, string mode, string date, string file, string country = "United States")
         {
             using (var dialog = new FreightRateImport(cs))
             {
                 dialog.Show();
                 dialog.RateFileSelected(file);
                 Ui.Field<TextBox>(dialog, "FreightCompanyName").Text = "ACME";
+                Ui.Field<ComboBox>(dialog, "DestinationCountryList").SelectedItem = country;
                 Ui.Field<TextBox>(dialog, "EffectiveDate").Text = date;
                 Ui.Field<RadioButton>(dialog, mode).Checked = true;
                 return Ui.Drive(() => Ui.Call(dialog, "LoadRates_Click", null, EventArgs.Empty), box => Ui.Click(box, "OK")).Single();
@@ -45,10 +46,11 @@ namespace SetupDatabase.Tests
             var loaded = FreightRates(cs, "LoadStagedRatesOnly", "3/1/2026", file);
             var refused = FreightRates(cs, "StageAndLoad", "3/1/2026", file);
             var replaced = FreightRates(cs, "StageAndLoad", "4/1/2026", file);
+            var canada = FreightRates(cs, "StageAndLoad", "5/1/2026", LoaderTests.File("30301,M5V,M5V,50,40,35,30,25,20,15,10,9,8,120"), "Canada");
             string format;
             using (var dialog = new FreightRateImport(cs)) format = ViewFormat(dialog, "StandardFreightRateImportFormat.txt");
 
-            Assert.All(new[] { staged, loaded, replaced }, m => Assert.EndsWith("Command completed successfully", m));
+            Assert.All(new[] { staged, loaded, replaced, canada }, m => Assert.EndsWith("Command completed successfully", m));
             Assert.EndsWith("A rate file has already been loaded with the same or newer effective date.", refused);
             Assert.Equal(2, stagedRows);
             Assert.Equal(0, loadedBeforeLoad);
@@ -56,6 +58,7 @@ namespace SetupDatabase.Tests
             Assert.Equal(18, RunTests.Scalar(cs, "select count(1) from rstFreightPubRates where ExpirationDate = '3/31/2026 23:59:59'"));
             Assert.Equal(12.05m, RunTests.Scalar(cs, "select FreightPubRate from rstFreightPubRates where ExpirationDate is null and FreightClass = '50' and ShipWeightFrom = 5000"));
             Assert.Equal("60100|79999|77.5", RunTests.Scalar(cs, "select ShipToZipStart + '|' + ShipToZipEnd + '|' + FreightClass from rstFreightPubRates where ExpirationDate is null and ShipWeightFrom = -1 and MinimumCharge = 95"));
+            Assert.Equal(9, RunTests.Scalar(cs, "select count(1) from rstFreightPubRates r inner join rstCountries on CountryID = ShipToCountry_ID where CountryName = 'CANADA' and ShipToZipStart = 'M5V0A0' and ShipToZipEnd = 'M5V9Z9' and ExpirationDate is null"));
             Assert.Equal(2, RunTests.Scalar(cs, "select count(1) from sysindexes where name in ('PK_rstFreightPubRates', 'UK_rstFreightPubRates3')"));
             Assert.Contains("Minimum charge", format);
         }
