@@ -48,7 +48,6 @@ namespace WeltaZo.Setup.Database
             if (authMethod == DbAuthMethod.WindowsAuthentication)
             {
                 this.builder.IntegratedSecurity = true;
-                return;
             }
             else
             {

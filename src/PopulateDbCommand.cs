@@ -244,7 +244,7 @@ namespace WeltaZo.Setup.Database
 				while (!sr.EndOfStream)
 				{
 					StringBuilder builder = new StringBuilder();
-					SqlCommand command = connection.CreateCommand();
+					using SqlCommand command = connection.CreateCommand();
 
 					while (!sr.EndOfStream)
 					{

@@ -195,9 +195,8 @@ namespace WeltaZo.Setup.Database {
         }
 
         /// <summary>
-        /// Also handles the completion of index maintenance started from the import menu. After a
-        /// successful run from there, the admin user form (if still flagged) and the maintenance
-        /// prompt follow as well.
+        /// Handles the completion of Run. After a successful run, the admin user form (if flagged)
+        /// and the maintenance prompt follow.
         /// </summary>
         private void cmd_OnCommandCompleted(object sender, CommandEventArgs e) {
             // On failure this returns before the admin user form and the maintenance prompt.
@@ -245,7 +244,8 @@ namespace WeltaZo.Setup.Database {
         }
 
         /// <summary>
-        /// Only reports the outcome. Unlike cmd_OnCommandCompleted, it starts nothing further.
+        /// Only reports the outcome of index maintenance, whether started after Run or from the
+        /// import menu. Unlike cmd_OnCommandCompleted, it starts nothing further.
         /// </summary>
         private void cmd_OnMaintenanceCompleted(object sender, CommandEventArgs e) {
             if (!e.Success) {
@@ -445,7 +445,7 @@ namespace WeltaZo.Setup.Database {
             this.groupBox2.Visible = true;
 
             try {
-                ServerManager mgr = new ServerManager();
+                using ServerManager mgr = new ServerManager();
                 Site site = mgr.Sites.FirstOrDefault(s => s.Name == "Default Web Site");
                 Microsoft.Web.Administration.Application app = site.Applications["/WeltaZoEnterprise"];
                 if (app == null) {
@@ -623,7 +623,7 @@ namespace WeltaZo.Setup.Database {
                 }
 
                 CommandExecutor cx = new CommandExecutor(new IndexMaintenanceDbCommand(builder.ToString()));
-                cx.OnCommandCompleted += new CommandExecutor.CommandCompleted(this.cmd_OnCommandCompleted);
+                cx.OnCommandCompleted += new CommandExecutor.CommandCompleted(this.cmd_OnMaintenanceCompleted);
                 cx.Show(this);
                 cx.Execute();
             } catch (Exception ex) {

@@ -39,8 +39,8 @@ namespace WeltaZo.Setup.Database.Actions
                     using (SqlDataReader dr = cmd.ExecuteReader())
                     {                       
                         // Unlike the doc-tab action, only the first matching row is read; any
-                        // others are ignored.
-                        if (dr.Read())
+                        // others are ignored. A null Json column leaves nothing to migrate.
+                        if (dr.Read() && !dr.IsDBNull(0))
                         {
                             string json = dr.GetString(0);
                             using (var ms = new System.IO.MemoryStream(Encoding.Unicode.GetBytes(json)))

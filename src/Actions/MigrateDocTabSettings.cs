@@ -40,9 +40,14 @@ namespace WeltaZo.Setup.Database.Actions
                     using (SqlDataReader dr = cmd.ExecuteReader())
                     {
                         // Every matching row is read, but each one overwrites data, so only the
-                        // last row's list is migrated.
+                        // last row's list is migrated. A null Json column reads as JSON null.
                         while (dr.Read())
                         {
+                            if (dr.IsDBNull(0))
+                            {
+                                data = null;
+                                continue;
+                            }
                             string json = dr.GetString(0);
                             // SQL Server nvarchar arrives as a .NET string; Encoding.Unicode
                             // yields UTF-16, which DataContractJsonSerializer detects from the

@@ -201,8 +201,8 @@ namespace WeltaZo.Setup.Database.Import
                 while (!reader.EndOfStream)
                 {
                     row = reader.GetNextRow();
-                    // Reading stops at the first empty row.
-                    if (reader.EndOfStream || (row.Length == 0))
+                    // Reading stops at the first empty row, such as the one after a final line break.
+                    if (row.Length == 0)
                     {
                         break;
                     }

@@ -6,7 +6,7 @@ namespace WeltaZo.Setup.Database.Import {
 	public class CsvReader {
 		private char[] buffer = new char[4096];
 		private int pos = 0, length = 0;
-		private bool EOS = false, EOL = false;
+		private bool EOS = false, EOL = false, afterComma = false;
 
 		private TextReader stream;
 
@@ -37,7 +37,8 @@ namespace WeltaZo.Setup.Database.Import {
 
 		/// <summary>
 		/// Returns null to end a row, either after the line break was seen on the previous call or
-		/// at end of stream with nothing gathered.
+		/// at end of stream with nothing gathered. An empty field after a comma at the end of the
+		/// stream is still a field.
 		/// </summary>
 		private string GetNextItem() {
 			// do nothing if last call got the EOL
@@ -56,18 +57,23 @@ namespace WeltaZo.Setup.Database.Import {
 
 				// termination conditions
 				if(EOS) {
-					if(item.Length > 0)
+					if(item.Length > 0 || afterComma) {
+						afterComma = false;
 						return item.ToString();
+					}
 					return null;
 				}
 
 				// , ends unquoted item
-				if((!quoted || closeQuote) && c == ',')
+				if((!quoted || closeQuote) && c == ',') {
+					afterComma = true;
 					return item.ToString();
+				}
 
 				// end of line ends item
 				if((!quoted || closeQuote) && (c == '\n' || c == '\r')) {
 					EOL = true;
+					afterComma = false;
 					// A \r\n pair is consumed as one line break so the \n does not produce an
 					// extra empty row.
 					if(c == '\r' && GetNextChar(false) == '\n')

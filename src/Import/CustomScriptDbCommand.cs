@@ -150,7 +150,7 @@ namespace WeltaZo.Setup.Database.Import
                     while (!reader.EndOfStream)
                     {
                         var statement = new StringBuilder();
-                        var command = connection.CreateCommand();
+                        using var command = connection.CreateCommand();
 
                         while (!reader.EndOfStream)
                         {
@@ -185,7 +185,7 @@ namespace WeltaZo.Setup.Database.Import
                     while (!reader.EndOfStream)
                     {
                         var statement = new StringBuilder();
-                        var command = connection.CreateCommand();
+                        using var command = connection.CreateCommand();
 
                         while (!reader.EndOfStream)
                         {

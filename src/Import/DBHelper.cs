@@ -121,9 +121,8 @@ namespace WeltaZo.Setup.Database.Import
 				Unique = false
 			};
 			specialServiceTable.Columns.Add(idColumn);
-			// The reader is closed only when the loop ends normally. A parse exception leaves the
-			// file open until the reader is collected.
-			StreamReader sr = new StreamReader(path);
+			// The reader is closed when the method ends, normally or by an exception.
+			using StreamReader sr = new StreamReader(path);
 			string line = string.Empty;
 			while ((line = sr.ReadLine()) != null)
 			{
@@ -515,14 +514,14 @@ namespace WeltaZo.Setup.Database.Import
 				Unique = false
 			};
 			cwtTable.Columns.Add(idColumn);
-			StreamReader streamreader = new StreamReader(path);
+			using StreamReader streamreader = new StreamReader(path);
 			string line = string.Empty;
 			int weight = 0;
 			string header = streamreader.ReadLine();
-			string[] colHeaders = header.Split(',');
+			string[] colHeaders = (header ?? string.Empty).Split(',');
 
-			// With fewer than three header columns there is no zone column to read, so the table
-			// is returned empty.
+			// With fewer than three header columns, or an empty file, there is no zone column to
+			// read, so the table is returned empty.
 			if (colHeaders.Length >= 3)
 			{
 				while ((line = streamreader.ReadLine()) != null)

@@ -59,7 +59,7 @@ namespace WeltaZo.Setup.Database.Import
 
         private void LoadRates_Click(object sender, EventArgs e)
         {
-            var loader = new DhlSortCodeLoader(new FileInfo(FilePath), connectionString);
+            using var loader = new DhlSortCodeLoader(new FileInfo(FilePath), connectionString);
             loader.OnCommandCompleted += executor_OnCommandCompleted;
             loader.ShowDialog(this);
         }

@@ -147,6 +147,12 @@ namespace WeltaZo.Setup.Database.Import
                 return;
             }
 
+            if (string.IsNullOrEmpty(Path))
+            {
+                MessageBoxLauncher.Show(this, "Import path is required", "Negotiated rates import");
+                return;
+            }
+
             // The parse uses the current culture, so the accepted date formats follow the
             // machine's regional settings.
             DateTime date = DateTime.Parse(this.EffectiveDate.Text);
@@ -419,6 +425,8 @@ namespace WeltaZo.Setup.Database.Import
                     foreach (KeyValuePair<string, string> p in Rates)
                     {
                         service = GetKnownServcieName(p.Key);
+                        // As for routes and zones, a file without a service part is skipped.
+                        if (service == "") continue;
                         if (p.Value.Equals("WgtRate", StringComparison.CurrentCultureIgnoreCase) || p.Value.Equals("PcRate", StringComparison.CurrentCultureIgnoreCase))
                         {
                             // GetServiceID throws when no carrier service matches. The catch below
@@ -543,11 +551,12 @@ namespace WeltaZo.Setup.Database.Import
                     }                    
 
                     // Expiry pass, run after all rate files are loaded so the new rows set the
-                    // cut-off. For each EAC service code, the latest EffectiveDate among open rows
-                    // becomes the cut-off. Older open rows of that code get ExpirationDate one
-                    // second earlier. Example: if the newest open row starts at midnight on day D,
-                    // older open rows now expire at 23:59:59 on day D-1. The helper tables are
-                    // dropped at the end.
+                    // cut-off. For each EAC service code and account, the latest EffectiveDate
+                    // among open rows becomes the cut-off. Older open rows of that code and account
+                    // get ExpirationDate one second earlier, in the special service, negotiated and
+                    // hundredweight rate tables. Example: if the newest open row starts at midnight
+                    // on day D, older open rows now expire at 23:59:59 on day D-1. The helper tables
+                    // are dropped at the end.
                     const string ss_negtble = @"
 if exists(select 1 from INFORMATION_SCHEMA.TABLES where TABLE_NAME = 'tmp_EAC_SS') begin 
 	drop table tmp_EAC_SS
@@ -556,6 +565,7 @@ create table tmp_EAC_SS
 (
 	Id int identity not null,
 	ServiceCode varchar(24) not null,
+	SiteAccount_ID int not null,
 	CurrentEffectiveDate datetime null
 )
 if exists(select 1 from INFORMATION_SCHEMA.TABLES where TABLE_NAME = 'tmp_EAC_Neg') begin 
@@ -565,6 +575,7 @@ create table tmp_EAC_Neg
 (
 	Id int identity not null,
 	ServiceCode varchar(24) not null,
+	SiteAccount_ID int not null,
 	CurrentEffectiveDate datetime null
 )
 if exists(select 1 from INFORMATION_SCHEMA.TABLES where TABLE_NAME = 'tmp_EAC_CwtNeg') begin 
@@ -574,11 +585,13 @@ create table tmp_EAC_CwtNeg
 (
 	Id int identity not null,
 	ServiceCode varchar(24) not null,
+	SiteAccount_ID int not null,
 	CurrentEffectiveDate datetime null
 )
-insert into tmp_EAC_SS(ServiceCode, CurrentEffectiveDate)
+insert into tmp_EAC_SS(ServiceCode, SiteAccount_ID, CurrentEffectiveDate)
 select 
 	ServiceCode,
+	r.SiteAccount_ID,
 	MAX(r.EffectiveDate)
 from 
 	rstSpecialServicesNegRates r 
@@ -589,7 +602,8 @@ from
 where 
 	r.ExpirationDate is null
 group by 
-	ServiceCode
+	ServiceCode,
+	r.SiteAccount_ID
 ;
 update rstSpecialServicesNegRates set ExpirationDate = DATEADD(s,-1,t.CurrentEffectiveDate)
 from 
@@ -598,13 +612,14 @@ from
 	inner join rstCarrierServices cs on csss.CarrierService_ID = cs.CarrierServiceID 
 	inner join rstCarriers c on c.CarrierID = cs.Carrier_ID and c.CarrierAbbreviation = 'EAC' 
 	inner join rstSpecialServices ss on csss.SpecialService_ID = ss.SpecialServiceID and c.CarrierID = ss.Carrier_ID 
-	inner join tmp_EAC_SS t on t.ServiceCode = cs.ServiceCode and (r.ExpirationDate is null and r.EffectiveDate < t.CurrentEffectiveDate)
+	inner join tmp_EAC_SS t on t.ServiceCode = cs.ServiceCode and t.SiteAccount_ID = r.SiteAccount_ID and (r.ExpirationDate is null and r.EffectiveDate < t.CurrentEffectiveDate)
 where 
 	r.ExpirationDate is null 
 ;
-insert into tmp_EAC_Neg(ServiceCode, CurrentEffectiveDate)
+insert into tmp_EAC_Neg(ServiceCode, SiteAccount_ID, CurrentEffectiveDate)
 select 
 	ServiceCode,
+	r.SiteAccount_ID,
 	MAX(r.EffectiveDate)
 from 
 	rstNegRates r 
@@ -613,36 +628,39 @@ from
 where 
 	r.ExpirationDate is null
 group by 
-	ServiceCode
+	ServiceCode,
+	r.SiteAccount_ID
 ;
 update rstNegRates set ExpirationDate = DATEADD(s,-1,t.CurrentEffectiveDate)
 from 
 	rstNegRates r 
 	inner join rstCarrierServices cs on r.CarrierService_ID = cs.CarrierServiceID 
 	inner join rstCarriers c on c.CarrierID = cs.Carrier_ID and c.CarrierAbbreviation = 'EAC' 
-	inner join tmp_EAC_Neg t on t.ServiceCode = cs.ServiceCode and (r.ExpirationDate is null and r.EffectiveDate < t.CurrentEffectiveDate)
+	inner join tmp_EAC_Neg t on t.ServiceCode = cs.ServiceCode and t.SiteAccount_ID = r.SiteAccount_ID and (r.ExpirationDate is null and r.EffectiveDate < t.CurrentEffectiveDate)
 where 
 	r.ExpirationDate is null 
 ;
-insert into tmp_EAC_CwtNeg(ServiceCode, CurrentEffectiveDate)
+insert into tmp_EAC_CwtNeg(ServiceCode, SiteAccount_ID, CurrentEffectiveDate)
 select 
 	ServiceCode,
+	r.SiteAccount_ID,
 	MAX(r.EffectiveDate)
 from 
-	rstNegRates r 
+	rstCwtNegRates r 
 	inner join rstCarrierServices cs on r.CarrierService_ID = cs.CarrierServiceID 
 	inner join rstCarriers c on c.CarrierID = cs.Carrier_ID and c.CarrierAbbreviation = 'EAC' 
 where 
 	r.ExpirationDate is null
 group by 
-	ServiceCode
+	ServiceCode,
+	r.SiteAccount_ID
 ;
-update rstNegRates set ExpirationDate = DATEADD(s,-1,t.CurrentEffectiveDate)
+update rstCwtNegRates set ExpirationDate = DATEADD(s,-1,t.CurrentEffectiveDate)
 from 
-	rstNegRates r 
+	rstCwtNegRates r 
 	inner join rstCarrierServices cs on r.CarrierService_ID = cs.CarrierServiceID 
 	inner join rstCarriers c on c.CarrierID = cs.Carrier_ID and c.CarrierAbbreviation = 'EAC' 
-	inner join tmp_EAC_CwtNeg t on t.ServiceCode = cs.ServiceCode and (r.ExpirationDate is null and r.EffectiveDate < t.CurrentEffectiveDate)
+	inner join tmp_EAC_CwtNeg t on t.ServiceCode = cs.ServiceCode and t.SiteAccount_ID = r.SiteAccount_ID and (r.ExpirationDate is null and r.EffectiveDate < t.CurrentEffectiveDate)
 where 
 	r.ExpirationDate is null 
 ;
@@ -843,13 +861,13 @@ end
         private void BrowseForRateFile_Click_1(object sender, EventArgs e)
         {
             FolderBrowserDialog oDialog = new FolderBrowserDialog();
+            oDialog.ShowNewFolderButton = false;
 
             // On cancel, Path and the text box keep their previous values.
             if (oDialog.ShowDialog() == DialogResult.Cancel)
                 return;
             try
             {
-                oDialog.ShowNewFolderButton = false;
                 // RateFile is disabled, so this dialog is the only way Path gets set on this form.
                 Path = oDialog.SelectedPath;
 

@@ -39,9 +39,11 @@ namespace WeltaZo.Setup.Database.Import
             FileList = new List<DataFile>();
             foreach (FileInfo item in items)
             {
-                // "East - Pricing.csv" gives "East - Pricing", then "East " and " Pricing". A name
-                // without '-' throws. A type not in Files is never loaded.
-                String[] fileInfo = item.Name.Split(new char[] { '.' })[0].Split(new char[] { '-' });
+                // "East - Pricing.csv" gives "East - Pricing", then "East " and " Pricing", split at
+                // the last '-', so a site name may hold '.' or '-'. A name without '-' throws. A
+                // type not in Files is never loaded.
+                String name = System.IO.Path.GetFileNameWithoutExtension(item.Name);
+                String[] fileInfo = { name.Substring(0, name.LastIndexOf('-')), name.Substring(name.LastIndexOf('-') + 1) };
 
                 FileList.Add(new DataFile(fileInfo[0].Trim(), fileInfo[1].Trim()));
             }

@@ -74,7 +74,7 @@ namespace WeltaZo.Setup.Database.Import
                     Action = GetLoadAction()
                 };
 
-                var executor = new FreightRateLoader(request);
+                using var executor = new FreightRateLoader(request);
                 executor.OnCommandCompleted += executor_OnCommandCompleted;
                 // The dialog is modal and starts the work itself when it loads. It raises
                 // OnCommandCompleted after it closes, which re-enables the buttons.
@@ -82,6 +82,7 @@ namespace WeltaZo.Setup.Database.Import
             }
             catch(Exception ex)
             {
+                EnableButtons(toggleItems,true);
                 MessageBoxLauncher.Show(this,ex.Message,"Freight Rate Import Error");
             }
         }

@@ -174,9 +174,8 @@ namespace WeltaZo.Setup.Database.Import
                 if (completedArgs.Cancelled)
                 {
                     Status.Text = "Status: Cancelled";
-                    // A cancelled run reports Success as true, so the import form shows its
-                    // success message.
-                    args.Success = true;
+                    // A cancelled run skipped steps, so it is not reported as a success.
+                    args.Success = false;
                 }
                 else
                 {

@@ -35,7 +35,7 @@ namespace WeltaZo.Setup.Database.Import
                     using (var cmd = LogImport(path, freightCompany)) loader.Execute(cmd);
                     loader.CommitTransaction();
                 }
-                catch (Exception caught)
+                catch (Exception)
                 {
                     // Rolling back also restores the dropped indexes, and Build only adds any that
                     // are absent, so a failed load ends with the indexes in place.
@@ -50,8 +50,8 @@ namespace WeltaZo.Setup.Database.Import
                         //the file.  
                     }
 
-                    // Rethrowing the caught variable resets its stack trace to this line.
-                    throw caught;
+                    // Rethrown as it was caught, so callers see where the load failed.
+                    throw;
                 }
             }
         }

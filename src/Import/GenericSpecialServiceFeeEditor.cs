@@ -67,7 +67,8 @@ namespace WeltaZo.Setup.Database.Import
 		{
 			GenericSpecialServiceFeeEditorHelper helper = new GenericSpecialServiceFeeEditorHelper(connectionString);
 			CarrierServiceCode selectedCarrierService = ServicesList.SelectedItem as CarrierServiceCode;
-			SpecialServicesList.DataSource = helper.GetSpecialServices(selectedCarrierService);
+			// The message list that replaces an empty service list holds no service, so no special service.
+			SpecialServicesList.DataSource = selectedCarrierService == null ? new List<CarrierServiceCodeSpecialService>() : helper.GetSpecialServices(selectedCarrierService);
 
 			if (SpecialServicesList.Items.Count > 0)
 			{
@@ -96,12 +97,14 @@ namespace WeltaZo.Setup.Database.Import
 			// Set the data for display.
 			GenericSpecialServiceFeeEditorHelper helper = new GenericSpecialServiceFeeEditorHelper(connectionString);
 			CarrierServiceCodeSpecialService selectedCarrierServiceCodeAndSpecialService = SpecialServicesList.SelectedItem as CarrierServiceCodeSpecialService;
+			// The message list that replaces an empty special service list holds no special service.
+			if (selectedCarrierServiceCodeAndSpecialService == null) return;
 			List<SpecialServiceFeeData> specialServiceCurrentAndFutureData = helper.GetCurrentAndFutureSpecialServiceData(selectedCarrierServiceCodeAndSpecialService);
 
 			int columnWidth = 95;
 			// The first row's charge type sets the widths for every row. For "F" the minimum and
-			// maximum columns shrink to zero width, which hides them.
-			if (specialServiceCurrentAndFutureData[0].ChargeType == "F") columnWidth = 0;
+			// maximum columns shrink to zero width, which hides them. With no rows the grid stays empty.
+			if (specialServiceCurrentAndFutureData.Count > 0 && specialServiceCurrentAndFutureData[0].ChargeType == "F") columnWidth = 0;
 			SetCurrentAndFutureDataListViewColumnWidth(columnWidth);
 			string[] rowData;
 			// Each amount loses its last two characters, so "10.0000" is shown as "10.00". Every
@@ -187,7 +190,8 @@ namespace WeltaZo.Setup.Database.Import
 			CarrierList.DataSource = helper.GetCarriers();
 			CarrierList.DisplayMember = "CarriersDisplay";
 			// Selecting the first carrier starts the cascade down to services, special services
-			// and fee rows.
+			// and fee rows. With no generic carrier there is nothing to select.
+			if (CarrierList.Items.Count == 0) return;
 			CarrierList.SelectedIndex = 0;
 			LoadServices();
 		}

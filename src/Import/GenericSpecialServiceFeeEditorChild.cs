@@ -173,24 +173,20 @@ namespace WeltaZo.Setup.Database.Import
                     hidingCharacter = true;
                 else if (pos > 2) // Process at three digits or more
                 {
-                    // Must be on the end of the string
-                    if (pos == incomingText.Length - 1)
-                    {
-                        // Parses the whole text as typed; a failed parse or a value over
-                        // 922337203685477.5807 (long.MaxValue / 10000) drops this last character.
-                        if (!decimal.TryParse(incomingText, out result))
-                            hidingCharacter = true;
-                        // Greater than current max?
-                        if (result > 922337203685477.5807m)
-                            hidingCharacter = true;
-                    }
+                    // Parses the text kept so far with this digit; a failed parse or a value over
+                    // 922337203685477.5807 (long.MaxValue / 10000) drops this digit.
+                    if (!decimal.TryParse(formattedText + ch, out result))
+                        hidingCharacter = true;
+                    // Greater than current max?
+                    if (result > 922337203685477.5807m)
+                        hidingCharacter = true;
                 }
 
-                // Each dropped character at or before the caret moves it back one: "1.2.3" with
-                // the caret at 4 becomes "1.23" with the caret at 3.
+                // Each dropped character before the caret moves it back one: "1.2.3" with the
+                // caret at 4 becomes "1.23" with the caret at 3.
                 if (!hidingCharacter)
                     formattedText += ch.ToString();
-                else if (pos <= cursorPosition) // If char is being deleted, move the cursor back
+                else if (pos < cursorPosition) // If char is being deleted, move the cursor back
                     cursorPosition--;
             }
 

@@ -221,7 +221,7 @@ namespace WeltaZo.Setup.Database.Import
                                                    reader["MinimumCharge"].ToString(),
                                                    reader["MaximumCharge"].ToString(),
                                                    FormatDateToString(reader["EffectiveDate"]),
-                                                   FormatDateToString(reader["ExpirationDate"].ToString())));
+                                                   FormatDateToString(reader["ExpirationDate"])));
           }
 
           return services;

@@ -296,6 +296,8 @@ namespace WeltaZo.Setup.Database.Import
             // Step one closes every open rate by setting its expiry 3 ms before the new effective
             // time. 3 ms is the smallest tick of SQL Server datetime, so the old and new periods
             // do not overlap. Example: effective 10:00:00.000 gives an expiry of 09:59:59.997.
+            // Step two copies the charge type, unit and field of the latest rate; a link with no
+            // rate yet gets its first one with those left null.
             string strSQL = @"
                             update rstSpecialServicesPubRates set ExpirationDate = DATEADD(ms, -3, @EffectiveDate)
                             from    rstSpecialServicesPubRates r
@@ -325,7 +327,7 @@ namespace WeltaZo.Setup.Database.Import
                                     inner join rstSpecialServices on SpecialServiceId = SpecialService_Id
                                     inner join rstCarriers on CarrierId = Carrier_Id
                                     inner join rstCarrierServices on CarrierId = rstCarrierServices.Carrier_ID and CarrierServiceId = rstCarrierServicesSpecialServices.CarrierService_Id
-                                    inner join rstSpecialServicesPubRates r on CarrierServiceSpecialServiceID = CarrierServiceSpecialService_ID
+                                    left join rstSpecialServicesPubRates r on CarrierServiceSpecialServiceID = CarrierServiceSpecialService_ID
                                     inner join (select	MAX(r.EffectiveDate) as PreviousEffectiveDate
                                                 from	rstCarrierServicesSpecialServices
                                                         inner join rstSpecialServices on SpecialServiceId = SpecialService_Id
@@ -334,7 +336,7 @@ namespace WeltaZo.Setup.Database.Import
                                                         inner join rstSpecialServicesPubRates r on CarrierServiceSpecialServiceID = CarrierServiceSpecialService_ID
                                                 where   CarrierAbbreviation = @CarrierAbbreviation
                                                 and     ServiceCode = @ServiceCode
-                                                and     SpecialServiceName = @SpecialServiceName) e on r.EffectiveDate = PreviousEffectiveDate
+                                                and     SpecialServiceName = @SpecialServiceName) e on r.EffectiveDate = PreviousEffectiveDate or PreviousEffectiveDate is null
                             where   CarrierAbbreviation = @CarrierAbbreviation
                             and     ServiceCode = @ServiceCode
                             and     SpecialServiceName = @SpecialServiceName

@@ -103,7 +103,7 @@ namespace WeltaZo.Setup.Database.Import
                             from 
 	                            rstSites 
 	                            inner join rstSiteAccounts on SiteId = rstSiteAccounts.Site_Id and SiteName = @siteName
-	                            inner join rstSiteCarriers on SiteId = rstSiteCarriers.Site_Id and AccountNumber = @accountNumber
+	                            inner join rstSiteCarriers on SiteId = rstSiteCarriers.Site_Id and SiteCarrierId = rstSiteAccounts.SiteCarrier_Id and AccountNumber = @accountNumber
 	                            inner join rstCarriers on CarrierId = rstSiteCarriers.Carrier_ID and CarrierAbbreviation = @carrierAbbreviation
 
                             ";

@@ -29,7 +29,7 @@ namespace WeltaZo.Setup.Database.Import
 
         public virtual void DoBrowseForRateFile(string defaultInitialDirectory)
         {
-            OpenFileDialog openFileDialog = new OpenFileDialog();
+            using OpenFileDialog openFileDialog = new OpenFileDialog();
             openFileDialog.Multiselect = false;
             openFileDialog.Title = Title;
             openFileDialog.Filter = Filter;

@@ -393,7 +393,7 @@ namespace WeltaZo.Setup.Database.Import
 
 		/// <summary>
 		/// Only varchar columns are length-checked. For other types MaxLength may be empty, so it
-		/// is never converted.
+		/// is never converted. varchar(max) reports -1 and is never too long.
 		/// </summary>
 		protected bool IsTooLong(DataRow description, String value)
 		{
@@ -407,7 +407,7 @@ namespace WeltaZo.Setup.Database.Import
 				return false;
 			}
 			int maxLen = Convert.ToInt32(description["MaxLength"]);
-			return value.Length > maxLen;
+			return maxLen != -1 && value.Length > maxLen;
 		}
 
 		protected String FormatDataItem(DataRow description, String value)
@@ -486,7 +486,8 @@ namespace WeltaZo.Setup.Database.Import
                                 INFORMATION_SCHEMA.COLUMNS 
                             WHERE 
                                 TABLE_NAME = @tableName and 
-                                ORDINAL_POSITION > 1;
+                                ORDINAL_POSITION > 1
+                            ORDER BY ORDINAL_POSITION;
                             ";
 			using (SqlConnection cn = new SqlConnection(connectionString))
 			{

@@ -69,11 +69,12 @@ namespace WeltaZo.Setup.Database.Import
                 return;
             }
 
-            // The buttons stay off until the loader raises OnCommandCompleted.
+            // The buttons stay off until the loader raises OnCommandCompleted, or the loader fails
+            // to start.
             EnableButtons(this.toggleItems, false);
             try
             {
-                UpsNegotiatedRateLoader loader = new UpsNegotiatedRateLoader(
+                using UpsNegotiatedRateLoader loader = new UpsNegotiatedRateLoader(
                     new UpsNegotiatedRateHelper(this.ConnectionString)
                     {
                         FileToLoad = RateFile.Text,
@@ -89,6 +90,7 @@ namespace WeltaZo.Setup.Database.Import
             }
             catch (Exception ex)
             {
+                EnableButtons(this.toggleItems, true);
                 MessageBoxLauncher.Show(this, ex.Message, "Negotiated rate import error");
             }
         }

@@ -41,8 +41,8 @@ namespace WeltaZo.Setup.Database.Import
 
             InitializeComponent();
             this.toggleItems = new List<Button>(new Button[] { this.CloseForm, this.b });
-            // PITHelper.ConStr must be set here, before any load runs. Factory and PITDataLoader
-            // both open their connections from it.
+            // PITHelper.ConStr must be set here, before any load runs. Factory and PITHelper open
+            // their connections from it.
             PITHelper.ConStr = ConnectionString;
         }
 
@@ -67,13 +67,12 @@ namespace WeltaZo.Setup.Database.Import
         private void BrowseForRateFile_Click(object sender, EventArgs e)
         {
             FolderBrowserDialog dlg = new FolderBrowserDialog();
+            dlg.ShowNewFolderButton = false;
             // Cancel leaves path and the path box as they were. Without a prior pick, path stays
             // empty.
             if (dlg.ShowDialog() == System.Windows.Forms.DialogResult.Cancel) return;
             try
             {
-                dlg.ShowNewFolderButton = false;
-
                 path = dlg.SelectedPath;
 
                 this.RateFile.Text = path;
@@ -88,9 +87,15 @@ namespace WeltaZo.Setup.Database.Import
         private void LoadRates_Click(object sender, EventArgs e)
         {
             loader = new PITDataLoader(this.ConnectionString);
-            // Convert.ToDateTime parses with the current culture. Unparsable text throws here,
+            // The date parses with the current culture. Unparsable text stops here with a message,
             // before any database work starts.
-            PITHelper.EffectiveDate = Convert.ToDateTime(this.EffectiveDate.Text.Trim());
+            DateTime effectiveDate;
+            if (!DateTime.TryParse(this.EffectiveDate.Text.Trim(), out effectiveDate))
+            {
+                MessageBoxLauncher.Show(this, "Effective date is required");
+                return;
+            }
+            PITHelper.EffectiveDate = effectiveDate;
             // With an empty account list, SelectedItem is null and this line throws.
             PITHelper.AccountNumber = AccountList.SelectedItem.ToString();
             PITHelper.SiteAccountID = GetSiteAccountID(AccountList.SelectedItem.ToString());
@@ -148,7 +153,7 @@ namespace WeltaZo.Setup.Database.Import
                     {
                         // UpdateTable runs right after each tmp_ table is filled, inside the same
                         // transaction.
-                        loader.Execute(PITHelper.UpdateTable(info.TableNames[i]));
+                        loader.ExecuteCommand(PITHelper.UpdateTable(info.TableNames[i]));
                     }
                 }
 

@@ -29,8 +29,7 @@ namespace WeltaZo.Setup.Database.Import
         }
         public PITDataLoader(string constr)
         {            
-            // PITHelper.ConStr must be set before this runs.
-            this.con = new SqlConnection(PITHelper.ConStr);
+            this.con = new SqlConnection(constr);
         }
         #endregion
 
@@ -137,6 +136,7 @@ namespace WeltaZo.Setup.Database.Import
             {
                 if (disposing)
                 {
+                    bulkCopy?.Close();
                     if (con != null)
                     {
                         

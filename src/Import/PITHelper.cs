@@ -88,14 +88,15 @@ public class PITHelper
 
 
     /// <summary>
-    /// Builds the SQL that moves a staging table into its live table. An unrecognised table name
-    /// returns an empty string. For routes, every rstRoutePIT row is deleted before the insert. For
-    /// zones, only rows for this carrier service and origin zip are replaced. GROUP BY over every
-    /// column collapses duplicate staging rows into one.
+    /// Builds the command that moves a staging table into its live table. An unrecognised table
+    /// name gives an empty command text. For routes, every rstRoutePIT row is deleted before the
+    /// insert. For zones, only rows for this carrier service and origin zip are replaced. GROUP BY
+    /// over every column collapses duplicate staging rows into one.
     /// </summary>
-    public static string UpdateTable(string tableName)
+    public static SqlCommand UpdateTable(string tableName)
     {
         string sql = string.Empty;
+        SqlCommand cmd = new SqlCommand();
         if(tableName.Equals("tmp_RoutePIT"))
         {
             sql = @"delete from rstRoutePIT ; insert into rstRoutePIT(BeginZip, EndZip, EffectiveDate, ExpirationDate, RouteCode, Days) select BeginZip, EndZip, EffectiveDate, ExpirationDate, RouteCode, Days from tmp_RoutePIT group by BeginZip, EndZip, EffectiveDate, ExpirationDate, RouteCode, Days";   
@@ -106,18 +107,19 @@ public class PITHelper
             sql = @"
                         delete rstZones 
                         from rstZones 
-                        inner join rstCarrierServices on CarrierService_ID = CarrierServiceID and CarrierService_ID = {0}
+                        inner join rstCarrierServices on CarrierService_ID = CarrierServiceID and CarrierService_ID = @carrierServiceID
                         inner join rstCarriers on CarrierID = Carrier_ID and CarrierAbbreviation = 'PIT'
-                        where  OriginZipStart = {1}   ;
+                        where  OriginZipStart = @originZip   ;
                         insert into rstZones(ZoneID, CarrierService_ID, OriginCountry_ID, OriginZipStart, OriginZipEnd, ShipToCountry_ID, ShipToZipStart, ShipToZipEnd) select ZoneID, CarrierService_ID, OriginCountry_ID, OriginZipStart, OriginZipEnd, ShipToCountry_ID, ShipToZipStart, ShipToZipEnd from tmp_Zones group by ZoneID, CarrierService_ID, OriginCountry_ID, OriginZipStart, OriginZipEnd, ShipToCountry_ID, ShipToZipStart, ShipToZipEnd";
 
-            // The values are formatted straight into the SQL text rather than passed as
-            // parameters. GetOriginZip runs a query here and throws if no origin zip is found, so
+            // GetOriginZip runs a query here and throws if no origin zip is found, so
             // CarrierServiceID and AccountNumber must already be set.
-            sql = string.Format(sql, CarrierServiceID, GetOriginZip());
+            cmd.Parameters.AddWithValue("@carrierServiceID", CarrierServiceID);
+            cmd.Parameters.AddWithValue("@originZip", GetOriginZip());
         }
 
-        return sql;
+        cmd.CommandText = sql;
+        return cmd;
     }
 
     /// <summary>

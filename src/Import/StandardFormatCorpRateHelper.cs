@@ -86,7 +86,7 @@ namespace WeltaZo.Setup.Database.Import {
                     while( csv.EndOfStream == false ) {
                         string[] row = csv.GetNextRow();
 
-                        if( csv.EndOfStream == true )
+                        if( csv.EndOfStream == true && row.Length == 0 )
                             break;
                         
                         if( row.Length > 0 && IsNumber( row[0] ) == true ) {
@@ -208,8 +208,9 @@ from
         }
 
         /// <summary>
-        /// First closes every existing corporate rate for each carrier service being imported, then
-        /// inserts the staged rows. Services absent from the file keep their current rates.
+        /// First closes every open corporate rate for each carrier service being imported, then
+        /// inserts the staged rows. Services absent from the file keep their current rates, and
+        /// rates that already expired keep their expiration.
         /// </summary>
         protected virtual SqlCommand TransformToCorpRates( DateTime effectiveDate ) {
             var sqlExp = @"
@@ -217,6 +218,7 @@ update rstCorpRates set ExpirationDate = dateadd(s,-1,@effectiveDate)
 from 
 	rstCorpRates
 	inner join tmp_StandardFormatCorpRates t on rstCorpRates.CarrierService_Id = t.CarrierService_Id
+where rstCorpRates.ExpirationDate is null
 ;
 insert into rstCorpRates (CarrierService_Id, RateGroup_ID, Zone_Id,ShipWeight,CorpRate,EffectiveDate,ExpirationDate)
 select 
@@ -316,11 +318,11 @@ insert into rstAdminHistory ([DateTime],ObjectType,ObjectName,EventType,ObjectID
         }
 
         /// <summary>
-        /// SingleOrDefault returns null when nothing matches and throws when more than one entry
-        /// matches.
+        /// Returns null when nothing matches. A region zone that several rate groups serve takes
+        /// the lowest, as a zone does.
         /// </summary>
         protected virtual RateGroupMap GetRateGroupMap( string carrier, string service, int zone ) {
-            return rateGroupMap.SingleOrDefault( x => x.Carrier.Equals( carrier, StringComparison.InvariantCultureIgnoreCase ) && x.Service.Equals( service, StringComparison.InvariantCultureIgnoreCase ) && x.Zone == zone );
+            return rateGroupMap.Where( x => x.Carrier.Equals( carrier, StringComparison.InvariantCultureIgnoreCase ) && x.Service.Equals( service, StringComparison.InvariantCultureIgnoreCase ) && x.Zone == zone ).OrderBy( x => x.RateGroup ).FirstOrDefault();
         }
 
         protected virtual RateGroupMap GetFdxiRateGroupMap( string carrier, string service, string code ) {

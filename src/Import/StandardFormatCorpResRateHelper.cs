@@ -91,7 +91,7 @@ namespace WeltaZo.Setup.Database.Import
                     while (!csv.EndOfStream)
                     {
                         string[] row = csv.GetNextRow();
-                        if (csv.EndOfStream)
+                        if (csv.EndOfStream && row.Length == 0)
                             continue;
 
                         // Rows whose first cell is not numeric are skipped, such as blank lines or
@@ -224,13 +224,14 @@ from
         protected virtual SqlCommand TransformToCorpResRates(DateTime effectiveDate)
         {
             // The expiry runs before the insert. If the order were swapped, the join would also
-            // expire the rates just inserted for the same services. Every existing rate of a
-            // service in the sheet is closed, whatever its rate group or zone.
+            // expire the rates just inserted for the same services. Every open rate of a service
+            // in the sheet is closed, whatever its rate group or zone.
             var sqlCommand = @"
 update rstCorpResRates set ExpirationDate = dateadd(s,-1,@effectiveDate)
 from 
 	rstCorpResRates
 	inner join tmp_StandardFormatCorpResRates t on rstCorpResRates.CarrierService_Id = t.CarrierService_Id
+where rstCorpResRates.ExpirationDate is null
 ;
 insert into rstCorpResRates (CarrierService_Id, RateGroup_ID, Zone_Id,ShipWeight,CorpRate,EffectiveDate,ExpirationDate)
 select 
@@ -347,8 +348,9 @@ insert into rstAdminHistory ([DateTime],ObjectType,ObjectName,EventType,ObjectID
         protected virtual RateGroupMap GetRateGroupMap(string carrier, string service, int zone)
         {
             // A carrier, service and zone with no rate group loaded gives null, and
-            // MakeRateGroupMap then uses its fallback.
-            return this.rateGroupMap.SingleOrDefault(x => x.Carrier.Equals(carrier, StringComparison.InvariantCultureIgnoreCase) && x.Service.Equals(service, StringComparison.InvariantCultureIgnoreCase) && x.Zone == zone);
+            // MakeRateGroupMap then uses its fallback. A region zone that several rate groups serve
+            // takes the lowest, as a zone does.
+            return this.rateGroupMap.Where(x => x.Carrier.Equals(carrier, StringComparison.InvariantCultureIgnoreCase) && x.Service.Equals(service, StringComparison.InvariantCultureIgnoreCase) && x.Zone == zone).OrderBy(x => x.RateGroup).FirstOrDefault();
         }
 
         protected virtual RateGroupMap GetFdxiRateGroupMap(string carrier, string service, string code)

@@ -73,8 +73,8 @@ namespace WeltaZo.Setup.Database.Import
 					var codes = cr.GetNextRow();
 					while(!cr.EndOfStream) {
 						var row = cr.GetNextRow();
-						// The row read when the stream reaches its end is never used.
-						if (cr.EndOfStream) break; //we already have the first empty row, skip the last one
+						// The row read when the stream reaches its end is used unless it is blank.
+						if (cr.EndOfStream && row.Length == 0) break; //we already have the first empty row, skip the last one
 						// Rows whose first cell is not a number, such as notes or blank lines, are
 						// ignored.
 						if (row.Length != 0 && IsNumber(row[0])) {
@@ -117,7 +117,7 @@ namespace WeltaZo.Setup.Database.Import
 					var cr = new CsvReader(sr, 1);
 					while (!cr.EndOfStream) {
 						var row = cr.GetNextRow();
-						if (cr.EndOfStream) break; //we already have the first empty row, skip the last one
+						if (cr.EndOfStream && row.Length == 0) break; //we already have the first empty row, skip the last one
 						if (row.Length == 0) break; //make sure we get to the end of the loop and break there
 						var nr = dt.NewRow();
 						for (var i = 0; i < dt.Columns.Count; i++) {
@@ -209,17 +209,18 @@ namespace WeltaZo.Setup.Database.Import
 		}
 
 		/// <summary>
-		/// The update must run before the insert: it expires every existing rate of this account
-		/// for any service named in the file, and run afterwards it would expire the new rows too.
+		/// The update must run before the insert: it expires every open rate of this account for
+		/// any service named in the file, and run afterwards it would expire the new rows too.
 		/// Expiry is one second before the effective date, so the old rate ends at 23:59:59 the day
 		/// before.
 		/// </summary>
-		protected virtual string TransformToNegRates(int siteAccountId, DateTime effectiveDate) {
+		protected virtual SqlCommand TransformToNegRates(int siteAccountId, DateTime effectiveDate) {
 			var script = @"
-                                update rstNegRates set ExpirationDate = dateadd(s,-1,'#EFFECTIVE_DATE#')
+                                update rstNegRates set ExpirationDate = dateadd(s,-1,@effectiveDate)
                                 from 
 	                                rstNegRates
 	                                inner join tmp_StandardFormatRates t on rstNegRates.CarrierService_Id = t.CarrierService_Id and rstNegRates.SiteAccount_Id = #SITE_ACCOUNT_ID#
+                                where rstNegRates.ExpirationDate is null
                                 ;
                                 insert into rstNegRates (SiteAccount_Id, CarrierService_Id, RateGroup_ID, Zone_Id,ShipWeight,NegRate,EffectiveDate,ExpirationDate)
                                 select 
@@ -234,9 +235,10 @@ namespace WeltaZo.Setup.Database.Import
                                 from 
 	                                tmp_StandardFormatRates t
                             ";
-			// The date goes into the SQL as the current culture's short date text, which SQL
-			// Server then parses.
-			return script.Replace("#EFFECTIVE_DATE#", effectiveDate.Date.ToShortDateString()).Replace("#SITE_ACCOUNT_ID#", siteAccountId.ToString());
+			// The date goes as a parameter, so the machine's date format plays no part.
+			var cmd = new SqlCommand { CommandType = CommandType.Text, CommandText = script.Replace("#SITE_ACCOUNT_ID#", siteAccountId.ToString()) };
+			cmd.Parameters.Add(new SqlParameter("@effectiveDate", SqlDbType.DateTime) { Value = effectiveDate.Date });
+			return cmd;
 		}
 
 		protected virtual SqlCommand LogImport(string path, string siteName, string accountNumber) {
@@ -313,9 +315,9 @@ insert into rstAdminHistory ([DateTime],ObjectType,ObjectName,EventType,ObjectID
 		}
 
 		protected virtual RateGroupMap GetRateGroupMap(string carrier, string service, int zone) {
-			// SingleOrDefault throws when more than one entry matches. Region rows are not reduced
-			// to one rate group, so a region zone can match several.
-			return this.rateGroupMap.SingleOrDefault(x => x.Carrier.Equals(carrier, StringComparison.InvariantCultureIgnoreCase) && x.Service.Equals(service, StringComparison.InvariantCultureIgnoreCase) && x.Zone == zone);
+			// Region rows are not reduced to one rate group, so a region zone can match several; the
+			// lowest is taken, as for a zone.
+			return this.rateGroupMap.Where(x => x.Carrier.Equals(carrier, StringComparison.InvariantCultureIgnoreCase) && x.Service.Equals(service, StringComparison.InvariantCultureIgnoreCase) && x.Zone == zone).OrderBy(x => x.RateGroup).FirstOrDefault();
 		}
 
 		protected virtual RateGroupMap GetFdxiRateGroupMap(string carrier, string service, string code) {

@@ -1,4 +1,5 @@
 using System;
+using System.Data.SqlClient;
 
 namespace WeltaZo.Setup.Database.Import
 {
@@ -11,8 +12,10 @@ namespace WeltaZo.Setup.Database.Import
 		public StandardFormatResRateHelper(DateTime effectiveDate, string connectionString) : base(effectiveDate, connectionString) {
 		}
 
-		protected override string TransformToNegRates(int siteAccountId, DateTime effectiveDate) {
-			return base.TransformToNegRates(siteAccountId, effectiveDate).Replace("rstNegRates", "rstNegResRates");
+		protected override SqlCommand TransformToNegRates(int siteAccountId, DateTime effectiveDate) {
+			var cmd = base.TransformToNegRates(siteAccountId, effectiveDate);
+			cmd.CommandText = cmd.CommandText.Replace("rstNegRates", "rstNegResRates");
+			return cmd;
 		}
 	}
 }

@@ -20,7 +20,7 @@ namespace WeltaZo.Setup.Database.Import {
         }
 
         private void LoadRates_Click(object sender, EventArgs e) {
-            // Both checks run before any database work. The date must pass IsDate before
+            // These checks run before any database work. The date must pass IsDate before
             // Convert.ToDateTime parses it.
             if (!System.IO.File.Exists(RateFile.Text)) {
                 MessageBoxLauncher.Show(
@@ -34,6 +34,15 @@ namespace WeltaZo.Setup.Database.Import {
                 MessageBoxLauncher.Show(
                     this,
                     "Effective date is required",
+                    "DDU data import");
+                return;
+            }
+
+            // The drop-down starts with nothing chosen, and neither importer runs then.
+            if (comboBox1.Text.Length == 0) {
+                MessageBoxLauncher.Show(
+                    this,
+                    "DDU file type is required",
                     "DDU data import");
                 return;
             }
@@ -64,7 +73,7 @@ namespace WeltaZo.Setup.Database.Import {
         }
 
         public override void DoBrowseForRateFile(string defaultInitialDirectory) {
-            OpenFileDialog oDialog = new OpenFileDialog();
+            using OpenFileDialog oDialog = new OpenFileDialog();
             oDialog.Multiselect = false;
             oDialog.Title = "Select a DDU file";
             oDialog.Filter = Filter;

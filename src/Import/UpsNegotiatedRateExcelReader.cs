@@ -170,15 +170,15 @@ namespace WeltaZo.Setup.Database.Import {
             BulkInsert(dataTable);
         }
         /// <summary>
-        /// Fills the table from the live tmp_UpsNegRates so that its column names and types match
-        /// the destination used by BulkInsert.
+        /// Reads the columns of the live tmp_UpsNegRates, and none of its rows, so that the
+        /// table's column names and types match the destination used by BulkInsert.
         /// </summary>
         private DataTable CreateDataTable() {
             var dataTable = new DataTable("tmp_UpsNegRates");
             using (var connection = new SqlConnection(connectionStringField)) {
                 connection.Open();
                 var adapter = new SqlDataAdapter(
-                    "Select Service,Zone,Weight,Rate from [tmp_UpsNegRates]",
+                    "Select Service,Zone,Weight,Rate from [tmp_UpsNegRates] where 1 = 0",
                     connection);
                 adapter.Fill(dataTable);
                 return dataTable;

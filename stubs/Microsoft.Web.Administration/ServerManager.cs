@@ -10,7 +10,7 @@ using System.Xml.Linq;
 
 namespace Microsoft.Web.Administration
 {
-    public class ServerManager
+    public class ServerManager : IDisposable
     {
         public ServerManager()
         {
@@ -24,6 +24,11 @@ namespace Microsoft.Web.Administration
         }
 
         public List<Site> Sites { get; private set; }
+
+        /// <summary>The file is read whole by the constructor, so nothing stays open.</summary>
+        public void Dispose()
+        {
+        }
     }
 
     public class Site

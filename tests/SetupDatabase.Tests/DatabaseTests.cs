@@ -25,5 +25,13 @@ namespace SetupDatabase.Tests
             Assert.Contains("Invalid Characters in Name, bad-name", ex.Message);
             Assert.ThrowsAny<Exception>(() => new TestConnectionDbCommand(StandIn.Server, "NoSuchDb", DbAuthMethod.SqlAuthentication, "sa", "secret").Execute());
         }
+
+        [Fact]
+        public void WindowsAuthenticationKeepsTheConnectTimeout()
+        {
+            var command = new TestConnectionDbCommand(StandIn.Server, "Shipping", DbAuthMethod.WindowsAuthentication, null, null);
+
+            Assert.Contains("Connect Timeout=45", command.ToString());
+        }
     }
 }

@@ -23,6 +23,11 @@ namespace SetupDatabase.Tests
         public void EveryDialogThatTheMainWindowNamesOpensOnADatabase()
         {
             string cs = NewWeltaZoDatabase("Dialogs");
+            // The fee editor opens, as the main window opens it, on a new database, which has no generic carrier.
+            using (var editor = new GenericSpecialServiceFeeEditor(cs))
+            {
+                Assert.Single(Ui.Drive(() => editor.ShowDialog(), dialog => Ui.Click(dialog, "Close")));
+            }
             // The fee editor lists generic carriers (9000 and up) and selects the first.
             RunTests.Scalar(cs, @"insert into rstCarriers (CarrierID, CarrierAbbreviation, CarrierName) values (9001, 'GEN', 'Generic');
                 insert into rstCarrierServices (Carrier_ID, ServiceCode, ServiceName) values (9001, 'GND', 'Ground');

@@ -8,7 +8,10 @@ namespace SetupDatabase.Tests
 {
     public class FeeTests
     {
-        /// <summary>Generic carrier GEN (9001), service GND and three special services, each with a current fee.</summary>
+        /// <summary>
+        /// Generic carrier GEN (9001), service GND and three special services, each with a current
+        /// fee, and a fourth, Weekend, with none; service XPR has no special services.
+        /// </summary>
         static string Seed(string prefix)
         {
             string cs = DialogTests.NewWeltaZoDatabase(prefix);
@@ -21,7 +24,10 @@ namespace SetupDatabase.Tests
                 insert into rstCarrierServicesSpecialServices (CarrierService_ID, SpecialService_ID) values (7, 2);
                 insert into rstCarrierServicesSpecialServices (CarrierService_ID, SpecialService_ID) values (7, 3);
                 insert into rstSpecialServicesPubRates (CarrierServiceSpecialService_ID, MinimumAmount, MaximumAmount, ChargeType, ChargeFee, ChargeUnit, MinimumCharge, MaximumCharge, CalculationField, EffectiveDate)
-                    select CarrierServiceSpecialServiceID, -1, -1, 'P', 2, 1, 1, 10, 'Freight', '1/1/2020' from rstCarrierServicesSpecialServices");
+                    select CarrierServiceSpecialServiceID, -1, -1, 'P', 2, 1, 1, 10, 'Freight', '1/1/2020' from rstCarrierServicesSpecialServices;
+                insert into rstSpecialServices (SpecialServiceName, Carrier_ID, ShipmentPackageFlag) values ('Weekend', 9001, 'P');
+                insert into rstCarrierServicesSpecialServices (CarrierService_ID, SpecialService_ID) values (7, 4);
+                insert into rstCarrierServices (Carrier_ID, ServiceCode, ServiceName) values (9001, 'XPR', 'Express')");
             return cs;
         }
 
@@ -41,6 +47,8 @@ namespace SetupDatabase.Tests
                 var refused = Ui.Drive(() => Ui.Call(dialog, "Run_Click", null, EventArgs.Empty));
                 System.IO.File.WriteAllLines(file, new[] { header, "\"GEN\",\"GND\",\"Residential\",\"S\",4.25,NA,NA,Percentage", "GEN,GND,Saturday,P,3.50,1,7,Percentage" });
                 var imported = Ui.Drive(() => Ui.Call(dialog, "Run_Click", null, EventArgs.Empty));
+                System.IO.File.WriteAllLines(file, new[] { header, "GEN,GND,Weekend,P,1.25,NA,NA,Percentage" });
+                var firstFee = Ui.Drive(() => Ui.Call(dialog, "Run_Click", null, EventArgs.Empty));
 
                 Assert.Equal("Generic Special Service Fees: Shipment Package Flag is not a valid value. Must be S or P", refused.Single());
                 Assert.Equal("Import: Import complete. 2 successfully imported.", imported.Single());
@@ -48,6 +56,8 @@ namespace SetupDatabase.Tests
                 Assert.Equal(new object[] { 4.25m, -1m, -1m, 3.5m, 1m, 7m, 2m, 1m, 10m },
                     new[] { 1, 2, 3 }.SelectMany(id => new[] { "ChargeFee", "MinimumCharge", "MaximumCharge" }.Select(c => current(id, c))));
                 Assert.Equal(2, RunTests.Scalar(cs, "select count(1) from rstSpecialServicesPubRates where ExpirationDate is not null"));
+                Assert.Equal("Import: Import complete. 1 successfully imported.", firstFee.Single());
+                Assert.Equal(1.25m, current(4, "ChargeFee"));
             }
         }
     
@@ -83,11 +93,25 @@ namespace SetupDatabase.Tests
             var current = Edit(cs, 0, "7.5");
             string[] afterCurrent = Shown(cs);
             Edit(cs, 0, "8.25");
+            string[] afterFuture = Shown(cs);
+            Edit(cs, 0, "$1,234");
+            string[] emptyFees, noSpecialServices;
+            using (var editor = new GenericSpecialServiceFeeEditor(cs))
+            {
+                editor.Show();
+                Ui.Field<ComboBox>(editor, "SpecialServicesList").SelectedIndex = 3;
+                emptyFees = Ui.Field<ListView>(editor, "CurrentAndFutureDataListView").Items.Cast<ListViewItem>().Select(i => i.Text).ToArray();
+                Ui.Field<ComboBox>(editor, "ServicesList").SelectedIndex = 1;
+                noSpecialServices = Ui.Field<ComboBox>(editor, "SpecialServicesList").Items.Cast<object>().Select(i => i.ToString()).ToArray();
+            }
 
             Assert.Equal(new[] { "2.00/1.00/10.00", "3.00/1.00/10.00" }, before);
             Assert.Equal("Apply Changes: Apply changes and update special service values?", current[1]);
             Assert.Equal(new[] { "3.00/1.00/10.00", "7.50/1.00/10.00" }, afterCurrent.OrderBy(x => x));
-            Assert.Contains("8.25/1.00/10.00", Shown(cs));
+            Assert.Contains("8.25/1.00/10.00", afterFuture);
+            Assert.Contains("1234.00/1.00/10.00", Shown(cs));
+            Assert.Empty(emptyFees);
+            Assert.Equal(new[] { "No special services for this service." }, noSpecialServices);
             Assert.Equal(1, RunTests.Scalar(cs, "select count(1) from rstSpecialServicesPubRates where CarrierServiceSpecialService_ID = 1 and ExpirationDate is not null"));
             Assert.Equal(3, RunTests.Scalar(cs, "select count(1) from rstSpecialServicesPubRates where CarrierServiceSpecialService_ID = 1"));
         }

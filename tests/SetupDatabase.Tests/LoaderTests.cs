@@ -16,6 +16,14 @@ namespace SetupDatabase.Tests
             return path;
         }
 
+        /// <summary>A file whose last line ends without a line break.</summary>
+        public static string Unterminated(params string[] lines)
+        {
+            string path = File(lines);
+            System.IO.File.WriteAllText(path, string.Join(Environment.NewLine, lines));
+            return path;
+        }
+
         [Fact]
         public void DhlSortCodesReplaceTheRoutingTable()
         {

@@ -49,6 +49,15 @@ namespace SetupDatabase.Tests
             var canada = FreightRates(cs, "StageAndLoad", "5/1/2026", LoaderTests.File("30301,M5V,M5V,50,40,35,30,25,20,15,10,9,8,120"), "Canada");
             string format;
             using (var dialog = new FreightRateImport(cs)) format = ViewFormat(dialog, "StandardFreightRateImportFormat.txt");
+            CommandEventArgs cancelled = null;
+            using (var loader = new FreightRateLoader(new FreightRateImportRequest { ConnectionString = cs, FileToLoad = file, FreightCompanyName = "ACME",
+                DestinationCountryName = "United States", RateEffectiveDate = new DateTime(2026, 6, 1), Action = LoadAction.StageAndLoad }))
+            {
+                // Cancel is clicked as the window opens, while the first step runs.
+                loader.Load += (s, e) => Ui.Call(loader, "Cancel_Click", null, EventArgs.Empty);
+                loader.OnCommandCompleted += (s, e) => cancelled = e;
+                loader.ShowDialog();
+            }
 
             Assert.All(new[] { staged, loaded, replaced, canada }, m => Assert.EndsWith("Command completed successfully", m));
             Assert.EndsWith("A rate file has already been loaded with the same or newer effective date.", refused);
@@ -61,6 +70,8 @@ namespace SetupDatabase.Tests
             Assert.Equal(9, RunTests.Scalar(cs, "select count(1) from rstFreightPubRates r inner join rstCountries on CountryID = ShipToCountry_ID where CountryName = 'CANADA' and ShipToZipStart = 'M5V0A0' and ShipToZipEnd = 'M5V9Z9' and ExpirationDate is null"));
             Assert.Equal(2, RunTests.Scalar(cs, "select count(1) from sysindexes where name in ('PK_rstFreightPubRates', 'UK_rstFreightPubRates3')"));
             Assert.Contains("Minimum charge", format);
+            Assert.False(cancelled.Success);
+            Assert.Equal(0, RunTests.Scalar(cs, "select count(1) from rstFreightPubRates where EffectiveDate = '6/1/2026'"));
         }
 
         static string PackageCarrier(string cs, string kind, string file, DateTime date)
@@ -82,13 +93,16 @@ namespace SetupDatabase.Tests
             RunTests.Scalar(cs, @"insert into rstCarriers (CarrierID, CarrierAbbreviation, CarrierName) values (9001, 'GEN', 'Generic');
                 insert into rstCarrierServices (Carrier_ID, ServiceCode, ServiceName) values (9001, 'GND', 'Ground');
                 insert into rstCarrierServices (Carrier_ID, ServiceCode, ServiceName) values (9001, 'AIR', 'Air')");
-            string rates = LoaderTests.File("Carrier,GEN,GEN,GEN", "Service,GND,GND,AIR", "Zone,2,3,2", "1,5.25,5.75,12.10", "2,6.10,,14.35");
+            string[] rates = { "Carrier,GEN,GEN,GEN", "Service,GND,GND,AIR", "Zone,2,3,2", "1,5.25,5.75,12.10", "2,6.10,,14.35" };
+            RunTests.Scalar(cs, "insert into rstRateGroups (RateGroupID, Carrier_ID, OriginCountry_ID, ShipToCountry_ID, RatingType) values (2, 9001, 223, 124, 'Z')");
 
-            var first = PackageCarrier(cs, "LoadRates", rates, new DateTime(2026, 3, 1));
-            var older = PackageCarrier(cs, "LoadRates", rates, new DateTime(2026, 2, 1));
-            var second = PackageCarrier(cs, "LoadRates", rates, new DateTime(2026, 4, 1));
-            var zones = PackageCarrier(cs, "LoadZones", LoaderTests.File("Carrier,Service,OriginZip,DestinationZip,Zone,Route,TransitDays,EAS,DAS,RAS", "GEN,GND,30301,35801,3,AL1,2,false,true,false", "GEN,GND,30301,60601,5,,3"), DateTime.Today);
-            var routes = PackageCarrier(cs, "LoadRoutes", LoaderTests.File("Carrier,Service,OriginZip,DestinationZip,Route", "GEN,AIR,30301,35999,AL9", "GEN,AIR,30301,799,PR1"), DateTime.Today.AddDays(1));
+            var unknown = PackageCarrier(cs, "LoadRates", LoaderTests.File("Carrier,GEN,GEN", "Service,GND,SEA", "Zone,2,2", "1,5.25,6.00"), new DateTime(2026, 3, 1));
+            int keptRateGroups = (int)RunTests.Scalar(cs, "select count(1) from rstRateGroups where Carrier_ID = 9001 and RateGroupID = 2");
+            var first = PackageCarrier(cs, "LoadRates", LoaderTests.File(rates), new DateTime(2026, 3, 1));
+            var older = PackageCarrier(cs, "LoadRates", LoaderTests.File(rates), new DateTime(2026, 2, 1));
+            var second = PackageCarrier(cs, "LoadRates", LoaderTests.Unterminated(rates), new DateTime(2026, 4, 1));
+            var zones = PackageCarrier(cs, "LoadZones", LoaderTests.Unterminated("Carrier,Service,OriginZip,DestinationZip,Zone,Route,TransitDays,EAS,DAS,RAS", "GEN,GND,30301,35801,3,AL1,2,false,true,false", "GEN,GND,30301,60601,5,,3"), DateTime.Today);
+            var routes = PackageCarrier(cs, "LoadRoutes", LoaderTests.Unterminated("Carrier,Service,OriginZip,DestinationZip,Route", "GEN,AIR,30301,35999,AL9", "GEN,AIR,30301,799,PR1"), DateTime.Today.AddDays(1));
             string[] formats;
             using (var dialog = new PackageRatedGenericCarrierImport(cs))
             {
@@ -99,6 +113,8 @@ namespace SetupDatabase.Tests
                 }).ToArray();
             }
 
+            Assert.StartsWith("PRGC Format Rates Import Error: ", unknown);
+            Assert.Equal(1, keptRateGroups);
             Assert.All(new[] { first, second, zones, routes }, m => Assert.EndsWith("Import completed successfully", m));
             Assert.EndsWith("A rate file for carrier GEN has already been loaded with the same or newer effective date.", older);
             Assert.Equal(5, RunTests.Scalar(cs, "select count(1) from rstPubRates where ExpirationDate is null and EffectiveDate = '4/1/2026'"));

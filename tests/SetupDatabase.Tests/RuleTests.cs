@@ -33,6 +33,7 @@ namespace SetupDatabase.Tests
 
             Assert.Equal(new[] { "a", "b, \"c\"" }, reader.GetNextRow());
             Assert.Equal(new[] { "x\ny", "z" }, reader.GetNextRow());
+            Assert.Equal(new[] { "a", "" }, new CsvReader(new StringReader("h\na,"), 1).GetNextRow());
         }
     }
 }

@@ -43,17 +43,24 @@ namespace SetupDatabase.Tests
             }
         }
 
-        [Fact]
-        public void RunFromVersion1001MigratesTheStoredSettings()
+        /// <summary>A new database holding the schema of work item 1001 only, as a version 1001 install left it.</summary>
+        static string DatabaseAtVersion1001(string name)
         {
-            string name = StandIn.NewDatabaseName("Migrate");
             StandIn.Create(name);
             string cs = StandIn.ConnectionString(name);
             string folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), name)).FullName;
             File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Resources", "builddb_1001.sql.gz"), Path.Combine(folder, "builddb_1001.sql.gz"));
             Assert.True(RunThroughExecutor(new CustomScriptDbCommand(new DirectoryInfo(folder), CustomScriptFormat.Compressed, false, cs)).Success);
-            Scalar(cs, @"update rstSystem set DBVersion = 1001;
-                insert into ApplicationObject (Type, [Key], Json) values ('WeltaZo.Plugins.Settings.BillOfLadingSettingsList', '', '[{""<Site>k__BackingField"":""Main"",""<ShippersReference>k__BackingField"":""PO"",""<ConsigneesReference>k__BackingField"":""SO""}]');
+            Scalar(cs, "update rstSystem set DBVersion = 1001");
+            return cs;
+        }
+
+        [Fact]
+        public void RunFromVersion1001MigratesTheStoredSettings()
+        {
+            string name = StandIn.NewDatabaseName("Migrate");
+            string cs = DatabaseAtVersion1001(name);
+            Scalar(cs, @"insert into ApplicationObject (Type, [Key], Json) values ('WeltaZo.Plugins.Settings.BillOfLadingSettingsList', '', '[{""<Site>k__BackingField"":""Main"",""<ShippersReference>k__BackingField"":""PO"",""<ConsigneesReference>k__BackingField"":""SO""}]');
                 insert into ApplicationObject (Type, [Key], Json) values ('WeltaZo.Plugins.Settings.DocTabSettingsList', '', '[{""<WorkstationName>k__BackingField"":""WS1"",""<LabelPrinter>k__BackingField"":""Zebra"",""<DocTabState>k__BackingField"":2}]')");
 
             var run = RunThroughExecutor(new PopulateDbCommand(StandIn.Server, name, DbAuthMethod.SqlAuthentication, Login, Password));
@@ -61,6 +68,22 @@ namespace SetupDatabase.Tests
             Assert.True(run.Success, run.Error?.ToString());
             Assert.Equal("PO|SO", Scalar(cs, "select ShippersReference + '|' + ConsigneesReference from rstSiteBOLSettings where SiteName = 'Main'"));
             Assert.Equal("Zebra", Scalar(cs, "select LabelPrinter from rstDocTabSettings where WorkstationName = 'WS1'"));
+            Assert.Equal(2184, Convert.ToInt32(Scalar(cs, "select DBVersion from rstSystem")));
+        }
+
+        [Fact]
+        public void RunFromVersion1001SkipsStoredSettingsWithoutJson()
+        {
+            string name = StandIn.NewDatabaseName("NullJson");
+            string cs = DatabaseAtVersion1001(name);
+            Scalar(cs, @"insert into ApplicationObject (Type, [Key], Json) values ('WeltaZo.Plugins.Settings.BillOfLadingSettingsList', '', null);
+                insert into ApplicationObject (Type, [Key], Json) values ('WeltaZo.Plugins.Settings.DocTabSettingsList', '', null)");
+
+            var run = RunThroughExecutor(new PopulateDbCommand(StandIn.Server, name, DbAuthMethod.SqlAuthentication, Login, Password));
+
+            Assert.True(run.Success, run.Error?.ToString());
+            Assert.Equal(0, Scalar(cs, "select count(1) from rstSiteBOLSettings"));
+            Assert.Equal(0, Scalar(cs, "select count(1) from rstDocTabSettings"));
             Assert.Equal(2184, Convert.ToInt32(Scalar(cs, "select DBVersion from rstSystem")));
         }
 

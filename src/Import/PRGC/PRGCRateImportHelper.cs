@@ -15,6 +15,7 @@ namespace WeltaZo.Setup.Database.Import.PRGC {
         private readonly string connectionString;
         private readonly DateTime effectiveDate;
         private HashSet<ServiceMap> serviceMap = new HashSet<ServiceMap>();
+        private HashSet<string> rateGroupCarriers = new HashSet<string>();
         public PRGCRateImportHelper(DateTime effectiveDate, string connectionString) {
             this.connectionString = connectionString;
             this.effectiveDate = effectiveDate;
@@ -29,8 +30,9 @@ namespace WeltaZo.Setup.Database.Import.PRGC {
                     // only its own rows.
                     loader.Execute(InitTempPRGCFormatRatesTable);
                     loader.Load("tmp_PRGCFormatRates", rates);
-                    // The expiration and the insert run in the loader's transaction, so a failure
-                    // leaves the old rates current.
+                    // The rate groups, the expiration and the insert run in the loader's
+                    // transaction, so a failure leaves the old rate groups and rates current.
+                    foreach (var carrier in rateGroupCarriers) loader.Execute(AddRateGroupForCarrierIfNeeded(carrier));
                     loader.Execute(TransformToPubRates(effectiveDate));
                     loader.CommitTransaction();
                 } catch {
@@ -51,17 +53,16 @@ namespace WeltaZo.Setup.Database.Import.PRGC {
                     string[] ThirdLine = reader.GetNextRow();
                     while (!reader.EndOfStream) {
                         string[] row = reader.GetNextRow();
-                        // The row read at end of stream is discarded, so the file's final line is
-                        // never loaded.
-                        if (reader.EndOfStream) break; // The last row is blank
+                        // A last line without a line break is still a row; only a blank one ends here.
+                        if (reader.EndOfStream && row.Length == 0) break; // The last row is blank
                         if (row.Length == 0) break; // Stop at the first blank line
                         if (IsNumber(row[0]) == false) break; // Stop at the first row without a weight
                         decimal weight = Convert.ToDecimal(row[0]); // The first column contains the weight
                         for (int i = 1; i < row.Length; i++) {
                             if (IsNumber(row[i]) == false) continue; // skip service with no rates.
-                            // This check and the rate-group update run on their own connections,
-                            // outside the loader's transaction, and they run once for every rate
-                            // cell.
+                            // This check runs on its own connection, outside the loader's transaction,
+                            // once for every rate cell. The file's carriers get their rate group in
+                            // the transaction.
                             if (RatesAreAlreadyLoaded(FirstLine[i])) {
                                 // This throws when the carrier has a current rate effective on or
                                 // after this load's date.
@@ -70,7 +71,7 @@ namespace WeltaZo.Setup.Database.Import.PRGC {
                             // Single() throws when the carrier and service pair is missing from
                             // the current services, or matches more than once.
                             ServiceMap entry = GetServiceMap(FirstLine[i], SecondLine[i]);
-                            AddRateGroupForCarrierIfNeeded(FirstLine[i]);
+                            rateGroupCarriers.Add(FirstLine[i]);
                             DataRow newRow = table.NewRow();
                             newRow["CarrierSerivce_ID"] = entry.ServiceID;
                             // Every rate goes to rate group 1, which
@@ -158,7 +159,7 @@ namespace WeltaZo.Setup.Database.Import.PRGC {
                                 }}
             };
         }
-        public void AddRateGroupForCarrierIfNeeded(string carrierAbbreviation) {
+        public SqlCommand AddRateGroupForCarrierIfNeeded(string carrierAbbreviation) {
             // Each carrier is left with a single rate group, ID 1, with fixed country IDs and
             // rating type 'Z'. An unknown abbreviation changes nothing.
             string sql = @"declare @carrierID int
@@ -182,14 +183,9 @@ if @carrierID is not null begin
 	end
 end
 ;                           ";
-            using (var connection = new SqlConnection(connectionString)) {
-                connection.Open();
-                using (SqlCommand command = connection.CreateCommand()) {
-                    command.CommandText = sql;
-                    command.Parameters.Add(new SqlParameter("@carrierAbbreviation", carrierAbbreviation));
-                    command.ExecuteNonQuery();
-                }
-            }
+            var command = new SqlCommand(sql);
+            command.Parameters.Add(new SqlParameter("@carrierAbbreviation", carrierAbbreviation));
+            return command;
         }
         public bool RatesAreAlreadyLoaded(string carrierAbbreviation) {
             string sql = @"

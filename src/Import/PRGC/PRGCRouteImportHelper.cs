@@ -74,7 +74,7 @@ namespace WeltaZo.Setup.Database.Import.PRGC
                     {
                         var line = csv.GetNextRow();
 
-                        if (csv.EndOfStream || line.Length == 0 || string.IsNullOrEmpty(line[4]))
+                        if (line.Length == 0 || string.IsNullOrEmpty(line[4]))
                             break;
 
                         // One query per row. Any row whose carrier already has an open route

@@ -74,12 +74,12 @@ namespace WeltaZo.Setup.Database.Import.PRGC
                     {
                         var line = csv.GetNextRow();
 
-                        if (csv.EndOfStream || line.Length == 0)
+                        if (line.Length == 0)
                             break;
 
                         // An empty zone is allowed, so a row may carry only route or transit data.
-                        // A non-numeric zone rejects the whole file.
-                        if (!string.IsNullOrEmpty(line[4]) && !IsNumber(line[4]))
+                        // A non-numeric or fractional zone rejects the whole file.
+                        if (!string.IsNullOrEmpty(line[4]) && (!IsNumber(line[4]) || Convert.ToDecimal(line[4]) % 1 != 0))
                             throw new Exception("Zones are required to be integers.");
 
                         // Single throws when no active service matches, and also when more than
@@ -98,10 +98,10 @@ namespace WeltaZo.Setup.Database.Import.PRGC
                         if (line.Length >= 6)
                             row["Route"] = line[5];
 
-                        // A non-numeric or empty value leaves TransitDays null, and
+                        // A value that is not a whole number, or empty, leaves TransitDays null, and
                         // TransformToTransitDays then skips the row.
-                        if (line.Length >= 7 && IsNumber(line[6]))
-                            row["TransitDays"] = line[6];
+                        if (line.Length >= 7 && int.TryParse(line[6], out int transitDays))
+                            row["TransitDays"] = transitDays;
 
                         // Convert.ToBoolean accepts only "true" or "false" in any case. "1" or "Y"
                         // throws FormatException and aborts the file.
@@ -111,8 +111,8 @@ namespace WeltaZo.Setup.Database.Import.PRGC
                         if (line.Length >= 9 && !string.IsNullOrEmpty(line[8]))
                             row["DAS"] = Convert.ToBoolean(line[8]);
 
-                        // RAS is read only when the row has exactly ten columns.
-                        if (line.Length == 10 && !string.IsNullOrEmpty(line[9]))
+                        // RAS is read from the tenth column, whatever follows it.
+                        if (line.Length >= 10 && !string.IsNullOrEmpty(line[9]))
                             row["RAS"] = Convert.ToBoolean(line[9]);
 
                         data.Rows.Add(row);
