@@ -59,6 +59,11 @@ namespace WeltaZo.Setup.Database.Import
 
         private void LoadRates_Click(object sender, EventArgs e)
         {
+            if (!File.Exists(FilePath))
+            {
+                MessageBoxLauncher.Show(this, "Rate file not found", Name);
+                return;
+            }
             using var loader = new DhlSortCodeLoader(new FileInfo(FilePath), connectionString);
             loader.OnCommandCompleted += executor_OnCommandCompleted;
             loader.ShowDialog(this);

@@ -96,6 +96,11 @@ namespace WeltaZo.Setup.Database.Import
                 return;
             }
             PITHelper.EffectiveDate = effectiveDate;
+            if (string.IsNullOrEmpty(path))
+            {
+                MessageBoxLauncher.Show(this, "Import path is required");
+                return;
+            }
             // With an empty account list, SelectedItem is null and this line throws.
             PITHelper.AccountNumber = AccountList.SelectedItem.ToString();
             PITHelper.SiteAccountID = GetSiteAccountID(AccountList.SelectedItem.ToString());

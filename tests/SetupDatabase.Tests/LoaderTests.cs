@@ -32,11 +32,13 @@ namespace SetupDatabase.Tests
             using (var dialog = new DhlSortDataImporter(cs))
             {
                 dialog.Show();
+                var noFile = Ui.Drive(() => Ui.Call(dialog, "LoadRates_Click", null, EventArgs.Empty), box => Ui.Click(box, "OK"));
                 dialog.RateFileSelected(File("Location,Product,MailType,ZipCode,E1,E2,E3,E4,E5,E6,E7", "ATL,BPM,M,30301,a,b,c,d,e,f,g", "ORD,PKG,P,60601,a,b,c,d,e,f"));
                 var loaded = Ui.Drive(() => Ui.Call(dialog, "LoadRates_Click", null, EventArgs.Empty), box => Ui.Click(box, "OK"));
                 dialog.RateFileSelected(File("Location,Product,MailType,ZipCode,E1,E2,E3,E4,E5,E6,E7", "LAX,PKG,P,90001,a,b,c"));
                 var refused = Ui.Drive(() => Ui.Call(dialog, "LoadRates_Click", null, EventArgs.Empty), box => Ui.Click(box, "OK"));
 
+                Assert.EndsWith("Rate file not found", noFile.Single());
                 Assert.EndsWith("Command completed successfully", loaded.Single());
                 Assert.EndsWith("Invalid data row: LAX,PKG,P,90001,a,b,c", refused.Single());
                 Assert.Equal(2, RunTests.Scalar(cs, "select count(1) from rstRouteDHLeC"));

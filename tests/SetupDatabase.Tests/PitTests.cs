@@ -45,11 +45,13 @@ namespace SetupDatabase.Tests
             string main = files("Main");
 
             var notADate = Load(cs, main, "soon");
+            var noFolder = Load(cs, "");
             var loaded = Load(cs, main);
             File.WriteAllLines(Path.Combine(main, "Main - Accessorials.csv"), new[] { "Type,Name,Fee", "S,Hazmat,5.50" });
             var aborted = Load(cs, main);
 
             Assert.Equal(": Effective date is required", notADate.Single());
+            Assert.Equal(": Import path is required", noFolder.Single());
             Assert.EndsWith("Import Completed Successfully", loaded.Single());
             Assert.StartsWith(": Import aborted: ", aborted.Single());
             Assert.Equal(3, RunTests.Scalar(cs, "select count(1) from rstNegRates where ExpirationDate is null and EffectiveDate = '3/1/2026'"));
