@@ -35,11 +35,7 @@ namespace WeltaZo.Setup.Database
             items.Sort();
 
             // Drops every item whose number is at or below the version.
-            DatabaseWorkItemFinder f = new DatabaseWorkItemFinder(items, version);
-
-            List<DatabaseWorkItem> result = f.GetWorkItems().ToList();
-
-            return result;
+            return new DatabaseWorkItemFinder(items, version).GetWorkItems().ToList();
         }
     }
 
@@ -123,11 +119,11 @@ namespace WeltaZo.Setup.Database
                 // Takes the first run of digits in the name without its last extension:
                 // builddb_1500.sql.gz gives 1500. With no digits, or digits too large for an int,
                 // the result is 0, and such an item is never above a version of 0 or more.
-                Match d = Regex.Match(Path.GetFileNameWithoutExtension(this.Script), @"\d+");
-                if (d.Success)
+                Match match = Regex.Match(Path.GetFileNameWithoutExtension(this.Script), @"\d+");
+                if (match.Success)
                 {
                     int result;
-                    if (int.TryParse(d.Value, out result))
+                    if (int.TryParse(match.Value, out result))
                     {
                         return result;
                     }
@@ -142,13 +138,13 @@ namespace WeltaZo.Setup.Database
         /// </summary>
         public int CompareTo(object obj)
         {
-            DatabaseWorkItem obj2 = obj as DatabaseWorkItem;
-            if (obj2 == null)
+            DatabaseWorkItem other = obj as DatabaseWorkItem;
+            if (other == null)
             {
                 throw new System.ArgumentException("obj is not a BuildUnit");
             }
 
-            return this.Number.CompareTo(obj2.Number);
+            return this.Number.CompareTo(other.Number);
         }
     }
 

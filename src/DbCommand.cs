@@ -34,12 +34,12 @@ namespace WeltaZo.Setup.Database
             this.builder.InitialCatalog = dbName;
 
             // The app settings are read on every construction.
-            if (SetUseEncrypt())
+            if (GetUseEncrypt())
             {
                 this.builder.Encrypt = true;
             }
 
-            if (SetTrustServerCertificate())
+            if (GetTrustServerCertificate())
             {
                 this.builder.TrustServerCertificate = true;
             }
@@ -121,11 +121,11 @@ namespace WeltaZo.Setup.Database
         /// <summary>
         /// Convert database authorization method enumerator to acceptable authentication enumerator
         /// </summary>
-        /// <param name="am">Application authentication method</param>
+        /// <param name="authMethod">Application authentication method</param>
         /// <returns>SqlAuthenticationMethod enumerator</returns>
-        private SqlAuthenticationMethod GetSqlAuthMethod(DbAuthMethod am)
+        private SqlAuthenticationMethod GetSqlAuthMethod(DbAuthMethod authMethod)
         {
-            switch (am)
+            switch (authMethod)
             {
                 case DbAuthMethod.SqlAuthentication:
                     return SqlAuthenticationMethod.SqlPassword;
@@ -164,7 +164,7 @@ namespace WeltaZo.Setup.Database
         /// Get the configured trust certificate value.
         /// </summary>
         /// <returns>True if the server certificate should be trusted</returns>
-        private static bool SetTrustServerCertificate()
+        private static bool GetTrustServerCertificate()
         {
             string trustServerCertificateStr = ConfigurationManager.AppSettings["TrustServerCertificate"];
             if (!string.IsNullOrEmpty(trustServerCertificateStr))
@@ -182,13 +182,13 @@ namespace WeltaZo.Setup.Database
         /// Get the configured encryption value for data.
         /// </summary>
         /// <returns>True if data should be encrypted</returns>
-        private static bool SetUseEncrypt()
+        private static bool GetUseEncrypt()
         {
-            string trustServerCertificateStr = ConfigurationManager.AppSettings["UseEncryptionforData"];
-            if (!string.IsNullOrEmpty(trustServerCertificateStr))
+            string useEncryptionStr = ConfigurationManager.AppSettings["UseEncryptionforData"];
+            if (!string.IsNullOrEmpty(useEncryptionStr))
             {
-                if (trustServerCertificateStr.Equals("yes", StringComparison.OrdinalIgnoreCase)) return true;
-                if (trustServerCertificateStr.Equals("true", StringComparison.OrdinalIgnoreCase)) return true;
+                if (useEncryptionStr.Equals("yes", StringComparison.OrdinalIgnoreCase)) return true;
+                if (useEncryptionStr.Equals("true", StringComparison.OrdinalIgnoreCase)) return true;
             }
 
             return false;

@@ -188,7 +188,7 @@ namespace WeltaZo.Setup.Database {
                 } else if (ex.InnerException != null) {
                     errMessage += Environment.NewLine + ex.InnerException.Message;
                 }
-                MessageBoxLauncher.Show(this, errMessage, MakeCatpion("Setup Error"));
+                MessageBoxLauncher.Show(this, errMessage, MakeCaption("Setup Error"));
             } finally {
                 Cursor.Current = Cursors.Default;
             }
@@ -206,20 +206,20 @@ namespace WeltaZo.Setup.Database {
                         string msg = "Command completed with errors " + Environment.NewLine
                             + "Last Action: " + e.LastAction + Environment.NewLine
                             + e.Error.Message;
-                        MessageBoxLauncher.Show(this, msg, MakeCatpion("Complete"));
+                        MessageBoxLauncher.Show(this, msg, MakeCaption("Complete"));
                     } else {
                         MessageBoxLauncher.Show(this, string.Format("Command completed with errors {0}{1}",
                             Environment.NewLine,
                             e.Error.Message),
-                            MakeCatpion("Complete"));
+                            MakeCaption("Complete"));
                     }
                 } else {
                     MessageBoxLauncher.Show(this, "Command completed with errors",
-                        MakeCatpion("Complete"));
+                        MakeCaption("Complete"));
                 }
                 return;
             }
-            MessageBoxLauncher.Show(this, "Command completed successfully", MakeCatpion("Complete"));
+            MessageBoxLauncher.Show(this, "Command completed successfully", MakeCaption("Complete"));
 
             if (this.showCreateUserForm) {
                 // Connection errors raised while opening the form are captioned "Create admin
@@ -254,20 +254,20 @@ namespace WeltaZo.Setup.Database {
                         string msg = "Command completed with errors " + Environment.NewLine
                             + "Last Action: " + e.LastAction + Environment.NewLine
                             + e.Error.Message;
-                        MessageBoxLauncher.Show(this, msg, MakeCatpion("Complete"));
+                        MessageBoxLauncher.Show(this, msg, MakeCaption("Complete"));
                     } else {
                         MessageBoxLauncher.Show(this, string.Format("Command completed with errors {0}{1}",
                             Environment.NewLine,
                             e.Error.Message),
-                            MakeCatpion("Complete"));
+                            MakeCaption("Complete"));
                     }
                 } else {
                     MessageBoxLauncher.Show(this, "Command completed with errors",
-                        MakeCatpion("Complete"));
+                        MakeCaption("Complete"));
                 }
                 return;
             }
-            MessageBoxLauncher.Show(this, "Command completed successfully", MakeCatpion("Complete"));
+            MessageBoxLauncher.Show(this, "Command completed successfully", MakeCaption("Complete"));
         }
 
         private void authWindows_CheckedChanged(object sender, EventArgs e) {
@@ -292,7 +292,7 @@ namespace WeltaZo.Setup.Database {
         /// Example: Text "WeltaZo Database - 5.5" with caption "Setup Error" gives "WeltaZo
         /// Database - 5.5  Setup Error", with two spaces between.
         /// </summary>
-        private string MakeCatpion(string caption) {
+        private string MakeCaption(string caption) {
             return string.Format("{0}  {1}", Text, caption);
         }
 
@@ -462,13 +462,13 @@ namespace WeltaZo.Setup.Database {
                 if (File.Exists(connectionPath)) {
                     // First throws when no entry is named dsConnection0101, and that lands in the
                     // outer catch.
-                    XElement termconn0101 = XDocument.Load(connectionPath).Element("connectionStrings").Elements("add")
+                    XElement connectionEntry = XDocument.Load(connectionPath).Element("connectionStrings").Elements("add")
                         .First(x => x.Attribute("name").Value.Equals("dsConnection0101"));
 
-                    if (termconn0101 != null) {
+                    if (connectionEntry != null) {
                         // Keys are looked up under two spellings: server or Data Source, and
                         // database or Initial Catalog.
-                        DbConnectionStringBuilder builder = new DbConnectionStringBuilder() { ConnectionString = termconn0101.Attribute("connectionString").Value };
+                        DbConnectionStringBuilder builder = new DbConnectionStringBuilder() { ConnectionString = connectionEntry.Attribute("connectionString").Value };
 
                         this.ServerList.Text = GetValue(builder, "server");
                         if (string.IsNullOrEmpty(this.ServerList.Text)) {
@@ -627,7 +627,7 @@ namespace WeltaZo.Setup.Database {
                 cx.Show(this);
                 cx.Execute();
             } catch (Exception ex) {
-                MessageBoxLauncher.Show(this, ex.Message, this.MakeCatpion("Setup Error"));
+                MessageBoxLauncher.Show(this, ex.Message, this.MakeCaption("Setup Error"));
             } finally {
                 Cursor.Current = Cursors.Default;
             }
@@ -664,7 +664,7 @@ namespace WeltaZo.Setup.Database {
                     f.ShowDialog(this);
                 }
             } catch (ArgumentException ex) {
-                MessageBoxLauncher.Show(this, ex.Message, MakeCatpion(caption));
+                MessageBoxLauncher.Show(this, ex.Message, MakeCaption(caption));
             }
         }
 

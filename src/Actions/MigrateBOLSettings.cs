@@ -45,8 +45,8 @@ namespace WeltaZo.Setup.Database.Actions
                             string json = dr.GetString(0);
                             using (var ms = new System.IO.MemoryStream(Encoding.Unicode.GetBytes(json)))
                             {
-                                DataContractJsonSerializer jser = new DataContractJsonSerializer(typeof(BillOfLadingSettingsList));
-                                data = (BillOfLadingSettingsList)jser.ReadObject(ms);
+                                DataContractJsonSerializer serializer = new DataContractJsonSerializer(typeof(BillOfLadingSettingsList));
+                                data = (BillOfLadingSettingsList)serializer.ReadObject(ms);
                             }
                         }
                     }

@@ -54,8 +54,8 @@ namespace WeltaZo.Setup.Database.Actions
                             // byte pattern.
                             using (var ms = new System.IO.MemoryStream(Encoding.Unicode.GetBytes(json)))
                             {
-                                DataContractJsonSerializer jser = new DataContractJsonSerializer(typeof(DocTabSettingsList));
-                                data = (DocTabSettingsList)jser.ReadObject(ms);
+                                DataContractJsonSerializer serializer = new DataContractJsonSerializer(typeof(DocTabSettingsList));
+                                data = (DocTabSettingsList)serializer.ReadObject(ms);
                             }
                         }
                     }
@@ -77,22 +77,22 @@ namespace WeltaZo.Setup.Database.Actions
 
             foreach (var item in data)
             {
-                DocTabState dti = DocTabState.None;
+                DocTabState format = DocTabState.None;
                 // Old settings stored only a position; each maps to the first format of that side,
                 // e.g. Top becomes T01 and Bottom becomes B01. Unknown values fall back to None.
                 switch (item.DocTabState)
                 {
                     case DocTabPosition.Top:
-                        dti = DocTabState.T01;
+                        format = DocTabState.T01;
                         break;
                     case DocTabPosition.Bottom:
-                        dti = DocTabState.B01;
+                        format = DocTabState.B01;
                         break;
                     case DocTabPosition.None:
-                        dti = DocTabState.None;
+                        format = DocTabState.None;
                         break;
                     default:
-                        dti = DocTabState.None;
+                        format = DocTabState.None;
                         break;
                 };
 
@@ -101,7 +101,7 @@ namespace WeltaZo.Setup.Database.Actions
                 // are not null.
                 dr["WorkstationName"] = item.WorkstationName;
                 dr["LabelPrinter"] = item.LabelPrinter;
-                dr["DocTabFormat"] = dti;
+                dr["DocTabFormat"] = format;
                 t.Rows.Add(dr);
 
 

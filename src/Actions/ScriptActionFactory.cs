@@ -22,8 +22,8 @@ namespace WeltaZo.Setup.Database.Actions
         private ScriptActions()
         {
             // Only this assembly is scanned, so actions must live beside IScriptAction.
-            var q = typeof(IScriptAction).Assembly.GetTypes();
-            foreach (var type in q)
+            var types = typeof(IScriptAction).Assembly.GetTypes();
+            foreach (var type in types)
             {
                 var attr = type.GetCustomAttributes(typeof(ScriptActionAttribute), true);
                 if (attr == null || attr.Length == 0)
