@@ -17,31 +17,31 @@ public sealed class SqlError : Exception
 public sealed class ExecContext
 {
     public readonly Session Session;
-    public readonly TdsWriter W;
+    public readonly TdsWriter Writer;
     public readonly IDictionary<string, object> Variables;
     public readonly bool InProc;
     public bool FmtOnly, Failed, Returned;
     public ExecContext(Session session, TdsWriter w, IDictionary<string, object> variables, bool inProc)
     {
-        Session = session; W = w; Variables = variables; InProc = inProc;
+        Session = session; Writer = w; Variables = variables; InProc = inProc;
     }
     public Database Db => Session.Db;
 
-    public void Done(long? rows) => W.Done(InProc ? 0xFF : 0xFD, TdsWriter.DoneMore | (rows.HasValue ? TdsWriter.DoneCount : 0), rows ?? 0);
+    public void Done(long? rows) => Writer.Done(InProc ? 0xFF : 0xFD, TdsWriter.DoneMore | (rows.HasValue ? TdsWriter.DoneCount : 0), rows ?? 0);
 
     public void Error(string message, int number, int cls)
     {
-        W.Message(true, number, cls, message, "standin");
-        W.Done(InProc ? 0xFF : 0xFD, TdsWriter.DoneMore | TdsWriter.DoneError, 0);
+        Writer.Message(true, number, cls, message, "standin");
+        Writer.Done(InProc ? 0xFF : 0xFD, TdsWriter.DoneMore | TdsWriter.DoneError, 0);
         Failed = true;
     }
 
-    public void Finish() => W.Done(0xFD, Failed ? TdsWriter.DoneError : 0, 0);
+    public void Finish() => Writer.Done(0xFD, Failed ? TdsWriter.DoneError : 0, 0);
 
     public void FinishProc()
     {
-        W.U8(0x79); W.I32(Failed ? -6 : 0);
-        W.Done(0xFE, Failed ? TdsWriter.DoneError : 0, 0);
+        Writer.U8(0x79); Writer.I32(Failed ? -6 : 0);
+        Writer.Done(0xFE, Failed ? TdsWriter.DoneError : 0, 0);
     }
 }
 
@@ -141,7 +141,7 @@ public sealed class Engine
         }
         if (body == null) { ctx.Error($"Could not find stored procedure '{name}'.", 2812, 16); return; }
         var proc = (CreateProcedureStatement)((TSqlScript)new TSql160Parser(true).Parse(new StringReader(body), out _)).Batches[0].Statements[0];
-        var inner = new ExecContext(ctx.Session, ctx.W, new Dictionary<string, object>(ctx.Variables, StringComparer.OrdinalIgnoreCase), true);
+        var inner = new ExecContext(ctx.Session, ctx.Writer, new Dictionary<string, object>(ctx.Variables, StringComparer.OrdinalIgnoreCase), true);
         Run(inner, proc.StatementList?.Statements ?? new List<TSqlStatement>());
         ctx.Failed |= inner.Failed;
     }
@@ -212,7 +212,7 @@ public sealed class Engine
                     int k = 0;
                     msg = Regex.Replace(msg, "%[sdi]", _ => k < args.Count ? Functions.Str(args[k++]) ?? "(null)" : "");
                     if (severity >= 11) throw new SqlError(msg, 50000, severity);
-                    ctx.W.Message(false, 50000, severity, msg, "standin");
+                    ctx.Writer.Message(false, 50000, severity, msg, "standin");
                     return;
                 }
             case ExecuteStatement ex:
@@ -278,7 +278,7 @@ public sealed class Engine
             case ExecutableStringList list:
                 {
                     string text = string.Concat(list.Strings.Select(s => Functions.Str(Scalar(ctx, tr, "SELECT " + tr.Expr(s, new Scope(null))))));
-                    var inner = new ExecContext(ctx.Session, ctx.W, new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase), ctx.InProc);
+                    var inner = new ExecContext(ctx.Session, ctx.Writer, new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase), ctx.InProc);
                     ExecuteBatch(inner, text);
                     ctx.Failed |= inner.Failed;
                     return;
@@ -290,7 +290,7 @@ public sealed class Engine
                     int i = 0;
                     foreach (var p in pr.Parameters)
                         args[p.Variable?.Name ?? "@p" + i++] = Scalar(ctx, tr, "SELECT " + tr.Expr(p.ParameterValue, new Scope(null)));
-                    var inner = new ExecContext(ctx.Session, ctx.W, args, true) { FmtOnly = ctx.FmtOnly };
+                    var inner = new ExecContext(ctx.Session, ctx.Writer, args, true) { FmtOnly = ctx.FmtOnly };
                     ExecuteProcedure(inner, name);
                     ctx.Failed |= inner.Failed;
                     return;
@@ -306,8 +306,8 @@ public sealed class Engine
         var cols = ctx.Db.Columns(table) ?? throw new SqlError($"Invalid object name '{table}'.", 208);
         var meta = new List<SqlType>
         {
-            new() { Kind = SqlType.K.Int, Name = "colid" }, new() { Kind = SqlType.K.NVarChar, Name = "name" },
-            new() { Kind = SqlType.K.VarBinary, Name = "tds_collation" }, new() { Kind = SqlType.K.NVarChar, Name = "collation_name" }
+            new() { Kind = SqlType.TypeKind.Int, Name = "colid" }, new() { Kind = SqlType.TypeKind.NVarChar, Name = "name" },
+            new() { Kind = SqlType.TypeKind.VarBinary, Name = "tds_collation" }, new() { Kind = SqlType.TypeKind.NVarChar, Name = "collation_name" }
         };
         var rows = cols.Select((c, i) => new object[] { (long)(i + 1), c.Name, c.Type.IsText ? TdsWriter.Collation : null, c.Type.IsText ? "SQL_Latin1_General_CP1_CI_AS" : null }).ToList();
         Send(ctx, meta, rows);
@@ -403,17 +403,17 @@ public sealed class Engine
     static SqlType Infer(List<object[]> rows, int i)
     {
         var values = rows.Select(r => r[i]).Where(v => v != null && !(v is DBNull)).ToList();
-        if (values.Count == 0) return SqlType.Of(SqlType.K.NVarChar);
-        if (values.All(v => v is long)) return SqlType.Of(values.All(v => (long)v >= int.MinValue && (long)v <= int.MaxValue) ? SqlType.K.Int : SqlType.K.BigInt);
-        if (values.All(v => v is long || v is double)) return SqlType.Of(SqlType.K.Float);
-        if (values.All(v => v is string s && CanonicalDate.IsMatch(s))) return SqlType.Of(SqlType.K.DateTime);
-        if (values.All(v => v is byte[])) return SqlType.Of(SqlType.K.VarBinary);
-        return new SqlType { Kind = SqlType.K.NVarChar, Max = values.Any(v => v.ToString().Length > 4000) };
+        if (values.Count == 0) return SqlType.Of(SqlType.TypeKind.NVarChar);
+        if (values.All(v => v is long)) return SqlType.Of(values.All(v => (long)v >= int.MinValue && (long)v <= int.MaxValue) ? SqlType.TypeKind.Int : SqlType.TypeKind.BigInt);
+        if (values.All(v => v is long || v is double)) return SqlType.Of(SqlType.TypeKind.Float);
+        if (values.All(v => v is string s && CanonicalDate.IsMatch(s))) return SqlType.Of(SqlType.TypeKind.DateTime);
+        if (values.All(v => v is byte[])) return SqlType.Of(SqlType.TypeKind.VarBinary);
+        return new SqlType { Kind = SqlType.TypeKind.NVarChar, Max = values.Any(v => v.ToString().Length > 4000) };
     }
 
     static void Send(ExecContext ctx, List<SqlType> meta, List<object[]> rows)
     {
-        var w = ctx.W;
+        var w = ctx.Writer;
         w.ColMetadata(meta);
         foreach (var row in rows)
         {
@@ -429,14 +429,14 @@ public sealed class Engine
         if (v == null || v is DBNull) return null;
         switch (t.Kind)
         {
-            case SqlType.K.Int: case SqlType.K.BigInt: case SqlType.K.SmallInt: case SqlType.K.TinyInt:
+            case SqlType.TypeKind.Int: case SqlType.TypeKind.BigInt: case SqlType.TypeKind.SmallInt: case SqlType.TypeKind.TinyInt:
                 return v is string s ? long.Parse(s, CultureInfo.InvariantCulture) : Convert.ToInt64(v is double d ? Math.Truncate(d) : v);
-            case SqlType.K.Bit: return v is string b ? b == "1" || b.Equals("true", StringComparison.OrdinalIgnoreCase) : Convert.ToInt64(v) != 0;
-            case SqlType.K.Money: case SqlType.K.Decimal:
+            case SqlType.TypeKind.Bit: return v is string b ? b == "1" || b.Equals("true", StringComparison.OrdinalIgnoreCase) : Convert.ToInt64(v) != 0;
+            case SqlType.TypeKind.Money: case SqlType.TypeKind.Decimal:
                 return v is string m ? decimal.Parse(m, NumberStyles.Any, CultureInfo.InvariantCulture) : Convert.ToDecimal(v);
-            case SqlType.K.Float: case SqlType.K.Real: return Convert.ToDouble(v is string f ? double.Parse(f, CultureInfo.InvariantCulture) : v);
-            case SqlType.K.DateTime: return Functions.ParseDate(v);
-            case SqlType.K.VarBinary: return v as byte[] ?? System.Text.Encoding.Unicode.GetBytes(v.ToString());
+            case SqlType.TypeKind.Float: case SqlType.TypeKind.Real: return Convert.ToDouble(v is string f ? double.Parse(f, CultureInfo.InvariantCulture) : v);
+            case SqlType.TypeKind.DateTime: return Functions.ParseDate(v);
+            case SqlType.TypeKind.VarBinary: return v as byte[] ?? System.Text.Encoding.Unicode.GetBytes(v.ToString());
             default: return Functions.Str(v);
         }
     }
@@ -459,7 +459,7 @@ public sealed class Engine
                 foreach (int i in use)
                 {
                     object v = row[i];
-                    if (v is string s && types[i].Type.Kind == SqlType.K.DateTime) v = Functions.ParseDate(s);
+                    if (v is string s && types[i].Type.Kind == SqlType.TypeKind.DateTime) v = Functions.ParseDate(s);
                     cmd.Parameters.AddWithValue("$p" + i, Database.ToSqlite(v));
                 }
                 cmd.ExecuteNonQuery();

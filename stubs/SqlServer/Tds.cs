@@ -7,13 +7,13 @@ namespace SqlServerStandIn;
 /// <summary>The type of a column or parameter, as the stand-in reports and reads it.</summary>
 public sealed class SqlType
 {
-    public enum K { Int, BigInt, SmallInt, TinyInt, Bit, Decimal, Money, Float, Real, NVarChar, VarBinary, DateTime }
-    public K Kind;
+    public enum TypeKind { Int, BigInt, SmallInt, TinyInt, Bit, Decimal, Money, Float, Real, NVarChar, VarBinary, DateTime }
+    public TypeKind Kind;
     public int Precision = 18, Scale;
     public bool Max, Nullable = true, Identity;
     public string Name = "";
 
-    public static SqlType Of(K k) => new SqlType { Kind = k };
+    public static SqlType Of(TypeKind k) => new SqlType { Kind = k };
 
     /// <summary>Reads a declared column type such as "decimal(9,2)", "varchar(50)" or "int".</summary>
     public static SqlType Parse(string decl)
@@ -24,30 +24,30 @@ public sealed class SqlType
         var args = d.Contains('(') ? d[(d.IndexOf('(') + 1)..].TrimEnd(')').Split(',').Select(s => s.Trim()).ToArray() : Array.Empty<string>();
         switch (baseName)
         {
-            case "int": case "integer": t.Kind = K.Int; break;
-            case "bigint": t.Kind = K.BigInt; break;
-            case "smallint": t.Kind = K.SmallInt; break;
-            case "tinyint": t.Kind = K.TinyInt; break;
-            case "bit": t.Kind = K.Bit; break;
-            case "money": case "smallmoney": t.Kind = K.Money; t.Scale = 4; t.Precision = 19; break;
+            case "int": case "integer": t.Kind = TypeKind.Int; break;
+            case "bigint": t.Kind = TypeKind.BigInt; break;
+            case "smallint": t.Kind = TypeKind.SmallInt; break;
+            case "tinyint": t.Kind = TypeKind.TinyInt; break;
+            case "bit": t.Kind = TypeKind.Bit; break;
+            case "money": case "smallmoney": t.Kind = TypeKind.Money; t.Scale = 4; t.Precision = 19; break;
             case "decimal": case "numeric":
-                t.Kind = K.Decimal;
+                t.Kind = TypeKind.Decimal;
                 t.Precision = args.Length > 0 && int.TryParse(args[0], out int p) ? p : 18;
                 t.Scale = args.Length > 1 && int.TryParse(args[1], out int s) ? s : 0;
                 break;
-            case "float": case "double": t.Kind = K.Float; break;
-            case "real": t.Kind = K.Real; break;
-            case "datetime": case "smalldatetime": case "date": case "datetime2": t.Kind = K.DateTime; break;
-            case "varbinary": case "binary": case "image": case "blob": t.Kind = K.VarBinary; t.Max = true; break;
+            case "float": case "double": t.Kind = TypeKind.Float; break;
+            case "real": t.Kind = TypeKind.Real; break;
+            case "datetime": case "smalldatetime": case "date": case "datetime2": t.Kind = TypeKind.DateTime; break;
+            case "varbinary": case "binary": case "image": case "blob": t.Kind = TypeKind.VarBinary; t.Max = true; break;
             default:
-                t.Kind = K.NVarChar;
+                t.Kind = TypeKind.NVarChar;
                 t.Max = args.Length > 0 && (args[0] == "max" || args[0] == "-1") || baseName == "text" || baseName == "ntext" || baseName == "" || args.Length == 0 && baseName != "char" && baseName != "nchar" && baseName != "varchar" && baseName != "nvarchar";
                 break;
         }
         return t;
     }
 
-    public bool IsText => Kind == K.NVarChar;
+    public bool IsText => Kind == TypeKind.NVarChar;
 }
 
 /// <summary>Reads the payload of client messages.</summary>
@@ -76,32 +76,32 @@ public sealed class TdsReader
         int len = 0;
         switch (ty)
         {
-            case 0x26: len = U8(); t.Kind = len switch { 1 => SqlType.K.TinyInt, 2 => SqlType.K.SmallInt, 8 => SqlType.K.BigInt, _ => SqlType.K.Int }; break;
-            case 0x30: t.Kind = SqlType.K.TinyInt; len = 1; break;
-            case 0x34: t.Kind = SqlType.K.SmallInt; len = 2; break;
-            case 0x38: t.Kind = SqlType.K.Int; len = 4; break;
-            case 0x7F: t.Kind = SqlType.K.BigInt; len = 8; break;
-            case 0x32: t.Kind = SqlType.K.Bit; len = 1; break;
-            case 0x68: len = U8(); t.Kind = SqlType.K.Bit; break;
-            case 0x3E: t.Kind = SqlType.K.Float; len = 8; break;
-            case 0x3B: t.Kind = SqlType.K.Real; len = 4; break;
-            case 0x6D: len = U8(); t.Kind = len == 4 ? SqlType.K.Real : SqlType.K.Float; break;
-            case 0x3C: t.Kind = SqlType.K.Money; len = 8; break;
-            case 0x7A: t.Kind = SqlType.K.Money; len = 4; break;
-            case 0x6E: len = U8(); t.Kind = SqlType.K.Money; break;
-            case 0x3D: t.Kind = SqlType.K.DateTime; len = 8; break;
-            case 0x3A: t.Kind = SqlType.K.DateTime; len = 4; break;
-            case 0x6F: len = U8(); t.Kind = SqlType.K.DateTime; break;
-            case 0x28: t.Kind = SqlType.K.DateTime; break;
-            case 0x29: case 0x2A: case 0x2B: t.Kind = SqlType.K.DateTime; t.Scale = U8(); break;
-            case 0x6A: case 0x6C: case 0x37: case 0x3F: len = U8(); t.Kind = SqlType.K.Decimal; t.Precision = U8(); t.Scale = U8(); break;
-            case 0x24: len = U8(); t.Kind = SqlType.K.NVarChar; break;
+            case 0x26: len = U8(); t.Kind = len switch { 1 => SqlType.TypeKind.TinyInt, 2 => SqlType.TypeKind.SmallInt, 8 => SqlType.TypeKind.BigInt, _ => SqlType.TypeKind.Int }; break;
+            case 0x30: t.Kind = SqlType.TypeKind.TinyInt; len = 1; break;
+            case 0x34: t.Kind = SqlType.TypeKind.SmallInt; len = 2; break;
+            case 0x38: t.Kind = SqlType.TypeKind.Int; len = 4; break;
+            case 0x7F: t.Kind = SqlType.TypeKind.BigInt; len = 8; break;
+            case 0x32: t.Kind = SqlType.TypeKind.Bit; len = 1; break;
+            case 0x68: len = U8(); t.Kind = SqlType.TypeKind.Bit; break;
+            case 0x3E: t.Kind = SqlType.TypeKind.Float; len = 8; break;
+            case 0x3B: t.Kind = SqlType.TypeKind.Real; len = 4; break;
+            case 0x6D: len = U8(); t.Kind = len == 4 ? SqlType.TypeKind.Real : SqlType.TypeKind.Float; break;
+            case 0x3C: t.Kind = SqlType.TypeKind.Money; len = 8; break;
+            case 0x7A: t.Kind = SqlType.TypeKind.Money; len = 4; break;
+            case 0x6E: len = U8(); t.Kind = SqlType.TypeKind.Money; break;
+            case 0x3D: t.Kind = SqlType.TypeKind.DateTime; len = 8; break;
+            case 0x3A: t.Kind = SqlType.TypeKind.DateTime; len = 4; break;
+            case 0x6F: len = U8(); t.Kind = SqlType.TypeKind.DateTime; break;
+            case 0x28: t.Kind = SqlType.TypeKind.DateTime; break;
+            case 0x29: case 0x2A: case 0x2B: t.Kind = SqlType.TypeKind.DateTime; t.Scale = U8(); break;
+            case 0x6A: case 0x6C: case 0x37: case 0x3F: len = U8(); t.Kind = SqlType.TypeKind.Decimal; t.Precision = U8(); t.Scale = U8(); break;
+            case 0x24: len = U8(); t.Kind = SqlType.TypeKind.NVarChar; break;
             case 0xE7: case 0xEF: case 0xA7: case 0xAF:
-                len = U16(); Bytes(5); t.Kind = SqlType.K.NVarChar; t.Max = len == 0xFFFF; break;
-            case 0xA5: case 0xAD: len = U16(); t.Kind = SqlType.K.VarBinary; t.Max = len == 0xFFFF; break;
+                len = U16(); Bytes(5); t.Kind = SqlType.TypeKind.NVarChar; t.Max = len == 0xFFFF; break;
+            case 0xA5: case 0xAD: len = U16(); t.Kind = SqlType.TypeKind.VarBinary; t.Max = len == 0xFFFF; break;
             case 0x63: case 0x23: case 0x22: // ntext, text, image: as SqlClient sends a long RPC parameter
                 I32(); if (ty != 0x22) Bytes(5);
-                t.Kind = ty == 0x22 ? SqlType.K.VarBinary : SqlType.K.NVarChar; len = -1; break;
+                t.Kind = ty == 0x22 ? SqlType.TypeKind.VarBinary : SqlType.TypeKind.NVarChar; len = -1; break;
             default: throw new NotSupportedException($"TDS type 0x{ty:X2}");
         }
         return (ty, t, len);
@@ -130,7 +130,7 @@ public sealed class TdsReader
                     var raw = Bytes(n); return ty == 0x22 ? raw : ty == 0x63 ? Encoding.Unicode.GetString(raw) : Encoding.Latin1.GetString(raw);
                 }
         }
-        if (t.Kind == SqlType.K.NVarChar || t.Kind == SqlType.K.VarBinary)
+        if (t.Kind == SqlType.TypeKind.NVarChar || t.Kind == SqlType.TypeKind.VarBinary)
         {
             if (ty == 0x24) { int gl = U8(); return gl == 0 ? null : new Guid(Bytes(gl)).ToString(); }
             byte[] raw;
@@ -148,7 +148,7 @@ public sealed class TdsReader
                 if (n == 0xFFFF) return null;
                 raw = Bytes(n);
             }
-            if (t.Kind == SqlType.K.VarBinary) return raw;
+            if (t.Kind == SqlType.TypeKind.VarBinary) return raw;
             return ty == 0xE7 || ty == 0xEF ? Encoding.Unicode.GetString(raw) : Encoding.Latin1.GetString(raw);
         }
         if (ty == 0x28 || ty == 0x29 || ty == 0x2A || ty == 0x2B)
@@ -168,16 +168,16 @@ public sealed class TdsReader
         if (l == 0) return null;
         switch (t.Kind)
         {
-            case SqlType.K.TinyInt: case SqlType.K.SmallInt: case SqlType.K.Int: case SqlType.K.BigInt:
+            case SqlType.TypeKind.TinyInt: case SqlType.TypeKind.SmallInt: case SqlType.TypeKind.Int: case SqlType.TypeKind.BigInt:
                 return l switch { 1 => (long)U8(), 2 => (long)(short)U16(), 4 => (long)I32(), _ => I64() };
-            case SqlType.K.Bit: return U8() != 0;
-            case SqlType.K.Float: case SqlType.K.Real:
+            case SqlType.TypeKind.Bit: return U8() != 0;
+            case SqlType.TypeKind.Float: case SqlType.TypeKind.Real:
                 return l == 4 ? (double)BitConverter.Int32BitsToSingle(I32()) : BitConverter.Int64BitsToDouble(I64());
-            case SqlType.K.Money: return l == 4 ? I32() / 10000m : ReadMoney8();
-            case SqlType.K.DateTime:
+            case SqlType.TypeKind.Money: return l == 4 ? I32() / 10000m : ReadMoney8();
+            case SqlType.TypeKind.DateTime:
                 if (l == 4) { int days = U16(); int mins = U16(); return new DateTime(1900, 1, 1).AddDays(days).AddMinutes(mins); }
                 return ReadDateTime8();
-            case SqlType.K.Decimal:
+            case SqlType.TypeKind.Decimal:
                 {
                     bool positive = U8() == 1;
                     var mag = Bytes(l - 1);
@@ -249,8 +249,8 @@ public sealed class TdsWriter
     /// <summary>SQL Server's fixed-length type for a NOT NULL column, which has no length byte.</summary>
     static int Fixed(SqlType c) => c.Nullable ? 0 : c.Kind switch
     {
-        SqlType.K.Int => 0x38, SqlType.K.BigInt => 0x7F, SqlType.K.SmallInt => 0x34, SqlType.K.TinyInt => 0x30, SqlType.K.Bit => 0x32,
-        SqlType.K.Float => 0x3E, SqlType.K.Real => 0x3B, SqlType.K.Money => 0x3C, SqlType.K.DateTime => 0x3D, _ => 0
+        SqlType.TypeKind.Int => 0x38, SqlType.TypeKind.BigInt => 0x7F, SqlType.TypeKind.SmallInt => 0x34, SqlType.TypeKind.TinyInt => 0x30, SqlType.TypeKind.Bit => 0x32,
+        SqlType.TypeKind.Float => 0x3E, SqlType.TypeKind.Real => 0x3B, SqlType.TypeKind.Money => 0x3C, SqlType.TypeKind.DateTime => 0x3D, _ => 0
     };
 
     public void TypeInfo(SqlType c)
@@ -258,17 +258,17 @@ public sealed class TdsWriter
         if (Fixed(c) != 0) { U8(Fixed(c)); return; }
         switch (c.Kind)
         {
-            case SqlType.K.Int: U8(0x26); U8(4); break;
-            case SqlType.K.BigInt: U8(0x26); U8(8); break;
-            case SqlType.K.SmallInt: U8(0x26); U8(2); break;
-            case SqlType.K.TinyInt: U8(0x26); U8(1); break;
-            case SqlType.K.Bit: U8(0x68); U8(1); break;
-            case SqlType.K.Float: U8(0x6D); U8(8); break;
-            case SqlType.K.Real: U8(0x6D); U8(4); break;
-            case SqlType.K.Money: U8(0x6E); U8(8); break;
-            case SqlType.K.DateTime: U8(0x6F); U8(8); break;
-            case SqlType.K.Decimal: U8(0x6A); U8(DecimalLength(c.Precision)); U8(c.Precision); U8(c.Scale); break;
-            case SqlType.K.VarBinary: U8(0xA5); U16(0xFFFF); break;
+            case SqlType.TypeKind.Int: U8(0x26); U8(4); break;
+            case SqlType.TypeKind.BigInt: U8(0x26); U8(8); break;
+            case SqlType.TypeKind.SmallInt: U8(0x26); U8(2); break;
+            case SqlType.TypeKind.TinyInt: U8(0x26); U8(1); break;
+            case SqlType.TypeKind.Bit: U8(0x68); U8(1); break;
+            case SqlType.TypeKind.Float: U8(0x6D); U8(8); break;
+            case SqlType.TypeKind.Real: U8(0x6D); U8(4); break;
+            case SqlType.TypeKind.Money: U8(0x6E); U8(8); break;
+            case SqlType.TypeKind.DateTime: U8(0x6F); U8(8); break;
+            case SqlType.TypeKind.Decimal: U8(0x6A); U8(DecimalLength(c.Precision)); U8(c.Precision); U8(c.Scale); break;
+            case SqlType.TypeKind.VarBinary: U8(0xA5); U16(0xFFFF); break;
             default: U8(0xE7); U16(c.Max ? 0xFFFF : 8000); Bytes(Collation); break;
         }
     }
@@ -287,25 +287,25 @@ public sealed class TdsWriter
         }
         switch (c.Kind)
         {
-            case SqlType.K.Int: case SqlType.K.BigInt: case SqlType.K.SmallInt: case SqlType.K.TinyInt:
+            case SqlType.TypeKind.Int: case SqlType.TypeKind.BigInt: case SqlType.TypeKind.SmallInt: case SqlType.TypeKind.TinyInt:
                 {
-                    int len = c.Kind switch { SqlType.K.Int => 4, SqlType.K.BigInt => 8, SqlType.K.SmallInt => 2, _ => 1 };
+                    int len = c.Kind switch { SqlType.TypeKind.Int => 4, SqlType.TypeKind.BigInt => 8, SqlType.TypeKind.SmallInt => 2, _ => 1 };
                     if (isNull) { U8(0); return; }
                     long l = System.Convert.ToInt64(v); U8(len);
                     if (len == 8) I64(l); else if (len == 4) I32((int)l); else if (len == 2) U16((int)l); else U8((int)l);
                     return;
                 }
-            case SqlType.K.Bit: if (isNull) U8(0); else { U8(1); U8(System.Convert.ToBoolean(v) ? 1 : 0); } return;
-            case SqlType.K.Float: if (isNull) U8(0); else { U8(8); I64(BitConverter.DoubleToInt64Bits(System.Convert.ToDouble(v))); } return;
-            case SqlType.K.Real: if (isNull) U8(0); else { U8(4); I32(BitConverter.SingleToInt32Bits(System.Convert.ToSingle(v))); } return;
-            case SqlType.K.Money:
+            case SqlType.TypeKind.Bit: if (isNull) U8(0); else { U8(1); U8(System.Convert.ToBoolean(v) ? 1 : 0); } return;
+            case SqlType.TypeKind.Float: if (isNull) U8(0); else { U8(8); I64(BitConverter.DoubleToInt64Bits(System.Convert.ToDouble(v))); } return;
+            case SqlType.TypeKind.Real: if (isNull) U8(0); else { U8(4); I32(BitConverter.SingleToInt32Bits(System.Convert.ToSingle(v))); } return;
+            case SqlType.TypeKind.Money:
                 if (isNull) { U8(0); return; }
                 {
                     long m = (long)Math.Round(System.Convert.ToDecimal(v) * 10000m);
                     U8(8); I32((int)(m >> 32)); I32((int)(m & 0xFFFFFFFF));
                     return;
                 }
-            case SqlType.K.DateTime:
+            case SqlType.TypeKind.DateTime:
                 if (isNull) { U8(0); return; }
                 {
                     var d = (DateTime)v;
@@ -315,7 +315,7 @@ public sealed class TdsWriter
                     U8(8); I32(days); I32((int)ticks);
                     return;
                 }
-            case SqlType.K.Decimal:
+            case SqlType.TypeKind.Decimal:
                 {
                     if (isNull) { U8(0); return; }
                     decimal d = Math.Round(System.Convert.ToDecimal(v), c.Scale);
@@ -327,7 +327,7 @@ public sealed class TdsWriter
                     U8(len); U8(d < 0 ? 0 : 1); Bytes(bytes);
                     return;
                 }
-            case SqlType.K.VarBinary:
+            case SqlType.TypeKind.VarBinary:
                 Plp(isNull ? null : (byte[])v);
                 return;
             default:

@@ -78,8 +78,8 @@ public sealed class Translator
     /// <summary>Makes a value fit a column as SQL Server would convert it on assignment.</summary>
     static string Convert(ColumnInfo c, string sql) => c.Type.Kind switch
     {
-        SqlType.K.DateTime => "tsql_datetime(" + sql + ")",
-        SqlType.K.NVarChar => "tsql_str(" + sql + ")",
+        SqlType.TypeKind.DateTime => "tsql_datetime(" + sql + ")",
+        SqlType.TypeKind.NVarChar => "tsql_str(" + sql + ")",
         _ => sql
     };
 
@@ -220,8 +220,7 @@ public sealed class Translator
         if (spec.HavingClause != null) sb.Append(" HAVING ").Append(Bool(spec.HavingClause.SearchCondition, scope));
         if (spec.OrderByClause != null)
         {
-            var s2 = scope;
-            sb.Append(" ORDER BY ").Append(string.Join(", ", spec.OrderByClause.OrderByElements.Select(o => OrderItem(o, s2, spec))));
+            sb.Append(" ORDER BY ").Append(string.Join(", ", spec.OrderByClause.OrderByElements.Select(o => OrderItem(o, scope, spec))));
         }
         if (spec.TopRowFilter != null) sb.Append(" LIMIT ").Append(Expr(spec.TopRowFilter.Expression, scope));
         return sb.ToString();
@@ -473,13 +472,13 @@ public sealed class Translator
         var t = SqlType.Parse(type);
         switch (t.Kind)
         {
-            case SqlType.K.Int: case SqlType.K.BigInt: case SqlType.K.SmallInt: case SqlType.K.TinyInt:
+            case SqlType.TypeKind.Int: case SqlType.TypeKind.BigInt: case SqlType.TypeKind.SmallInt: case SqlType.TypeKind.TinyInt:
                 return "CAST(tsql_number(" + sql + ") AS INTEGER)";
-            case SqlType.K.Bit: return "(CASE WHEN (" + sql + ") IS NULL THEN NULL WHEN tsql_number(" + sql + ") <> 0 THEN 1 ELSE 0 END)";
-            case SqlType.K.Money: return "round(CAST(tsql_number(" + sql + ") AS REAL), 4)";
-            case SqlType.K.Decimal: return "round(CAST(tsql_number(" + sql + ") AS REAL), " + t.Scale + ")";
-            case SqlType.K.Float: case SqlType.K.Real: return "CAST(tsql_number(" + sql + ") AS REAL)";
-            case SqlType.K.DateTime: return "tsql_datetime(" + sql + ")";
+            case SqlType.TypeKind.Bit: return "(CASE WHEN (" + sql + ") IS NULL THEN NULL WHEN tsql_number(" + sql + ") <> 0 THEN 1 ELSE 0 END)";
+            case SqlType.TypeKind.Money: return "round(CAST(tsql_number(" + sql + ") AS REAL), 4)";
+            case SqlType.TypeKind.Decimal: return "round(CAST(tsql_number(" + sql + ") AS REAL), " + t.Scale + ")";
+            case SqlType.TypeKind.Float: case SqlType.TypeKind.Real: return "CAST(tsql_number(" + sql + ") AS REAL)";
+            case SqlType.TypeKind.DateTime: return "tsql_datetime(" + sql + ")";
             default: return "tsql_str(" + sql + ")";
         }
     }
@@ -562,5 +561,5 @@ public sealed class Translator
         throw new NotSupportedException(b.GetType().Name);
     }
 
-    static bool IsDate(string decl) => decl != null && SqlType.Parse(decl).Kind == SqlType.K.DateTime;
+    static bool IsDate(string decl) => decl != null && SqlType.Parse(decl).Kind == SqlType.TypeKind.DateTime;
 }
