@@ -21,7 +21,7 @@ namespace WeltaZo.Setup.Database.Import
         /// </summary>
         public void ConvertToStandardFormat(string inputFileName, string outputFileName)
         {
-            DataTable raw = FromOntracFormat(inputFileName);
+            DataTable raw = FromOnTracFormat(inputFileName);
             DataTable standardFormat = ToStandardFormat(raw);
             var writer = new CsvWriter();
             writer.WriteToFile(outputFileName,standardFormat,false,false);
@@ -172,7 +172,7 @@ namespace WeltaZo.Setup.Database.Import
         /// All values are kept as strings. The first line of the file is read only to check its
         /// column count and is never added to the table. A file with 9 columns leaves zone_c6 null.
         /// </summary>
-        private DataTable FromOntracFormat(string target)
+        private DataTable FromOnTracFormat(string fileName)
         {
             var inputDataTable = new DataTable("OnTracIn");
             inputDataTable.Columns.Add(new DataColumn("lbs", typeof(string)));
@@ -186,7 +186,7 @@ namespace WeltaZo.Setup.Database.Import
             inputDataTable.Columns.Add(new DataColumn("zone_c5", typeof(string)));
             inputDataTable.Columns.Add(new DataColumn("zone_c6", typeof(string)));
 
-            using (var stream = new StreamReader(System.IO.File.OpenRead(target)))
+            using (var stream = new StreamReader(System.IO.File.OpenRead(fileName)))
             {
                 // The CSV reader is given the start argument 0.
                 var reader = new CsvReader(stream,0);

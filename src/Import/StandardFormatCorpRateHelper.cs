@@ -251,14 +251,14 @@ if not exists(select 1 from rstAdminHistoryObjectTypes where HistoryObjectType =
 end 
 insert into rstAdminHistory ([DateTime],ObjectType,ObjectName,EventType,ObjectID, UserName,SiteName) select getdate(),'Corp Rate',@path,'Added',null,null,'ALL'
 ";
-            var res = new SqlCommand {
+            var command = new SqlCommand {
                 CommandType = CommandType.Text,
                 CommandText = sqlExp
             };
 
-            res.Parameters.AddWithValue( "@path", path );
+            command.Parameters.AddWithValue( "@path", path );
 
-            return res;
+            return command;
         }
 
         protected virtual DataTable MakeSpecialServiceRateTable() {
@@ -297,16 +297,16 @@ insert into rstAdminHistory ([DateTime],ObjectType,ObjectName,EventType,ObjectID
         protected virtual RateGroupMap MakeRateGroupMap( string carrier, string service, int zone ) {
             // Single throws if the carrier and service pair is unknown or appears more than once.
             // Either case makes the import fail before the transaction starts.
-            ServiceMap service2 = GetServiceMap( carrier, service );
+            ServiceMap serviceEntry = GetServiceMap( carrier, service );
             RateGroupMap map = GetRateGroupMap( carrier, service, zone );
             if( map != null )
                 return map;
 
-            return new RateGroupMap() { Carrier = service2.Carrier, Service = service2.Service, ServiceID = service2.ServiceID, Zone = zone, RateGroup = 1 };
+            return new RateGroupMap() { Carrier = serviceEntry.Carrier, Service = serviceEntry.Service, ServiceID = serviceEntry.ServiceID, Zone = zone, RateGroup = 1 };
         }
 
         protected virtual RateGroupMap MakeFdxiRateGroupMap( string carrier, string service, string code ) {
-            ServiceMap service2 = GetServiceMap( carrier, service );
+            GetServiceMap( carrier, service );
             return GetFdxiRateGroupMap( carrier, service, code );
         }
 

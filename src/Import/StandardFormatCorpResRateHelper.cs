@@ -203,22 +203,21 @@ CREATE TABLE [tmp_StandardFormatCorpResRates]
             // closed. Rates that ended earlier keep their dates. They end one second before the
             // effective date's midnight, so an effective date at midnight gives an expiration of
             // 23:59:59 on the previous day.
-            var sqlCommand = @"
+            var sql = @"
 update rstNegResRates set 
     ExpirationDate = dateadd(s,-1,@effectiveDate)
 from 
 	rstNegResRates t1
 	inner join tmp_StandardFormatCorpResRates t2 on t1.CarrierService_ID = t2.CarrierService_ID and IsNull(t1.ExpirationDate, @effectiveDate) >= @effectiveDate
                             ";
-            var command = new SqlCommand()
+            return new SqlCommand()
             {
                 CommandType = CommandType.Text,
-                CommandText = sqlCommand,
+                CommandText = sql,
                 Parameters = {
                     new SqlParameter("@effectiveDate",SqlDbType.DateTime){Value = effectiveDate.Date},
                 }
             };
-            return command;
         }
 
         protected virtual SqlCommand TransformToCorpResRates(DateTime effectiveDate)
@@ -226,7 +225,7 @@ from
             // The expiry runs before the insert. If the order were swapped, the join would also
             // expire the rates just inserted for the same services. Every open rate of a service
             // in the sheet is closed, whatever its rate group or zone.
-            var sqlCommand = @"
+            var sql = @"
 update rstCorpResRates set ExpirationDate = dateadd(s,-1,@effectiveDate)
 from 
 	rstCorpResRates
@@ -245,21 +244,20 @@ select
 from 
 	tmp_StandardFormatCorpResRates t
                             ";
-            var command = new SqlCommand()
+            return new SqlCommand()
             {
                 CommandType = CommandType.Text,
-                CommandText = sqlCommand,
+                CommandText = sql,
                 Parameters = {
                     new SqlParameter("@effectiveDate",SqlDbType.DateTime){Value = effectiveDate.Date},
                 }
             };
-            return command;
         }
         protected virtual SqlCommand LogImport(string path)
         {
             // The history object type is created first if it is missing, so the history insert can
             // reference it.
-            string sqlCommand = @"
+            string sql = @"
 if not exists(select 1 from rstAdminHistoryObjectTypes where HistoryObjectType = 'Corp Res Rate') begin
 	insert into rstAdminHistoryObjectTypes (HistoryObjectType) values ('Corp Res Rate')
 end 
@@ -268,7 +266,7 @@ insert into rstAdminHistory ([DateTime],ObjectType,ObjectName,EventType,ObjectID
             var cmd = new SqlCommand()
             {
                 CommandType = CommandType.Text,
-                CommandText = sqlCommand,
+                CommandText = sql,
             };
             // The file path is recorded as the object name of the history entry.
             cmd.Parameters.AddWithValue("@path", path);

@@ -304,8 +304,7 @@ insert into rstAdminHistory ([DateTime],ObjectType,ObjectName,EventType,ObjectID
 			// Called only for its check that the service exists; the result is not used. The
 			// lookup below returns null when the letter code is not in the fixed table.
 			this.GetServiceMap(carrier, service);
-			var fMap = this.GetFdxiRateGroupMap(carrier, service, code);
-			return fMap;
+			return this.GetFdxiRateGroupMap(carrier, service, code);
 		}
 
 		protected virtual ServiceMap GetServiceMap(string carrier, string service) {

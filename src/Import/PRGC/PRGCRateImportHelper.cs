@@ -48,9 +48,9 @@ namespace WeltaZo.Setup.Database.Import.PRGC {
                     // Header rows: line 1 is the carrier abbreviation for each column, line 2 is
                     // the service code, and line 3 is the zone number.
                     CsvReader reader = new CsvReader(sr, 0);
-                    string[] FirstLine = reader.GetNextRow();
-                    string[] SecondLine = reader.GetNextRow();
-                    string[] ThirdLine = reader.GetNextRow();
+                    string[] carrierRow = reader.GetNextRow();
+                    string[] serviceRow = reader.GetNextRow();
+                    string[] zoneRow = reader.GetNextRow();
                     while (!reader.EndOfStream) {
                         string[] row = reader.GetNextRow();
                         // A last line without a line break is still a row; only a blank one ends here.
@@ -63,22 +63,22 @@ namespace WeltaZo.Setup.Database.Import.PRGC {
                             // This check runs on its own connection, outside the loader's transaction,
                             // once for every rate cell. The file's carriers get their rate group in
                             // the transaction.
-                            if (RatesAreAlreadyLoaded(FirstLine[i])) {
+                            if (RatesAreAlreadyLoaded(carrierRow[i])) {
                                 // This throws when the carrier has a current rate effective on or
                                 // after this load's date.
-                                throw new Exception($"A rate file for carrier {FirstLine[i]} has already been loaded with the same or newer effective date.");
+                                throw new Exception($"A rate file for carrier {carrierRow[i]} has already been loaded with the same or newer effective date.");
                             }
                             // Single() throws when the carrier and service pair is missing from
                             // the current services, or matches more than once.
-                            ServiceMap entry = GetServiceMap(FirstLine[i], SecondLine[i]);
-                            rateGroupCarriers.Add(FirstLine[i]);
+                            ServiceMap entry = GetServiceMap(carrierRow[i], serviceRow[i]);
+                            rateGroupCarriers.Add(carrierRow[i]);
                             DataRow newRow = table.NewRow();
-                            newRow["CarrierSerivce_ID"] = entry.ServiceID;
+                            newRow["CarrierService_ID"] = entry.ServiceID;
                             // Every rate goes to rate group 1, which
                             // AddRateGroupForCarrierIfNeeded ensures exists.
                             newRow["RateGroup_ID"] = 1;
                             // A zone written like "5.0" becomes 5. A fractional zone is truncated.
-                            newRow["Zone_ID"] = (int)Convert.ToDecimal(ThirdLine[i]);
+                            newRow["Zone_ID"] = (int)Convert.ToDecimal(zoneRow[i]);
                             newRow["ShipWeight"] = weight;
                             newRow["PubRate"] = GetNumber(row[i]);
                             newRow["EffectiveDate"] = effectiveDate;
@@ -91,7 +91,7 @@ namespace WeltaZo.Setup.Database.Import.PRGC {
         }
         protected virtual DataTable MakeRateTable() {
             var table = new DataTable("tmp_PRGCFormatRates");
-            table.Columns.Add(new DataColumn("CarrierSerivce_ID", typeof(int)));
+            table.Columns.Add(new DataColumn("CarrierService_ID", typeof(int)));
             table.Columns.Add(new DataColumn("RateGroup_ID", typeof(int)));
             table.Columns.Add(new DataColumn("Zone_ID", typeof(int)));
             table.Columns.Add(new DataColumn("ShipWeight", typeof(decimal)));

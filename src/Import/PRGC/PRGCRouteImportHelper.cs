@@ -86,7 +86,7 @@ namespace WeltaZo.Setup.Database.Import.PRGC
                         // Carrier and service are compared ignoring case.
                         var service = GetServiceMap(line[0], line[1]);
                         var row = data.NewRow();
-                        row["CarrierSerivce_ID"] = service.ServiceID;
+                        row["CarrierService_ID"] = service.ServiceID;
                         // Short zips are left-padded and long ones cut to five, e.g. "501" ->
                         // "00501", "12345-6789" -> "12345".
                         row["OriginZip"] = FormatZip(line[2]);
@@ -124,7 +124,7 @@ namespace WeltaZo.Setup.Database.Import.PRGC
             {
                 Columns =
                 {
-                    new DataColumn("CarrierSerivce_ID", typeof (int)),
+                    new DataColumn("CarrierService_ID", typeof (int)),
                     new DataColumn("OriginZip", typeof (string)),
                     new DataColumn("DestinationZip", typeof (string)),
                     new DataColumn("Route", typeof(string)),

@@ -86,7 +86,7 @@ namespace WeltaZo.Setup.Database.Import.PRGC
                         // one does.
                         var service = GetServiceMap(line[0], line[1]);
                         var row = data.NewRow();
-                        row["CarrierSerivce_ID"] = service.ServiceID;
+                        row["CarrierService_ID"] = service.ServiceID;
                         // Zips go in as given, with no padding or trimming as in the route import.
                         // The temp table holds five characters.
                         row["OriginZip"] = line[2];
@@ -129,7 +129,7 @@ namespace WeltaZo.Setup.Database.Import.PRGC
             {
                 Columns =
                 {
-                    new DataColumn("CarrierSerivce_ID", typeof (int)),
+                    new DataColumn("CarrierService_ID", typeof (int)),
                     new DataColumn("OriginZip", typeof (string)),
                     new DataColumn("DestinationZip", typeof (string)),
                     new DataColumn("Zone", typeof (int)),
