@@ -13,7 +13,7 @@ namespace WeltaZo.Setup.Database.Import
         private bool disposed;
         private readonly SqlConnection con;
         private SqlBulkCopy bulkCopy;
-        private SqlTransaction t;
+        private SqlTransaction transaction;
         // to load significantly large files, set a BULK_COPY_BATCH_SIZE value.
         // with this, BulkCopy will send data as batch operations rather than sending entire data in one go.
         private const int BULK_COPY_BATCH_SIZE = 1500;
@@ -46,10 +46,10 @@ namespace WeltaZo.Setup.Database.Import
         public void BeginTransaction(IsolationLevel isolation)
         {
             con.Open();
-            t = con.BeginTransaction(isolation);
-            // Enlisting the bulk copy in t makes loaded rows commit or roll back together with the
-            // SQL commands. TableLock locks each destination table for the write.
-            this.bulkCopy = new SqlBulkCopy(con, SqlBulkCopyOptions.TableLock, t)
+            transaction = con.BeginTransaction(isolation);
+            // Enlisting the bulk copy in the transaction makes loaded rows commit or roll back
+            // together with the SQL commands. TableLock locks each destination table for the write.
+            this.bulkCopy = new SqlBulkCopy(con, SqlBulkCopyOptions.TableLock, transaction)
             {
                 BatchSize = BulkCopyBatchSizeValue,
                 BulkCopyTimeout = BulkCopyTimeOutValue,
@@ -106,7 +106,7 @@ namespace WeltaZo.Setup.Database.Import
                 // seconds (20 minutes) by default.
                 cmd.CommandTimeout = dba ? 0 : CommandTimeOutValue;
                 cmd.Connection = con;
-                cmd.Transaction = t;
+                cmd.Transaction = transaction;
                 cmd.ExecuteNonQuery();
             }
             catch (Exception)
@@ -125,7 +125,7 @@ namespace WeltaZo.Setup.Database.Import
         {
             if (!complete)
             {
-                t.Commit();
+                transaction.Commit();
                 complete = true;
             }
         }
@@ -136,7 +136,7 @@ namespace WeltaZo.Setup.Database.Import
             {
                 // A failed rollback is swallowed so the caller's original exception is the one
                 // rethrown.
-                try { t.Rollback(); }
+                try { transaction.Rollback(); }
                 catch { }
                 finally { complete = true; }
             }
@@ -216,7 +216,7 @@ namespace WeltaZo.Setup.Database.Import
                         {
                             if (!complete)
                             {
-                                try { t.Rollback(); }
+                                try { transaction.Rollback(); }
                                 catch { }
                             }
                             con.Close();
@@ -224,7 +224,7 @@ namespace WeltaZo.Setup.Database.Import
 
                     // These run even if BeginTransaction never ran, since using accepts null.
                     using (bulkCopy) { }
-                    using (t) { }
+                    using (transaction) { }
                     using (con) { }
                 }
             }

@@ -99,7 +99,7 @@ namespace WeltaZo.Setup.Database.Import
 		/// </summary>
 		private DataTable MakeSortCodeTable()
 		{
-			return new DataTable("rstTransitDays")
+			return new DataTable("rstRouteDHLeC")
 			{
 				Columns =
 				{

@@ -178,11 +178,11 @@ namespace WeltaZo.Setup.Database.Import
             string originZip = Helper.GetOriginZip(AccountNumber, ConnectionString);
 
 
-            using (DataLoader l = new DataLoader(ConnectionString))
+            using (DataLoader loader = new DataLoader(ConnectionString))
             {
                 // Every Execute and Load below runs in this one transaction. SQL Server DDL is
                 // transactional, so the temp table drops and creates are also undone on rollback.
-                l.BeginTransaction();
+                loader.BeginTransaction();
 
                 try
                 {
@@ -205,17 +205,17 @@ namespace WeltaZo.Setup.Database.Import
 	                                [SiteAccountID] int  NOT NULL
                                 )
                             ";
-                    l.Execute(routeTempTable);
+                    loader.Execute(routeTempTable);
 
                     // A route file is loaded only if its name has a third, service part. Otherwise
-                    // GetKnownServcieName returns "" and the file is skipped.
+                    // GetKnownServiceName returns "" and the file is skipped.
                     foreach (string s in Routes.Keys)
                     {
-                        service = GetKnownServcieName(s);
+                        service = GetKnownServiceName(s);
 
                         if (service != "")
                         {
-                            l.Load("tmp_RouteEAC", DBHelper.RouteTable(GetServiceID(service), pathToList + makeFileName(s), date, siteAccountID));
+                            loader.Load("tmp_RouteEAC", DBHelper.RouteTable(GetServiceID(service), pathToList + MakeFileName(s), date, siteAccountID));
                         }
                     }
 
@@ -287,7 +287,7 @@ namespace WeltaZo.Setup.Database.Import
                                         ";
                     // Staging table for delivery area surcharge rows. It is dropped and recreated
                     // before each Das file, so earlier files' rows never carry over.
-                    const string dASTblName = @"
+                    const string dasTempTable = @"
                                      if exists (SELECT 1 FROM INFORMATION_SCHEMA.TABLES WHERE TABLE_NAME = 'tmp_AreaSurcharge') begin
 	                                   drop table [tmp_AreaSurcharge]
                                      end; 
@@ -306,7 +306,7 @@ namespace WeltaZo.Setup.Database.Import
                     // without an ExpirationDate, so the CarrierService_Id staged from the file is
                     // replaced. Because the delete spans all services, each Das file replaces what
                     // the previous one loaded.
-                    const string dASFinalTable = @"
+                    const string dasFinalTable = @"
                                     delete rstAreaSurcharge
                                     from 
                                         rstAreaSurcharge a 
@@ -352,7 +352,7 @@ namespace WeltaZo.Setup.Database.Import
                                     ;
                                     ";
                     // Same staging table as for Das files, recreated before each Eas file.
-                    const string eASTblName = @"
+                    const string easTempTable = @"
                                      if exists (SELECT 1 FROM INFORMATION_SCHEMA.TABLES WHERE TABLE_NAME = 'tmp_AreaSurcharge') begin
 	                                   drop table [tmp_AreaSurcharge]
                                      end; 
@@ -369,7 +369,7 @@ namespace WeltaZo.Setup.Database.Import
                     // Same steps as the delivery area script, but limited to rows described as
                     // 'Extended Area Surcharge', so the two surcharge kinds never delete each
                     // other.
-                    const string eASFinalTable = @"
+                    const string easFinalTable = @"
                                     delete rstAreaSurcharge
                                     from 
                                         rstAreaSurcharge a 
@@ -417,60 +417,60 @@ namespace WeltaZo.Setup.Database.Import
 
                     // Executed once, after every route file has been staged, and before any rate
                     // is loaded.
-                    l.Execute(routeFinalTable);
+                    loader.Execute(routeFinalTable);
 
                     // The value is the file kind, the name part before the first underscore. It is
                     // matched case-insensitively, and the branches are exclusive, so each file is
                     // loaded at most once.
                     foreach (KeyValuePair<string, string> p in Rates)
                     {
-                        service = GetKnownServcieName(p.Key);
+                        service = GetKnownServiceName(p.Key);
                         // As for routes and zones, a file without a service part is skipped.
                         if (service == "") continue;
                         if (p.Value.Equals("WgtRate", StringComparison.CurrentCultureIgnoreCase) || p.Value.Equals("PcRate", StringComparison.CurrentCultureIgnoreCase))
                         {
                             // GetServiceID throws when no carrier service matches. The catch below
                             // turns that into a rollback of the whole import.
-                            l.Load("rstNegRates", DBHelper.RateTable(GetServiceID(service), pathToList + makeFileName(p.Key), siteAccountID, date));
+                            loader.Load("rstNegRates", DBHelper.RateTable(GetServiceID(service), pathToList + MakeFileName(p.Key), siteAccountID, date));
                         }
                         if (p.Value.Equals("CWTRate", StringComparison.CurrentCultureIgnoreCase))
                         {
-                            l.Load("rstCwtNegRates", DBHelper.CwtRateTable(GetServiceID(service), pathToList + makeFileName(p.Key), siteAccountID, date));
+                            loader.Load("rstCwtNegRates", DBHelper.CwtRateTable(GetServiceID(service), pathToList + MakeFileName(p.Key), siteAccountID, date));
                         }
 
                         if (p.Value.Equals("Accessorial", StringComparison.CurrentCultureIgnoreCase) || p.Value.Equals("Fuel", StringComparison.CurrentCultureIgnoreCase))
                         {
                             // The connection string is passed along for DBHelper.SSTable's own
                             // use. It is separate from the open transaction.
-                            l.Load("rstSpecialServicesNegRates", DBHelper.SSTable(GetServiceID(service), pathToList + makeFileName(p.Key), siteAccountID, ConnectionString, date));
+                            loader.Load("rstSpecialServicesNegRates", DBHelper.SSTable(GetServiceID(service), pathToList + MakeFileName(p.Key), siteAccountID, ConnectionString, date));
                         }
 
                         if (p.Value.Equals("Das", StringComparison.CurrentCultureIgnoreCase))
                         {
                             // The staging table must be recreated before the load, and the final
                             // script must run before the next file reuses the table.
-                            l.Execute(dASTblName);
+                            loader.Execute(dasTempTable);
 
-                            l.Load("tmp_AreaSurcharge", DBHelper.DASTable(GetServiceID(service), pathToList + makeFileName(p.Key), date));
+                            loader.Load("tmp_AreaSurcharge", DBHelper.DASTable(GetServiceID(service), pathToList + MakeFileName(p.Key), date));
 
-                            l.Execute(dASFinalTable);
+                            loader.Execute(dasFinalTable);
                         }
 
                         if (p.Value.Equals("Eas", StringComparison.CurrentCultureIgnoreCase))
                         {
 
-                            l.Execute(eASTblName);
+                            loader.Execute(easTempTable);
 
-                            l.Load("tmp_AreaSurcharge", DBHelper.EASTable(GetServiceID(service), pathToList + makeFileName(p.Key), date));
+                            loader.Load("tmp_AreaSurcharge", DBHelper.EASTable(GetServiceID(service), pathToList + MakeFileName(p.Key), date));
 
-                            l.Execute(eASFinalTable);
+                            loader.Execute(easFinalTable);
                         }                        
                     }
                    
                     // The primary key spans every range column. A zone file with two identical
                     // origin/destination ranges for one service fails the load, and the whole
                     // import rolls back.
-                    const string dzoneTable = @"
+                    const string zoneTempTable = @"
                                 if exists (SELECT 1 FROM INFORMATION_SCHEMA.TABLES WHERE TABLE_NAME = 'tmp_rstZones') begin
 	                                drop table [tmp_rstZones]
                                 end; 
@@ -531,13 +531,13 @@ namespace WeltaZo.Setup.Database.Import
                             from
                                 tmp_rstZones;
                         ";
-                        service = GetKnownServcieName(p.Key);
+                        service = GetKnownServiceName(p.Key);
 
                         if (service != "")
                         {
-                            l.Execute(dzoneTable);
+                            loader.Execute(zoneTempTable);
 
-                            l.Load("tmp_rstZones", DBHelper.ZoneTable(GetServiceID(service), pathToList + makeFileName(p.Key), originZip));
+                            loader.Load("tmp_rstZones", DBHelper.ZoneTable(GetServiceID(service), pathToList + MakeFileName(p.Key), originZip));
 
 
                             // Single quotes are doubled because the ZIP is pasted into a SQL
@@ -545,7 +545,7 @@ namespace WeltaZo.Setup.Database.Import
                             zoneTable = String.Format(zoneTable, GetServiceID(service), (originZip ?? String.Empty).Replace("'", "''"));
                             if (Zones.Count > 0)
                             {
-                                l.Execute(zoneTable);
+                                loader.Execute(zoneTable);
                             }
                         }
                     }                    
@@ -557,7 +557,7 @@ namespace WeltaZo.Setup.Database.Import
                     // hundredweight rate tables. Example: if the newest open row starts at midnight
                     // on day D, older open rows now expire at 23:59:59 on day D-1. The helper tables
                     // are dropped at the end.
-                    const string ss_negtble = @"
+                    const string expireOlderRates = @"
 if exists(select 1 from INFORMATION_SCHEMA.TABLES where TABLE_NAME = 'tmp_EAC_SS') begin 
 	drop table tmp_EAC_SS
 end
@@ -675,18 +675,18 @@ if exists(select 1 from INFORMATION_SCHEMA.TABLES where TABLE_NAME = 'tmp_EAC_Cw
 end
 ";
 
-                    l.Execute(ss_negtble);
+                    loader.Execute(expireOlderRates);
 
-                    l.CommitTransaction();
+                    loader.CommitTransaction();
 
                     MessageBoxLauncher.Show(this, "Import Completed Successfully", "Import", MessageBoxButtons.OK, MessageBoxIcon.Information);
                 }
-                catch (Exception ew)
+                catch (Exception ex)
                 {
                     // Everything from BeginTransaction onward is undone. Files already read and
                     // the lists built before the transaction are not affected.
-                    l.RollbackTransaction();
-                    MessageBoxLauncher.Show(this, "Import aborted: " + ew.Message);
+                    loader.RollbackTransaction();
+                    MessageBoxLauncher.Show(this, "Import aborted: " + ex.Message);
                 }
             }
         }
@@ -747,7 +747,7 @@ end
         /// Reverses GetKnownServiceFileName. This round-trip only works when the file's only dot is
         /// the one before "csv".
         /// </summary>
-        private string makeFileName(string key)
+        private string MakeFileName(string key)
         {
             return key + ".csv";
         }
@@ -782,13 +782,12 @@ end
         /// "WgtRate_123456_Ground.csv" gives "Ground". Returns "" when the name has fewer than
         /// three parts.
         /// </summary>
-        private string GetKnownServcieName(string file)
+        private string GetKnownServiceName(string file)
         {
             var arr = file.Split('_');
             if (arr.Length > 2)
             {
-                string s = arr[2].Split('.')[0];
-                return s;
+                return arr[2].Split('.')[0];
             }
             return "";
         }

@@ -106,8 +106,8 @@ namespace WeltaZo.Setup.Database.Import
             }
 
             UpdateStatus("Status: Loaded - building indexes");
-            var rowCount = new FreightRateIndexHelper(request.ConnectionString);
-            rowCount.Build();
+            var indexHelper = new FreightRateIndexHelper(request.ConnectionString);
+            indexHelper.Build();
 
             // A cancel that arrives during the index build still reports Cancelled even though
             // every step ran.
@@ -147,8 +147,8 @@ namespace WeltaZo.Setup.Database.Import
             }
 
             UpdateStatus("Status: Loaded - building indexes");
-            var rowCount = new FreightRateIndexHelper(request.ConnectionString);
-            rowCount.Build();
+            var indexHelper = new FreightRateIndexHelper(request.ConnectionString);
+            indexHelper.Build();
 
             if (worker.CancellationPending)
             {

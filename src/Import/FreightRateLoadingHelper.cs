@@ -57,9 +57,7 @@ namespace WeltaZo.Setup.Database.Import
         }
 
 		public bool RatesAreAlreadyLoaded(string freightCompany, string destinationCountry, DateTime effectiveDate) {
-			string sql;
-			
-			sql = @"if exists
+			string sql = @"if exists
 		                            (
 			                            SELECT	1 
 			                            FROM	rstFreightPubRates

@@ -34,7 +34,7 @@ namespace WeltaZo.Setup.Database.Import
 				try{
 					loader.Execute(InitImportTable);
             // The table was just recreated, so this truncate finds it already empty.
-            loader.Execute(ClearImportTabel);
+            loader.Execute(ClearImportTable);
 				loader.Load("rstFreightRateImport",data);
 					loader.CommitTransaction();
 		  }catch {
@@ -144,7 +144,7 @@ namespace WeltaZo.Setup.Database.Import
                         ";
             }
         }
-        private string ClearImportTabel {
+        private string ClearImportTable {
             get {
                 return "truncate table rstFreightRateImport";
             }
@@ -156,8 +156,7 @@ namespace WeltaZo.Setup.Database.Import
 		/// table exists.
 		/// </summary>
 		public bool RatesAreAlreadyLoaded(string freightCompany, string destinationCountry, DateTime effectiveDate) {
-			string sql;
-			sql = "if not exists (select * from dbo.sysobjects where id = object_id(N'[rstFreightRateImport]') and OBJECTPROPERTY(id, N'IsUserTable') = 1) begin \r\n\t                            select 0 x\r\n                            end else begin \r\n\t                            if exists\r\n\t\t                            (\r\n\t\t\t                            SELECT\t1 \r\n\t\t\t                            FROM\trstFreightPubRates\r\n\t\t\t\t\t                            inner join rstCountries on ShipToCountry_ID = CountryID\r\n\t\t\t\t\t                            inner join (select distinct OriginZipCode FROM rstFreightRateImport) v  on OriginZipStart = v.OriginZipCode\t\r\n\t\t\t                            WHERE\tFreightCompany = @freightCompany\r\n\t\t\t                            AND\t\tCountryName = @destinationCountry\r\n\t\t\t                            AND\t\tDATEDIFF(d, EffectiveDate, @effectiveDate) <= 0\r\n\t\t\t                            AND\t\tExpirationDate is null\r\n\t\t                            ) begin \r\n\t\t\t                            select 1 x\r\n\t                            end else begin \r\n\t\t                            select 0 x \r\n\t                            end \r\n                            end \r\n                            ";
+			string sql = "if not exists (select * from dbo.sysobjects where id = object_id(N'[rstFreightRateImport]') and OBJECTPROPERTY(id, N'IsUserTable') = 1) begin \r\n\t                            select 0 x\r\n                            end else begin \r\n\t                            if exists\r\n\t\t                            (\r\n\t\t\t                            SELECT\t1 \r\n\t\t\t                            FROM\trstFreightPubRates\r\n\t\t\t\t\t                            inner join rstCountries on ShipToCountry_ID = CountryID\r\n\t\t\t\t\t                            inner join (select distinct OriginZipCode FROM rstFreightRateImport) v  on OriginZipStart = v.OriginZipCode\t\r\n\t\t\t                            WHERE\tFreightCompany = @freightCompany\r\n\t\t\t                            AND\t\tCountryName = @destinationCountry\r\n\t\t\t                            AND\t\tDATEDIFF(d, EffectiveDate, @effectiveDate) <= 0\r\n\t\t\t                            AND\t\tExpirationDate is null\r\n\t\t                            ) begin \r\n\t\t\t                            select 1 x\r\n\t                            end else begin \r\n\t\t                            select 0 x \r\n\t                            end \r\n                            end \r\n                            ";
 
 			using(var conn = new SqlConnection(connectionString))
 			{

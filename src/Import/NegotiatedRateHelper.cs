@@ -20,7 +20,7 @@ namespace WeltaZo.Setup.Database.Import
 		{
 			// Only accounts joined to the given carrier abbreviation are returned, sorted by site
 			// name, then account name, then account number.
-			String CarrierAccounts = @"
+			String sql = @"
                             select 
                                 SiteName,	
 	                            AccountName,
@@ -37,7 +37,7 @@ namespace WeltaZo.Setup.Database.Import
 				cn.Open();
 
 				SqlCommand cmd = cn.CreateCommand();
-				cmd.CommandText = CarrierAccounts;
+				cmd.CommandText = sql;
 				// 0 removes the command time limit.
 				cmd.CommandTimeout = 0;
 				cmd.Parameters.Add(new SqlParameter("@CarrierAbbreviation", carrierAbbreviation));

@@ -48,7 +48,7 @@ namespace WeltaZo.Setup.Database.Import {
             }
 
             try {
-                UpsBasic.DDUAddressImporter ddu = new WeltaZo.Setup.Database.Import.UpsBasic.DDUAddressImporter();
+                var ddu = new DDUAddressImporter();
                 ddu.ConnectionString = ConnectionString;
                 // The drop-down offers only "Remote" and "PoBox". The match ignores case and picks
                 // which importer method runs.

@@ -36,49 +36,49 @@ namespace WeltaZo.Setup.Database.Import {
                         string.Empty,
                         new ExcelCoordinate("B8"),
                         1)
-                }); ;
+                });
             services.Add("Next Day Resi Chart", 
                 new ExcelSpreadSheetSection[] {
                     new ExcelSpreadSheetSection(
                         string.Empty,
                         new ExcelCoordinate("B8"),
                         1)
-                }); ;
+                });
             services.Add("Saver Comm Chart", 
                 new ExcelSpreadSheetSection[] {
                     new ExcelSpreadSheetSection(
                         string.Empty,
                         new ExcelCoordinate("B8"),
                         0)
-                }); ;
+                });
             services.Add("Saver Resi Chart", 
                 new ExcelSpreadSheetSection[] {
                     new ExcelSpreadSheetSection(
                         string.Empty,
                         new ExcelCoordinate("B8"),
                         0)
-                }); ;
+                });
             services.Add("2nd Day AM Comm Chart", 
                 new ExcelSpreadSheetSection[] {
                     new ExcelSpreadSheetSection(
                         string.Empty,
                         new ExcelCoordinate("B8"),
                         0)
-                }); ;
+                });
             services.Add("2nd Day Comm Chart", 
                 new ExcelSpreadSheetSection[] {
                     new ExcelSpreadSheetSection(
                         string.Empty,
                         new ExcelCoordinate("B8"),
                         1)
-                }); ;
+                });
             services.Add("2nd Day Resi Chart", 
                 new ExcelSpreadSheetSection[] {
                     new ExcelSpreadSheetSection(
                         string.Empty,
                         new ExcelCoordinate("B8"),
                         1)
-                }); ;
+                });
             services.Add("3 Day Select Comm Chart", 
                 new ExcelSpreadSheetSection[] {
                     new ExcelSpreadSheetSection(
@@ -86,7 +86,7 @@ namespace WeltaZo.Setup.Database.Import {
                         new ExcelCoordinate("B8"),
                         0,
                         true)
-                }); ;
+                });
             services.Add("3 Day Select Resi Chart", 
                 new ExcelSpreadSheetSection[] {
                     new ExcelSpreadSheetSection(
@@ -94,7 +94,7 @@ namespace WeltaZo.Setup.Database.Import {
                         new ExcelCoordinate("B8"),
                         0,
                         true)
-                }); ;
+                });
             services.Add("Ground Comm Chart", 
                 new ExcelSpreadSheetSection[] {
                     new ExcelSpreadSheetSection(
@@ -102,7 +102,7 @@ namespace WeltaZo.Setup.Database.Import {
                         new ExcelCoordinate("B8"),
                         0,
                         true)
-                }); ;
+                });
             services.Add("Ground Resi Chart", 
                 new ExcelSpreadSheetSection[] {
                     new ExcelSpreadSheetSection(
@@ -110,7 +110,7 @@ namespace WeltaZo.Setup.Database.Import {
                         new ExcelCoordinate("B8"),
                         0,
                         true)
-                }); ;
+                });
             // Two sections may share a name, so their rows get the same Service value, such as
             // "Express Zones.Packages".
             services.Add("Express Zones", 
@@ -124,7 +124,7 @@ namespace WeltaZo.Setup.Database.Import {
                     new ExcelSpreadSheetSection(
                         "Packages",
                         new ExcelCoordinate("B98"), 0)
-                }); ;
+                });
             services.Add("Express Saver Zones", 
                 new ExcelSpreadSheetSection[] {
                     new ExcelSpreadSheetSection(
@@ -136,7 +136,7 @@ namespace WeltaZo.Setup.Database.Import {
                     new ExcelSpreadSheetSection(
                         "Packages",
                         new ExcelCoordinate("B98"), 0)
-                }); ;
+                });
             services.Add("Expedited Zones", 
                 new ExcelSpreadSheetSection[] {
                     new ExcelSpreadSheetSection(
@@ -145,7 +145,7 @@ namespace WeltaZo.Setup.Database.Import {
                     new ExcelSpreadSheetSection(
                         "Documents & Packages",
                         new ExcelCoordinate("B82"), 0),
-                }); ;
+                });
             services.Add("CA Standard", 
                 new ExcelSpreadSheetSection[] {
                     new ExcelSpreadSheetSection(
@@ -154,7 +154,7 @@ namespace WeltaZo.Setup.Database.Import {
                     new ExcelSpreadSheetSection(
                         "Packages",
                         new ExcelCoordinate("J33"), 0),
-                }); ;
+                });
         }
         public string FileToLoad {
             get { return fileToLoadField; }
@@ -215,13 +215,13 @@ namespace WeltaZo.Setup.Database.Import {
                             foreach (ExcelSpreadSheetSection usedCells in services[sheetName]) {
                                 // This is the zone header row. Its first empty cell after the
                                 // weight column marks the right edge of the block.
-                                DataRow dr = excelSheetTable.Rows[usedCells.StartingCell.RowIndex];
+                                DataRow zoneRow = excelSheetTable.Rows[usedCells.StartingCell.RowIndex];
                                 // If no empty header cell is found, the block runs to the last
                                 // column of the sheet.
-                                int columnBorder = dr.ItemArray.Length - 1;
+                                int columnBorder = zoneRow.ItemArray.Length - 1;
                                 int startingColumn = usedCells.StartingCell.ColumnIndex - usedCells.ColumnAdjust;
-                                for (int i = startingColumn + 1; i < dr.ItemArray.Length; i++) {
-                                    if (string.IsNullOrEmpty(dr.ItemArray[i].ToString())) {
+                                for (int i = startingColumn + 1; i < zoneRow.ItemArray.Length; i++) {
+                                    if (string.IsNullOrEmpty(zoneRow.ItemArray[i].ToString())) {
                                         columnBorder = i - 1;
                                         break;
                                     }
@@ -233,8 +233,8 @@ namespace WeltaZo.Setup.Database.Import {
                                     startingRow++;
                                 }
                                 for (int i = startingRow; i < excelSheetTable.Rows.Count; i++) {
-                                    DataRow dataRow1 = excelSheetTable.Rows[i];
-                                    string weight = dataRow1.ItemArray[startingColumn].ToString();
+                                    DataRow weightRow = excelSheetTable.Rows[i];
+                                    string weight = weightRow.ItemArray[startingColumn].ToString();
                                     // A section ends at the first row whose weight cell is neither
                                     // "Letter" nor a whole number. Blank lines and footers stop
                                     // the read, and so do decimal weights.
@@ -243,22 +243,22 @@ namespace WeltaZo.Setup.Database.Import {
                                         !reMatcher.IsMatch(weight))
                                         break;
                                     for (int j = startingColumn + 1; j <= columnBorder; j++) {
-                                        if (!string.IsNullOrEmpty(dr[j].ToString()) && 
-                                            !string.IsNullOrEmpty(dataRow1.ItemArray[startingColumn].ToString())) {
+                                        if (!string.IsNullOrEmpty(zoneRow[j].ToString()) && 
+                                            !string.IsNullOrEmpty(weightRow.ItemArray[startingColumn].ToString())) {
                                             DataRow newRow = table.NewRow();
                                             newRow["Service"] = sheetName;
                                             if (!string.IsNullOrEmpty(usedCells.Name)) {
                                                 newRow["Service"] = newRow["Service"] + "." + usedCells.Name;
                                             }
                                             // Zone headers such as "Zone 102" are stored as "102".
-                                            newRow["Zone"] = dr[j].ToString().Replace("Zone ", string.Empty);
+                                            newRow["Zone"] = zoneRow[j].ToString().Replace("Zone ", string.Empty);
                                             newRow["Weight"] = weight;
                                             // A blank or unparsable rate leaves Rate as DBNull,
                                             // and the row is still added. KeepNulls in BulkInsert
                                             // writes it as NULL.
-                                            if (dataRow1.ItemArray[j].ToString() != string.Empty) {
+                                            if (weightRow.ItemArray[j].ToString() != string.Empty) {
                                                 try {
-                                                    newRow["Rate"] = decimal.Parse(dataRow1.ItemArray[j].ToString(), 
+                                                    newRow["Rate"] = decimal.Parse(weightRow.ItemArray[j].ToString(), 
                                                         System.Globalization.NumberStyles.Currency);
                                                 } catch(FormatException) {/* skip using non valid number */ }
                                             }
@@ -278,13 +278,13 @@ namespace WeltaZo.Setup.Database.Import {
                 connection.Open();
                 // UseInternalTransaction makes the whole copy all-or-nothing. TableLock holds a
                 // bulk-update lock on the destination while the copy runs.
-                using (var conn = new SqlBulkCopy(connection,
+                using (var bulkCopy = new SqlBulkCopy(connection,
                     SqlBulkCopyOptions.KeepIdentity | SqlBulkCopyOptions.TableLock |
                     SqlBulkCopyOptions.KeepNulls | SqlBulkCopyOptions.UseInternalTransaction,
                     null)) {
-                    conn.BulkCopyTimeout = 600;
-                    conn.DestinationTableName = dataTable.TableName;
-                    conn.WriteToServer(dataTable);
+                    bulkCopy.BulkCopyTimeout = 600;
+                    bulkCopy.DestinationTableName = dataTable.TableName;
+                    bulkCopy.WriteToServer(dataTable);
                 }
             }
         }

@@ -19,7 +19,7 @@ namespace WeltaZo.Setup.Database.Import.UpsBasic
         {
             // The schema comes from the destination table itself, so the DataTable column names
             // must match the names set in GetRemoteAddressData.
-            table = GetTableDefination("rstUpsBasicDDU");
+            table = GetTableDefinition("rstUpsBasicDDU");
             using (var loader = new DataLoader(ConnectionString))
             {
                 try
@@ -44,7 +44,7 @@ namespace WeltaZo.Setup.Database.Import.UpsBasic
 
         public void LoadPoBox(string path, DateTime effectiveDate)
         {
-            table = GetTableDefination("rstUpsBasicPoBoxDDU");
+            table = GetTableDefinition("rstUpsBasicPoBoxDDU");
             using (var loader = new DataLoader(ConnectionString))
             {
                 try
@@ -165,7 +165,7 @@ namespace WeltaZo.Setup.Database.Import.UpsBasic
         /// Selecting TOP 1 and then clearing the result gives an empty DataTable that has the
         /// table's columns and types.
         /// </summary>
-        public DataTable GetTableDefination(string tableName)
+        public DataTable GetTableDefinition(string tableName)
         {
             var ds = new DataSet();
             using (var conn = new SqlConnection(ConnectionString))
@@ -215,18 +215,18 @@ namespace WeltaZo.Setup.Database.Import.UpsBasic
     {
 
         /// <summary>
-        /// start is a 1-based first column and length is a 1-based last column, inclusive. The
-        /// field width is length - start + 1.
+        /// start is a 1-based first column and end is a 1-based last column, inclusive. The
+        /// field width is end - start + 1.
         /// </summary>
-        public FilePositionAttribute(int start, int length)
+        public FilePositionAttribute(int start, int end)
         {
-            this.start = start;
-            this.length = length;
+            this.Start = start;
+            this.End = end;
         }
 
-        public int start { get; private set; }
+        public int Start { get; private set; }
 
-        public int length { get; private set; }
+        public int End { get; private set; }
 
     }
 
@@ -291,9 +291,9 @@ namespace WeltaZo.Setup.Database.Import.UpsBasic
                 foreach (var attribute in attributes)
                 {
                     var posAttribute = attribute as FilePositionAttribute;
-                    // With start 6 and length 63, this is Substring(5, 58): columns 6 through 63.
+                    // With start 6 and end 63, this is Substring(5, 58): columns 6 through 63.
                     // Values are not trimmed.
-                    propertyInfo.SetValue(item, row.Substring(posAttribute.start - 1, posAttribute.length - (posAttribute.start - 1)), null);                    
+                    propertyInfo.SetValue(item, row.Substring(posAttribute.Start - 1, posAttribute.End - (posAttribute.Start - 1)), null);                    
                 }
 
             }
@@ -311,7 +311,7 @@ namespace WeltaZo.Setup.Database.Import.UpsBasic
                 foreach (var attribute in attributes)
                 {
                     var posAttribute = attribute as FilePositionAttribute;
-                    propertyInfo.SetValue(item, row.Substring(posAttribute.start - 1, posAttribute.length - (posAttribute.start - 1)), null);
+                    propertyInfo.SetValue(item, row.Substring(posAttribute.Start - 1, posAttribute.End - (posAttribute.Start - 1)), null);
                 }
 
             }
@@ -325,9 +325,9 @@ namespace WeltaZo.Setup.Database.Import.UpsBasic
             {
                 if (value != null && value.Length == 0)
                 {
-                    return value.PadRight(attribute.length);
+                    return value.PadRight(attribute.End);
                 }
-                return value.PadRight(attribute.length);
+                return value.PadRight(attribute.End);
             }
             catch
             {
