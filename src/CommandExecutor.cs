@@ -42,7 +42,7 @@ namespace WeltaZo.Setup.Database
 				Success = completedArgs.Error == null,
 				Error = completedArgs.Error,
 				LastAction = command.LastAction,
-				CmdSrc = command.ToString()
+				ConnectionString = command.ToString()
 			};
 			this.Status.Text = args.Success ? "Status: Completed" : "Status: Failed";
 			this.Close();

@@ -233,9 +233,9 @@ namespace WeltaZo.Setup.Database {
             if (DialogResult.Yes == MessageBoxLauncher.Show(this, txt,
                         "Update Complete - DB Maintenance",
                         MessageBoxButtons.YesNo, MessageBoxIcon.Question, MessageBoxDefaultButton.Button2)) {
-                // Maintenance reuses e.CmdSrc from the finished command rather than reading the
+                // Maintenance reuses e.ConnectionString from the finished command rather than reading the
                 // form fields again.
-                CommandExecutor cx = new CommandExecutor(new IndexMaintenanceDbCommand(e.CmdSrc));
+                CommandExecutor cx = new CommandExecutor(new IndexMaintenanceDbCommand(e.ConnectionString));
                 cx.OnCommandCompleted += new CommandExecutor.CommandCompleted(this.cmd_OnMaintenanceCompleted);
                 cx.StartPosition = FormStartPosition.CenterParent;
                 cx.Show(this);

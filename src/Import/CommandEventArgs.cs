@@ -11,6 +11,6 @@ namespace WeltaZo.Setup.Database.Import
 		public Exception Error;
 		public bool Success;
 		public string LastAction;
-		public string CmdSrc;
+		public string ConnectionString;
 	}
 }

@@ -77,25 +77,25 @@ namespace WeltaZo.Setup.Database.Import
                         var error = $"Command completed with errors {Environment.NewLine}"
                                   + $"Last Action: {e.LastAction}{Environment.NewLine}{e.Error.Message}";
 
-                        MessageBoxLauncher.Show(this, error, MakeCatpion("Complete"));
+                        MessageBoxLauncher.Show(this, error, MakeCaption("Complete"));
 
                         return;
                     }
 
-                    MessageBoxLauncher.Show(this, $"Command completed with errors {Environment.NewLine}{e.Error.Message}", MakeCatpion("Complete"));
+                    MessageBoxLauncher.Show(this, $"Command completed with errors {Environment.NewLine}{e.Error.Message}", MakeCaption("Complete"));
                 }
                 else
                 {
-                    MessageBoxLauncher.Show(this, "Command completed with errors", MakeCatpion("Complete"));
+                    MessageBoxLauncher.Show(this, "Command completed with errors", MakeCaption("Complete"));
                 }
             }
             else
             {
-                MessageBoxLauncher.Show(this, "Command completed successfully", MakeCatpion("Complete"));
+                MessageBoxLauncher.Show(this, "Command completed successfully", MakeCaption("Complete"));
             }
         }
 
-        private string MakeCatpion(string caption)
+        private string MakeCaption(string caption)
         {
             return $"{Text}  {caption}";
         }

@@ -127,21 +127,21 @@ namespace WeltaZo.Setup.Database.Import
 			while ((line = sr.ReadLine()) != null)
 			{
 				string[] arrLine = line.Split(',');
-				int serviceSpecialServicedID;
+				int specialServiceID;
 				string cssName = arrLine[0].Trim();
 				if (EacDataLoader.SpecialServices.ContainsKey(cssName))
 				{
 					// The name maps to a key in Helper.SSList, and a key missing there throws.
 					// Helper.SSList is called once for every recognised line.
-					serviceSpecialServicedID = Helper.SSList(constr)[EacDataLoader.SpecialServices[cssName]];
-					string CSSID = Helper.GetCSSSID(serviceID, serviceSpecialServicedID, constr);
-					if (!string.IsNullOrEmpty(CSSID))
+					specialServiceID = Helper.SSList(constr)[EacDataLoader.SpecialServices[cssName]];
+					string csssID = Helper.GetCSSSID(serviceID, specialServiceID, constr);
+					if (!string.IsNullOrEmpty(csssID))
 					{
 						DataRow ssRow = specialServiceTable.NewRow();
 						ssRow["SiteAccount_ID"] = siteAccountId;
 						// The id comes back as a string and is converted by the DataTable to the
 						// int column. Text that is not numeric throws.
-						ssRow["CarrierServiceSpecialService_ID"] = CSSID;
+						ssRow["CarrierServiceSpecialService_ID"] = csssID;
 						ssRow["MinimumAmount"] = -1;
 						ssRow["MaximumAmount"] = -1;
 						// FUEL and DCLVAL are percentage charges with ChargeUnit 100, each applied
@@ -722,16 +722,16 @@ namespace WeltaZo.Setup.Database.Import
 			zoneTable.Columns.Add(idColumn);
 			StreamReader streamreader = new StreamReader(path);
 			string line = string.Empty;
-			string zipTemp = "";
+			string previousZip = "";
 			while ((line = streamreader.ReadLine()) != null)
 			{
 				string[] arrLine = line.Split(',');
 				// Only a ZIP equal to the one on the line just before is skipped. Repeats that are
 				// not adjacent still produce another row, and the first row of a ZIP wins.
-				if (!zipTemp.Equals(arrLine[0].ToString()))
+				if (!previousZip.Equals(arrLine[0]))
 				{
 					DataRow dr = zoneTable.NewRow();
-					zipTemp = arrLine[0];
+					previousZip = arrLine[0];
 					// This name differs in case from the "ZoneId" column and still resolves
 					// through the case-insensitive lookup. A line needs at least seven fields or
 					// this throws.

@@ -11,7 +11,7 @@ namespace WeltaZo.Setup.Database.Import
         /// Reads one row to get the destination's column layout, then clears it and returns an
         /// empty table. It uses its own connection, outside the import transaction.
         /// </summary>
-        public static DataTable GetTableDefination(string tableName)
+        public static DataTable GetTableDefinition(string tableName)
         {
             DataSet ds = new DataSet();
             using (SqlConnection con = new SqlConnection(PITHelper.ConStr))

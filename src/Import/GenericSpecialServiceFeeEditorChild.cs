@@ -77,19 +77,19 @@ namespace WeltaZo.Setup.Database.Import
             var msg = FormatPromptMessage();
             if (MessageBoxLauncher.Show(this, msg, "Apply Changes", MessageBoxButtons.YesNoCancel, MessageBoxIcon.Question) == DialogResult.Yes)
             {
-                var gssfeHelper = new GenericSpecialServiceFeeEditorHelper(connectionString);
+                var helper = new GenericSpecialServiceFeeEditorHelper(connectionString);
                 // EffectiveDate is a hidden label holding the loaded date text, parsed with the
                 // current culture against local time. A future date schedules the change without
                 // the expiration date; otherwise it is applied now.
                 if (Convert.ToDateTime(EffectiveDate.Text) > DateTime.Now)
                 {
                     // No selection falls back to the flat fee code.
-                    gssfeHelper.UpdateCharges(CarrierAbbreviation.Text, ServiceCode.Text, SpecialServiceName.Text, ChargeTypeList.SelectedValue as string ?? "F",
+                    helper.UpdateCharges(CarrierAbbreviation.Text, ServiceCode.Text, SpecialServiceName.Text, ChargeTypeList.SelectedValue as string ?? "F",
                         ChargeFee.Text, MinimumCharge.Text, MaximumCharge.Text, EffectiveDate.Text);
                 }
                 else
                 {
-                    gssfeHelper.ApplyCharges(CarrierAbbreviation.Text, ServiceCode.Text, SpecialServiceName.Text, ChargeTypeList.SelectedValue as string ?? "F",
+                    helper.ApplyCharges(CarrierAbbreviation.Text, ServiceCode.Text, SpecialServiceName.Text, ChargeTypeList.SelectedValue as string ?? "F",
                         ChargeFee.Text, MinimumCharge.Text, MaximumCharge.Text, EffectiveDate.Text, ExpirationDate.Text);
                 }
             }

@@ -260,12 +260,12 @@ namespace WeltaZo.Setup.Database.Import
 				using (var cmd = new SqlCommand(strSQL, conn))
 				{
 					var result = cmd.ExecuteReader();
-					var accountList = new List<string>();
+					var carrierList = new List<string>();
 					while (result.Read())
 					{
-						accountList.Add(result["CarrierAbbreviation"].ToString());
+						carrierList.Add(result["CarrierAbbreviation"].ToString());
 					}
-					return accountList;
+					return carrierList;
 				}
 			}
 		}

@@ -11,7 +11,7 @@ namespace WeltaZo.Setup.Database.Import
     public class ImportForm : Form
     {
         protected readonly string connectionString;
-        private string rateFileFiler;
+        private string rateFileFilter;
         private string rateFilePath;
 
         public ImportForm()
@@ -76,12 +76,12 @@ namespace WeltaZo.Setup.Database.Import
         {
             get
             {
-                return rateFileFiler;
+                return rateFileFilter;
             }
 
             set
             {
-                rateFileFiler = value;
+                rateFileFilter = value;
             }
         }
 

@@ -247,10 +247,10 @@ namespace WeltaZo.Setup.Database.Import
 				}
 				else
 				{
-					FileInfo info2 = new FileInfo(RateFile.Text);
-					if (info2.Directory.Exists)
+					FileInfo fileInfo = new FileInfo(RateFile.Text);
+					if (fileInfo.Directory.Exists)
 					{
-						return info2.DirectoryName;
+						return fileInfo.DirectoryName;
 					}
 				}
 			}
@@ -299,9 +299,9 @@ namespace WeltaZo.Setup.Database.Import
 				Cursor.Current = Cursors.Default;
 
 			}
-			catch (Exception er)
+			catch (Exception ex)
 			{
-				MessageBoxLauncher.Show(this, er.Message, definition.Title);
+				MessageBoxLauncher.Show(this, ex.Message, definition.Title);
 			}
 			finally
 			{
@@ -419,8 +419,7 @@ namespace WeltaZo.Setup.Database.Import
 
 				if (String.IsNullOrEmpty(value))
 				{
-					DateTime dt = DateTime.MaxValue;
-					return dt.ToShortDateString();
+					return DateTime.MaxValue.ToShortDateString();
 				}
 
 				return value;
@@ -573,11 +572,11 @@ namespace WeltaZo.Setup.Database.Import
 							da.Fill(t);
 							foreach (DataRow dr in t.Rows)
 							{
-								using (SqlCommand cmd2 = cn.CreateCommand())
+								using (SqlCommand update = cn.CreateCommand())
 								{
-									cmd2.Transaction = tran;
-									cmd2.CommandText = dr[0].ToString();
-									cmd2.ExecuteNonQuery();
+									update.Transaction = tran;
+									update.CommandText = dr[0].ToString();
+									update.ExecuteNonQuery();
 								}
 							}
 						}
@@ -609,12 +608,12 @@ namespace WeltaZo.Setup.Database.Import
 				throw new InvalidOperationException("DataTable does not define SiteName column");
 			}
 			System.Collections.Generic.List<String> results = new System.Collections.Generic.List<string>();
-			System.Collections.Generic.Dictionary<String, String> temp = new System.Collections.Generic.Dictionary<string, string>();
+			System.Collections.Generic.Dictionary<String, String> seen = new System.Collections.Generic.Dictionary<string, string>();
 			foreach (DataRow dr in t.Rows)
 			{
-				if (!temp.ContainsKey(dr["SiteName"].ToString()))
+				if (!seen.ContainsKey(dr["SiteName"].ToString()))
 				{
-					temp.Add(dr["SiteName"].ToString(), dr["SiteName"].ToString());
+					seen.Add(dr["SiteName"].ToString(), dr["SiteName"].ToString());
 					results.Add(dr["SiteName"].ToString());
 				}
 			}

@@ -53,14 +53,14 @@ namespace WeltaZo.Setup.Database.Import
         void PITDataImporter_Load(object sender, EventArgs e)
         {
             PITHelper.SetCarrierInfo();
-            List<string> l = new List<string>();
+            List<string> accounts = new List<string>();
 
             foreach (string key in PITHelper.GetAccounts().Keys)
             {
-                l.Add(key);
+                accounts.Add(key);
             }
 
-            this.AccountList.DataSource = l;
+            this.AccountList.DataSource = accounts;
 
         }
 
@@ -166,7 +166,7 @@ namespace WeltaZo.Setup.Database.Import
         }
 
 
-        private string GetCarrierServcieID(string serviceType)
+        private string GetCarrierServiceID(string serviceType)
         {
             return Manager.Accessorials.Find(a => a.AccessorialName.Equals("")).CarrierServiceID.ToString();
         }

@@ -19,7 +19,7 @@ namespace WeltaZo.Setup.Database.Import
         private bool complete = true;
         private readonly SqlConnection con;
         private SqlBulkCopy bulkCopy;
-        private SqlTransaction t;
+        private SqlTransaction transaction;
 
         #endregion
 
@@ -38,10 +38,10 @@ namespace WeltaZo.Setup.Database.Import
         public void BeginTransaction()
         {
             con.Open();
-            this.t = con.BeginTransaction(IsolationLevel.ReadUncommitted);
-            // The bulk copy is enlisted in t, so its rows roll back with the commands. TableLock
-            // locks each destination table during its copy.
-            bulkCopy = new SqlBulkCopy(con, SqlBulkCopyOptions.TableLock, t);
+            this.transaction = con.BeginTransaction(IsolationLevel.ReadUncommitted);
+            // The bulk copy is enlisted in the transaction, so its rows roll back with the commands.
+            // TableLock locks each destination table during its copy.
+            bulkCopy = new SqlBulkCopy(con, SqlBulkCopyOptions.TableLock, transaction);
             complete = false;
         }
 
@@ -66,7 +66,7 @@ namespace WeltaZo.Setup.Database.Import
             try
             {
                 SqlCommand cmd = con.CreateCommand();
-                cmd.Transaction = this.t;
+                cmd.Transaction = this.transaction;
                 cmd.CommandText = sql;
                 cmd.ExecuteNonQuery();
             }
@@ -86,7 +86,7 @@ namespace WeltaZo.Setup.Database.Import
             try
             {
                 cmd.Connection = this.con;
-                cmd.Transaction = this.t;
+                cmd.Transaction = this.transaction;
                 cmd.ExecuteNonQuery();
             }
 
@@ -101,7 +101,7 @@ namespace WeltaZo.Setup.Database.Import
         {
             if (!complete)
             {
-                t.Commit();
+                transaction.Commit();
                 // Once committed, a later Rollback or Dispose does nothing.
                 complete = true;
             }
@@ -111,7 +111,7 @@ namespace WeltaZo.Setup.Database.Import
         {
             if (!complete)
             {
-                t.Rollback();
+                transaction.Rollback();
                 complete = true;
             }
         }
@@ -145,7 +145,7 @@ namespace WeltaZo.Setup.Database.Import
                             using (con)
                             {
                                 if (!complete)
-                                    t.Rollback();
+                                    transaction.Rollback();
                                 con.Close();
                             }
                         }

@@ -129,7 +129,7 @@ public class PITHelper
     /// </summary>
     public static List<AccessorialInfo> GetSpecialServicesList()
     {
-        List<AccessorialInfo> objList = new List<AccessorialInfo>();
+        List<AccessorialInfo> accessorials = new List<AccessorialInfo>();
 
         string query = @"select CarrierServiceSpecialServiceID, SpecialServiceID, CarrierServiceID, SpecialServiceName, ServiceName
                                 from    rstCarriers inner join 
@@ -150,10 +150,10 @@ public class PITHelper
                 {
                     while (reader.Read())
                     {
-                        objList.Add(new AccessorialInfo(reader.GetString(3), reader.GetInt32(2), reader.GetInt32(1), reader.GetInt32(0), reader.GetString(4)));
+                        accessorials.Add(new AccessorialInfo(reader.GetString(3), reader.GetInt32(2), reader.GetInt32(1), reader.GetInt32(0), reader.GetString(4)));
                     }
 
-                    return objList;
+                    return accessorials;
                 }
             }
         }
@@ -266,14 +266,14 @@ public class PITHelper
                 cmd.Parameters.AddWithValue("@CarrierID", PITHelper.CarrierID);
                 SqlDataReader reader = cmd.ExecuteReader();
 
-                Dictionary<string, string> objList = new Dictionary<string, string>();
+                Dictionary<string, string> accounts = new Dictionary<string, string>();
 
                 while (reader.Read())
                 {
-                    objList.Add(reader["AccountNumber"].ToString(), reader["SiteAccountID"].ToString());
+                    accounts.Add(reader["AccountNumber"].ToString(), reader["SiteAccountID"].ToString());
                 }
 
-                return objList;
+                return accounts;
             }
         }
     }

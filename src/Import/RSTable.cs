@@ -18,7 +18,7 @@ namespace WeltaZo.Setup.Database.Import
        public override DataTable GetTable(string tableName, string path, string originZip, string serviceID)
        {
            // The schema comes from the database, so dr[n] is the nth column of tableName.
-           DataTable dt = Factory.GetTableDefination(tableName);
+           DataTable dt = Factory.GetTableDefinition(tableName);
            DataRow dr;
            using (StreamReader sr = new StreamReader(path))
            {
@@ -56,7 +56,7 @@ namespace WeltaZo.Setup.Database.Import
    {
        public override DataTable GetTable(string tableName, string path, string originZip, string serviceID)
        {
-           DataTable dt = Factory.GetTableDefination(tableName);
+           DataTable dt = Factory.GetTableDefinition(tableName);
            DataRow dr;
            using (StreamReader sr = new StreamReader(path))
            {
@@ -77,10 +77,10 @@ namespace WeltaZo.Setup.Database.Import
                        // The origin range is one zip: from and through both hold originZip on
                        // every row.
                        dr[3] = originZip; //OriginZip
-                       dr[4] = originZip; //OriginZipThorugh
+                       dr[4] = originZip; //OriginZipThrough
                        dr[5] = 223; //DestinationCarrierSiteID                       
                        dr[6] = record[0]; //DestinationZip
-                       dr[7] = record[1]; //DestinationZipThroug                       
+                       dr[7] = record[1]; //DestinationZipThrough                       
                        dt.Rows.Add(dr);
                    }
                    counter += 1;
@@ -95,24 +95,24 @@ namespace WeltaZo.Setup.Database.Import
    {
        public override DataTable GetTable(string tableName, string path, string originZip, string serviceID)
        {
-           DataTable dt = Factory.GetTableDefination(tableName);
+           DataTable dt = Factory.GetTableDefinition(tableName);
            DataRow dr;
            using (StreamReader sr = new StreamReader(path))
            {
                String line = String.Empty;
                
-               // firstLine is false only while the header is read. It is set after each line, so
+               // headerRead is false only while the header is read. It is set after each line, so
                // every later line is used.
-               bool firstLine = false;
+               bool headerRead = false;
                while ((line = sr.ReadLine()) != null)
                {
                    string[] record = line.Split(new char[] { ',' });
                    
-                   if (firstLine )
+                   if (headerRead )
                    {
                        dr = dt.NewRow();
                        // Quotes become spaces and are trimmed, e.g. "COD" in quotes becomes COD.
-                       int carrierSpecialServiceID = GetcarrierSpecialServiceID(record[1].Replace('"',' ').Trim());
+                       int carrierSpecialServiceID = GetCarrierSpecialServiceID(record[1].Replace('"',' ').Trim());
 
                        if(carrierSpecialServiceID == 0)
                            continue;
@@ -145,7 +145,7 @@ namespace WeltaZo.Setup.Database.Import
                        dr[11] = DBNull.Value;
                        dt.Rows.Add(dr);
                    }
-                   firstLine = true;
+                   headerRead = true;
                }
                sr.Close();
            }
@@ -156,10 +156,10 @@ namespace WeltaZo.Setup.Database.Import
        /// A name missing from SpecialServiceNames throws KeyNotFoundException. A mapped name with
        /// no accessorial returns 0, which the caller skips.
        /// </summary>
-       private int GetcarrierSpecialServiceID(string specialServiceName)
+       private int GetCarrierSpecialServiceID(string specialServiceName)
        {
-           string actualSpecilaServiceName = Manager.SpecialServiceNames[specialServiceName];
-           AccessorialInfo info = Manager.Accessorials.Find(a => a.AccessorialName.Equals(actualSpecilaServiceName));
+           string actualSpecialServiceName = Manager.SpecialServiceNames[specialServiceName];
+           AccessorialInfo info = Manager.Accessorials.Find(a => a.AccessorialName.Equals(actualSpecialServiceName));
            if (info == null)
                return 0;
            return info.CarrierServiceSpecialServiceID;
@@ -172,16 +172,16 @@ namespace WeltaZo.Setup.Database.Import
        public override DataTable GetTable(string tableName, string path, string originZip, string serviceID)
        {
 
-           DataTable dt = Factory.GetTableDefination(tableName);
+           DataTable dt = Factory.GetTableDefinition(tableName);
            DataRow dr;
            using (StreamReader sr = new StreamReader(path))
            {
                String line = String.Empty;               
-               bool firstLine = false;
+               bool headerRead = false;
                while ((line = sr.ReadLine()) != null)
                {
                    // The header is skipped. Each later line needs at least three fields.
-                   if (firstLine)
+                   if (headerRead)
                    {
                        string[] record = line.Split(new char[] { ',' });
                        dr = dt.NewRow();
@@ -195,7 +195,7 @@ namespace WeltaZo.Setup.Database.Import
                        dr[7] = DBNull.Value;
                        dt.Rows.Add(dr);
                    }
-                   firstLine = true;   
+                   headerRead = true;   
                }
                sr.Close();
            }

@@ -16,7 +16,7 @@ namespace SetupDatabase.Tests
             StandIn.Create(name);
             var run = RunTests.RunThroughExecutor(new PopulateDbCommand(StandIn.Server, name, DbAuthMethod.SqlAuthentication, "sa", "secret"));
             Assert.True(run.Success, run.Error?.ToString());
-            return run.CmdSrc;
+            return run.ConnectionString;
         }
 
         [Fact]

@@ -94,7 +94,7 @@ namespace SetupDatabase.Tests
             StandIn.Create(name);
             var run = RunThroughExecutor(new PopulateDbCommand(StandIn.Server, name, DbAuthMethod.SqlAuthentication, Login, Password));
 
-            var maintenance = RunThroughExecutor(new IndexMaintenanceDbCommand(run.CmdSrc));
+            var maintenance = RunThroughExecutor(new IndexMaintenanceDbCommand(run.ConnectionString));
 
             Assert.True(maintenance.Success, maintenance.Error?.ToString());
             Assert.Equal(1, Scalar(StandIn.ConnectionString(name), "select count(1) from rstAdminHistory where ObjectName = 'dse_OffLineIndexMaintenance' and EventType = 'Activated'"));
@@ -120,12 +120,12 @@ namespace SetupDatabase.Tests
                 new BinaryFormatter().Serialize(file, data);
             }
 
-            var custom = RunThroughExecutor(new CustomScriptDbCommand(new DirectoryInfo(folder), CustomScriptFormat.UnCompressed, true, run.CmdSrc));
+            var custom = RunThroughExecutor(new CustomScriptDbCommand(new DirectoryInfo(folder), CustomScriptFormat.UnCompressed, true, run.ConnectionString));
 
             Assert.True(custom.Success, custom.Error?.ToString());
-            Assert.Equal("one!", Scalar(run.CmdSrc, "select Name from tblCustom where ID = 1"));
-            Assert.Equal(DBNull.Value, Scalar(run.CmdSrc, "select Name from tblCustom where ID = 2"));
-            Assert.Equal(2, Scalar(run.CmdSrc, "select count(1) from rstAdminHistory where ObjectType = 'Custom Script'"));
+            Assert.Equal("one!", Scalar(run.ConnectionString, "select Name from tblCustom where ID = 1"));
+            Assert.Equal(DBNull.Value, Scalar(run.ConnectionString, "select Name from tblCustom where ID = 2"));
+            Assert.Equal(2, Scalar(run.ConnectionString, "select count(1) from rstAdminHistory where ObjectType = 'Custom Script'"));
             Assert.Empty(Directory.GetFiles(folder));
         }
     }

@@ -43,9 +43,9 @@ namespace WeltaZo.Setup.Database.Import
                 // the last '-', so a site name may hold '.' or '-'. A name without '-' throws. A
                 // type not in Files is never loaded.
                 String name = System.IO.Path.GetFileNameWithoutExtension(item.Name);
-                String[] fileInfo = { name.Substring(0, name.LastIndexOf('-')), name.Substring(name.LastIndexOf('-') + 1) };
+                String[] nameParts = { name.Substring(0, name.LastIndexOf('-')), name.Substring(name.LastIndexOf('-') + 1) };
 
-                FileList.Add(new DataFile(fileInfo[0].Trim(), fileInfo[1].Trim()));
+                FileList.Add(new DataFile(nameParts[0].Trim(), nameParts[1].Trim()));
             }
         }
 
