@@ -17,7 +17,9 @@ export WELTAZO_TEST_SERVER="127.0.0.1,$port"
 
 runner=tests/SetupDatabase.Tests/bin/Debug/net48/xunit.console.exe
 xvfb=""; [ -z "${DISPLAY:-}" ] && xvfb="xvfb-run -a"
-$xvfb mono "$runner" tests/SetupDatabase.Tests/bin/Debug/net48/SetupDatabase.Tests.dll -noshadow -parallel none 2>&1 | tee "$data/tests.log"
+# In the runner's own app domain: unloading a test domain aborts Mono's timer thread, which can
+# leave the runner hanging after the last test.
+$xvfb mono "$runner" tests/SetupDatabase.Tests/bin/Debug/net48/SetupDatabase.Tests.dll -noshadow -parallel none -appdomains denied 2>&1 | tee "$data/tests.log"
 summary=$(grep -E 'Total: [0-9]+' "$data/tests.log" | tail -1)
 total=$(echo "$summary" | sed -E 's/.*Total: ([0-9]+).*/\1/')
 errors=$(echo "$summary" | sed -E 's/.*Errors: ([0-9]+).*/\1/')
