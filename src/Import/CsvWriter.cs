@@ -7,7 +7,8 @@ namespace WeltaZo.Setup.Database.Import
 {
 	/// <summary>
 	/// Writes a DataTable as comma separated lines and DBNull as an empty field. A value holding a
-	/// comma, a double quote or a line break is written in double quotes, its quotes doubled.
+	/// comma, a double quote or a line break is written in double quotes, its quotes doubled, unless
+	/// its query has already wrapped it in double quotes: that value is written as it is.
 	/// </summary>
 	public class CsvWriter
 	{
@@ -32,7 +33,8 @@ namespace WeltaZo.Setup.Database.Import
 
 		private static string Field(string value)
 		{
-			return value.IndexOfAny(new[] { ',', '"', '\r', '\n' }) < 0 ? value : "\"" + value.Replace("\"", "\"\"") + "\"";
+			return value.IndexOfAny(new[] { ',', '"', '\r', '\n' }) < 0 || value.Length > 1 && value[0] == '"' && value[value.Length - 1] == '"' ? value
+				: "\"" + value.Replace("\"", "\"\"") + "\"";
 		}
 	}
 }

@@ -58,6 +58,17 @@ namespace SetupDatabase.Tests
                 Assert.Equal(2, RunTests.Scalar(cs, "select count(1) from rstSpecialServicesPubRates where ExpirationDate is not null"));
                 Assert.Equal("Import: Import complete. 1 successfully imported.", firstFee.Single());
                 Assert.Equal(1.25m, current(4, "ChargeFee"));
+
+                RunTests.Scalar(cs, "update rstSpecialServicesPubRates set ChargeType = 'F' where CarrierServiceSpecialService_ID = 4");
+                Func<object[]> openFees = () => new[] { 1, 2, 3, 4 }.SelectMany(id => new[] { "ChargeType", "ChargeFee", "MinimumCharge", "MaximumCharge" }.Select(c => current(id, c))).ToArray();
+                object[] beforeRoundTrip = openFees();
+                var exported = ItemImportTests.Exports(dialog, "GenericSpecialServiceFees", "GenericSpecialServiceFees")[2];
+                var reimported = ItemImportTests.Run(dialog, "FileImport", LoaderTests.File(exported));
+
+                Assert.Equal("Import: Import complete. 4 successfully imported.", reimported.Single());
+                Assert.Contains("\"GEN\",\"GND\",\"Weekend\",\"P\",1.2500,\"NA\",\"NA\",\"Flat Fee\"", exported);
+                Assert.Equal(beforeRoundTrip, openFees());
+                Assert.Equal(6, RunTests.Scalar(cs, "select count(1) from rstSpecialServicesPubRates where ExpirationDate is not null"));
             }
         }
     

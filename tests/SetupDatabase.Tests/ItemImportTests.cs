@@ -11,7 +11,7 @@ namespace SetupDatabase.Tests
     public class ItemImportTests
     {
         /// <summary>Checks the radio button of an action and clicks Run; returns the messages shown.</summary>
-        static List<string> Run(ItemImport dialog, string action, string file = null, bool replace = false)
+        internal static List<string> Run(ItemImport dialog, string action, string file = null, bool replace = false)
         {
             if (file != null) dialog.RateFileSelected(file);
             Ui.Field<RadioButton>(dialog, action).Checked = true;
@@ -20,7 +20,7 @@ namespace SetupDatabase.Tests
         }
 
         /// <summary>Runs the three exports and returns the new files' lines, in action order.</summary>
-        static List<string[]> Exports(ItemImport dialog, string friendlyName, string tableName)
+        internal static List<string[]> Exports(ItemImport dialog, string friendlyName, string tableName)
         {
             var files = new List<string[]>();
             foreach (var action in new[] { "Describe", "FileFormatOnly", "FileFormatAndData" })
